@@ -1,0 +1,10 @@
+namespace Tallelio.PKI
+{
+	/// <summary>
+	/// Produces a signature over the whole data array.
+	/// </summary>
+	public interface ISigner
+	{
+		byte[] Sign(byte[] data);
+	}
+}
