@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
-using TalnoMex.iHunter.Core;
 using TalnoMex.iHunter.Database.MasterDataSetTableAdapters;
 
 namespace TalnoMex.iHunter.Database
@@ -27,9 +26,9 @@ namespace TalnoMex.iHunter.Database
         /// </summary>
         public void Add(IAttachment item)
         {
-            // The stored row gets a new Guid instead of item.Guid, and it is linked to the owner
-            // message passed to the constructor.
-            MasterDataSet.AttachmentsRow attachmentsRow = attachmentsTable.AddAttachmentsRow(Guid.NewGuid(), owner, item.FileName, item.Size, item.RemoteUrl, item.LocalPath, item.Description);
+            // The stored row gets a new Guid instead of item.Guid, and it is linked to the header
+            // of the owner message passed to the constructor.
+            MasterDataSet.AttachmentsRow attachmentsRow = attachmentsTable.AddAttachmentsRow(Guid.NewGuid(), ((MasterDataSet)attachmentsTable.DataSet).MessageHeaders.FindByGuid(owner.Guid), item.FileName, item.Size, item.RemoteUrl, item.LocalPath, item.Description);
             // Only this row is sent to the adapter, so any other pending changes in the table stay
             // unsaved.
             TableAdapterManager.Instance.AttachmentsTableAdapter.Update(attachmentsRow);
@@ -71,7 +70,7 @@ namespace TalnoMex.iHunter.Database
         /// </summary>
         public int Count
         {
-            get { return attachmentsTable.Count; }
+            get { return OwnerRows().Length; }
         }
         /// <summary>
         /// Determines whether the collection is read-only
@@ -102,12 +101,16 @@ namespace TalnoMex.iHunter.Database
         /// </summary>
         public IEnumerator<IAttachment> GetEnumerator()
         {
-            // Each AttachmentsRow is cast to IAttachment, so every row in the table must implement
-            // that interface.
-            foreach (IAttachment attachmentsRow in attachmentsTable)
+            // Only the owner's current rows are yielded, from a snapshot, so Clear can delete them
+            // while it walks them.
+            foreach (IAttachment attachmentsRow in OwnerRows())
             {
                 yield return attachmentsRow;
             }
+        }
+        private System.Data.DataRow[] OwnerRows()
+        {
+            return attachmentsTable.Select(string.Format("MessageGuid = '{0}'", owner.Guid));
         }
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {

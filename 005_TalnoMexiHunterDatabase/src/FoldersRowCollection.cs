@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
-using TalnoMex.iHunter.Core;
 using TalnoMex.iHunter.Database.MasterDataSetTableAdapters;
 
 namespace TalnoMex.iHunter.Database
@@ -74,7 +73,7 @@ namespace TalnoMex.iHunter.Database
         /// </summary>
         public int Count
         {
-            get { return foldersTable.Count; }
+            get { return owner.GetChildRows("FK_Folders_Folders").Length; }
         }
         /// <summary>
         /// Determines whether the collection is read-only
@@ -105,9 +104,9 @@ namespace TalnoMex.iHunter.Database
         /// </summary>
         public IEnumerator<IFolder> GetEnumerator()
         {
-            // Rows are yielded as IFolder directly, so edits made through them affect the live
-            // table rows.
-            foreach (IFolder foldersRow in foldersTable)
+            // The owner's current subfolders are yielded as IFolder directly, so edits made through
+            // them affect the live table rows.
+            foreach (IFolder foldersRow in owner.GetChildRows("FK_Folders_Folders"))
             {
                 yield return foldersRow;
             }

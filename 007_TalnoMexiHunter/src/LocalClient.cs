@@ -28,6 +28,7 @@ namespace TalnoMex.iHunter
 
 		private IContainer components;
 		private PluginManager pluginManager;
+		private System.Timers.Timer updateTimer;
 		
 		/// <summary>
 		/// Floor for every stored time. Earlier values are clamped up to it, and a channel
@@ -922,6 +923,9 @@ namespace TalnoMex.iHunter
 
 			// 自动清除
 			Disposed += new EventHandler(this.LocalClient_Disposed);
+
+			// Unsaved header changes, such as read marks, are written every minute from now on.
+			this.updateTimer.Enabled = true;
 		}
 
 		// 当释放时自动清除
@@ -1783,6 +1787,13 @@ namespace TalnoMex.iHunter
 		{
 			this.components = new System.ComponentModel.Container();
 			this.pluginManager = new PluginManager(this.components);
+			this.updateTimer = new System.Timers.Timer();
+			this.components.Add(this.updateTimer);
+			// 
+			// updateTimer
+			// 
+			this.updateTimer.Interval = 60000D;
+			this.updateTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.updateTimer_Elapsed);
 		}
 		
 		#endregion

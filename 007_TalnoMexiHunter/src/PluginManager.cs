@@ -5,8 +5,7 @@ using System.Data;
 using System.IO;
 using System.Reflection;
 using TalnoMex.iHunter.Database;
-using TalnoMex.iHunter.Core;
-using TalnoMex.iHunter.Common;
+using MasterDataSetTableAdapters = TalnoMex.iHunter.Database.MasterDataSetTableAdapters;
 
 namespace TalnoMex.iHunter
 {
@@ -211,7 +210,7 @@ namespace TalnoMex.iHunter
                             InitPlugin(plugin, row.Guid, pluginClient);
                         }
                     }
-                    else if (row.State == (int)PluginState.Removed)
+                    else if (row.State == (int)PluginState.Uninstalling)
                     {
                         // Remove Uninstalled Plugins
                         // Delete Plugin Path
@@ -408,7 +407,7 @@ namespace TalnoMex.iHunter
                 return false;
             }
 
-            if (row.State == (int)PluginState.Removed)
+            if (row.State == (int)PluginState.Uninstalling)
             {
                 return false;
             }
@@ -425,7 +424,7 @@ namespace TalnoMex.iHunter
             if (pluginDict.ContainsKey(guid))
             {
                 DisablePlugin(guid);
-                row.State = (int)PluginState.Removed;
+                row.State = (int)PluginState.Uninstalling;
                 return true;
             }
 
@@ -473,7 +472,7 @@ namespace TalnoMex.iHunter
                 return;
             }
             // A Removed plugin is waiting to be purged and cannot be enabled again.
-            if (row.State == (int)PluginState.Removed)
+            if (row.State == (int)PluginState.Uninstalling)
             {
                 return;
             }
@@ -521,7 +520,7 @@ namespace TalnoMex.iHunter
             {
                 return false;
             }
-            if (row.State == (int)PluginState.Removed)
+            if (row.State == (int)PluginState.Uninstalling)
             {
                 return false;
             }
@@ -578,7 +577,7 @@ namespace TalnoMex.iHunter
                     info.Name = row.Name;
                     info.Description = row.Description;
                     info.Settings = row.Settings;
-                    info.State = (TalnoMex.iHunter.Common.PluginState)row.State;
+                    info.State = (PluginState)row.State;
                     infos.Add(info);
                 }
             }
@@ -601,7 +600,7 @@ namespace TalnoMex.iHunter
                 info.Name = row.Name;
                 info.Description = row.Description;
                 info.Settings = row.Settings;
-                info.State = (TalnoMex.iHunter.Common.PluginState)row.State;
+                info.State = (PluginState)row.State;
             }
             return info;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Timers;
 using System.Windows.Forms;
 
-using TalnoMex.iHunter.Core;
 using System.Net.Sockets;
 using TalnoMex.iHunter.Database;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using TalnoMex.iHunter.Core;
 
 namespace TalnoMex.iHunter
 {

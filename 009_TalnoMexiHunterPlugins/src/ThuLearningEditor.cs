@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using TalnoMex.iHunter.UI;
-using TalnoMex.iHunter.BO;
 // ReSharper disable PossiblyMistakenUseOfParamsMethod
 namespace TalnoMex.iHunter.Plugins
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using TalnoMex.iHunter.Core;
 
 namespace TalnoMex.iHunter.Plugins
 {

@@ -156,7 +156,7 @@ namespace TalnoMex.iHunter.UI
                             break;
                     }
                 }
-                message.Content = htmlTextBox_Edit.HtmlText;
+                message.Content = this.PlainTextMode ? this.textBox_Text.Text : htmlTextBox_Edit.HtmlText;
                 return message;
             }
 
@@ -193,7 +193,7 @@ namespace TalnoMex.iHunter.UI
                         break;
                 }
             }
-            draft.Content = htmlTextBox_Edit.HtmlText;
+            draft.Content = this.PlainTextMode ? this.textBox_Text.Text : htmlTextBox_Edit.HtmlText;
             return draft;
         }
 
@@ -480,7 +480,7 @@ namespace TalnoMex.iHunter.UI
                 //update checked-status of font family
                 CommandUIEventArgs fontFamilyArgs = new CommandUIEventArgs();
                 fontFamilyArgs.Name = "Font.Family";
-                fontFamilyArgs.Mask = CommandUIMask.EnumValue;
+                fontFamilyArgs.Mask = CommandUIMask.Value;
                 // GetFont may return null, for example on mixed fonts. That maps to an empty
                 // value, so no family is shown as selected.
                 fontFamilyArgs.Value = (htmlTextBox_Edit.Document.InvokeScript("GetFont") ?? string.Empty).ToString();

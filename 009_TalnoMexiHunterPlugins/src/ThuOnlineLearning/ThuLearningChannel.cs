@@ -8,7 +8,6 @@ using System.Web;
 using System.Text.RegularExpressions;
 using System.Net.Mime;
 
-using TalnoMex.iHunter.Core;
 
 namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 {

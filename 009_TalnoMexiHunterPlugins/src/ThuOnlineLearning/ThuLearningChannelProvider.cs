@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using TalnoMex.iHunter.Core;
-using TalnoMex.iHunter.Common;
 
 namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
 using TalnoMex.iHunter.UI;
-using TalnoMex.iHunter.Common;
 using TalnoMex.iHunter.Plugins.BBS.Properties;
 
 namespace TalnoMex.iHunter.Plugins.BBS

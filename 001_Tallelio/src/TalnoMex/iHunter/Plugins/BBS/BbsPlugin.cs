@@ -3,7 +3,6 @@ using System.Xml.XPath;
 using System.Windows.Forms;
 using System.Data;
 
-using TalnoMex.iHunter.Core;
 
 namespace TalnoMex.iHunter.Plugins.BBS
 {

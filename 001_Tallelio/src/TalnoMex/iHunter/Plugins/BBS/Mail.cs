@@ -1,6 +1,4 @@
 using System;
-using TalnoMex.iHunter.Core;
-using TalnoMex.iHunter.Common;
 
 namespace TalnoMex.iHunter.Plugins.BBS
 {

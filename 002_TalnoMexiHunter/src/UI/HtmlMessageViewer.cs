@@ -1,0 +1,65 @@
+using System;
+using System.Windows.Forms;
+using System.Xml.XPath;
+
+namespace TalnoMex.iHunter.UI
+{
+	/// <summary>
+	/// The built-in viewer: shows a message's title, author, time and HTML body. The program uses
+	/// it for a message whose ViewerGuid names no loaded viewer.
+	/// </summary>
+	public class HtmlMessageViewer : UserControl, IMessageViewer
+	{
+		private Label label_Header;
+		private WebBrowser webBrowser_Content;
+
+		public HtmlMessageViewer()
+		{
+			InitializeComponent();
+		}
+
+		public void DisplayMessage(IMessage message)
+		{
+			this.label_Header.Text = string.Format("{0}\r\nFrom: {1}    {2}", message.Title, message.Author, message.PublishTime);
+			this.webBrowser_Content.DocumentText = message.Content ?? string.Empty;
+		}
+
+		public XPathNavigator ContextualCommands
+		{
+			get { return null; }
+		}
+
+		public void ExcuteCommand(CommandUIEventArgs uiElement)
+		{
+		}
+
+		public event CommandUIEventHandler UpdateCommandUI;
+
+		private void InitializeComponent()
+		{
+			this.label_Header = new Label();
+			this.webBrowser_Content = new WebBrowser();
+			this.SuspendLayout();
+			// 
+			// label_Header
+			// 
+			this.label_Header.Dock = DockStyle.Top;
+			this.label_Header.Height = 36;
+			this.label_Header.Name = "label_Header";
+			// 
+			// webBrowser_Content
+			// 
+			this.webBrowser_Content.Dock = DockStyle.Fill;
+			this.webBrowser_Content.AllowNavigation = false;
+			this.webBrowser_Content.ScriptErrorsSuppressed = true;
+			this.webBrowser_Content.Name = "webBrowser_Content";
+			// 
+			// HtmlMessageViewer
+			// 
+			this.Controls.Add(this.webBrowser_Content);
+			this.Controls.Add(this.label_Header);
+			this.Name = "HtmlMessageViewer";
+			this.ResumeLayout(false);
+		}
+	}
+}
