@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using TalnoMex.iHunter.UI;
+using Xunit;
+
+namespace TalnoMex.iHunter.Tests
+{
+	/// <summary>
+	/// LocalClient's jobs on a real database file, checked again after the client is closed and
+	/// the database reopened.
+	/// </summary>
+	public class LocalClientTests : IDisposable
+	{
+		LocalClient client = TestClient.Create();
+
+		public void Dispose()
+		{
+			client.Dispose();
+		}
+
+		Guid NewFolder(string name, Guid parent)
+		{
+			return client.NewFolder(new LocalFolder { Name = name }, parent);
+		}
+
+		static Message NewMessage(string title, string author)
+		{
+			Message message = new Message { Title = title, Author = author, Content = "<p>" + title + "</p>" };
+			message.CustomFields["Link"] = "http://example/" + title;
+			message.Attachments.Add(new Attachment(title + ".txt", "txt", 5, "http://example/" + title + ".txt", "file"));
+			return message;
+		}
+
+		[Fact]
+		public void NewDatabaseHasTheSpecialFoldersAndReopens()
+		{
+			string[] names = { "[Inbox]", "[Outbox]", "[Drafts]", "[Sent]", "[Deleted]" };
+			Guid inbox = client.Inbox.Guid;
+			Assert.Equal(names, client.GetSubFolders(client.RootFolder.Guid).Select(f => f.Name));
+
+			client = TestClient.Reopen(client);
+			Assert.Equal(names, client.GetSubFolders(client.RootFolder.Guid).Select(f => f.Name));
+			Assert.Equal(inbox, client.Inbox.Guid);
+			Assert.True(client.Inbox.IsSpecialFolder && client.RootFolder.IsRoot);
+		}
+
+		[Fact]
+		public void FoldersAreCreatedRenamedMovedCopiedAndDeleted()
+		{
+			Guid a = NewFolder("A", client.Inbox.Guid);
+			Guid b = NewFolder("B", client.Inbox.Guid);
+			Assert.Equal(Guid.Empty, NewFolder("A", client.Inbox.Guid));
+
+			IFolder folderB = client.FindFolderByGuid(b);
+			folderB.Name = "A";
+			Assert.False(client.StoreFolder(folderB));
+			folderB.Name = "C";
+			Assert.True(client.StoreFolder(folderB));
+			client.MoveFolder(b, a);
+			client.NewMessage(NewMessage("m", "x"), b);
+			Guid copy = client.CopyFolder(a, client.Drafts.Guid);
+			client.DeleteFolder(a);
+
+			client = TestClient.Reopen(client);
+			Assert.Null(client.FindFolderByGuid(a));
+			Assert.Null(client.FindFolderByGuid(b));
+			IFolder copiedC = client.FindFolderByName("C", copy);
+			Assert.Equal("A", client.FindFolderByGuid(copy).Name);
+			Assert.Equal(new[] { "m" }, client.GetMessageHeaders(copiedC.Guid).Select(m => m.Title));
+			Assert.Equal(new[] { "[Drafts]", "A", "C" }, new[] { client.FindFolderByGuid(copy).Parent.Name, copiedC.Parent.Name, copiedC.Name });
+		}
+
+		[Fact]
+		public void MessagesKeepFieldsAndAttachmentsThroughStoreMoveCopyAndDelete()
+		{
+			Guid folder = NewFolder("News", client.Inbox.Guid);
+			Guid first = client.NewMessage(NewMessage("first", "ann"), folder);
+			Guid second = client.NewMessage(NewMessage("second", "bob"), client.Inbox.Guid);
+			Assert.Equal(2, client.GetUnreadMessageCount(client.Inbox.Guid, true));
+			Assert.Equal(1, client.GetUnreadMessageCount(client.Inbox.Guid, false));
+
+			Message changed = new Message(first, client.FindMessageByGuid(first)) { Title = "first!", Content = "new body" };
+			changed.CustomFields["Link"] = "http://example/changed";
+			client.StoreMessage(changed);
+			client.MoveMessage(first, client.Drafts.Guid);
+			Guid copy = client.CopyMessage(first, client.SentItems.Guid);
+			client.DeleteMessage(first);
+			client.MarkAllMessages(client.Inbox.Guid, true);
+
+			client = TestClient.Reopen(client);
+			Assert.Null(client.FindMessageByGuid(first));
+			Assert.Empty(client.GetMessageHeaders(client.Drafts.Guid));
+			IMessage copied = client.FindMessageByGuid(copy);
+			Assert.Equal(new[] { "first!", "new body", "http://example/changed", "[Sent]" },
+				new[] { copied.Title, copied.Content, copied.CustomFields["Link"], copied.Folder.Name });
+			Assert.Equal(new[] { "first.txt" }, copied.Attachments.Select(a => a.FileName));
+			Assert.Equal(0, client.GetUnreadMessageCount(client.Inbox.Guid, true));
+			Assert.True(client.FindMessageByGuid(second).Read);
+		}
+
+		[Fact]
+		public void SearchMatchesTitleAuthorAndUnread()
+		{
+			client.NewMessage(NewMessage("Weekly news", "ann"), client.Inbox.Guid);
+			Guid read = client.NewMessage(NewMessage("Daily news", "bob"), client.Inbox.Guid);
+			client.NewMessage(NewMessage("Report", "bob"), client.Inbox.Guid);
+			client.MarkAllMessages(client.Inbox.Guid, false);
+			client.FindMessageHeaderByGuid(read).Read = true;
+
+			Assert.Equal(new[] { "Daily news", "Weekly news" }, client.Search("news", null, false).Select(m => m.Title).OrderBy(t => t));
+			Assert.Equal(new[] { "Daily news", "Report" }, client.Search(null, "bob", false).Select(m => m.Title).OrderBy(t => t));
+			Assert.Equal(new[] { "Report" }, client.Search(null, "bob", true).Select(m => m.Title));
+		}
+
+		[Fact]
+		public void ChannelsAreAddedChangedAndRemoved()
+		{
+			Guid folder = NewFolder("Feeds", client.Inbox.Guid);
+			client.AddChannle(new ChannelInfo { Name = "one", ProviderGuid = Guid.NewGuid(), FolderGuid = folder, Settings = "<s/>", RefreshExists = true });
+			client.AddChannle(new ChannelInfo { Name = "lost", ProviderGuid = Guid.NewGuid(), FolderGuid = Guid.NewGuid() });
+			ChannelInfo one = client.GetChannelInfos().Single(c => c.Name == "one");
+			one.Name = "renamed";
+			one.RefreshExists = null;
+			client.SetChannelInfo(one);
+
+			client = TestClient.Reopen(client);
+			ChannelInfo stored = client.GetChannelInfo(one.Guid);
+			Assert.Equal(new object[] { "renamed", folder, "<s/>", null }, new object[] { stored.Name, stored.FolderGuid, stored.Settings, stored.RefreshExists });
+			Assert.Equal(client.Inbox.Guid, client.GetChannelInfos().Single(c => c.Name == "lost").FolderGuid);
+			client.RemoveChannel(one.Guid);
+			client = TestClient.Reopen(client);
+			Assert.Equal(new[] { "lost" }, client.GetChannelInfos().Select(c => c.Name));
+		}
+
+		[Fact]
+		public void GlobalSettingsAreKeptAcrossAReopen()
+		{
+			client.GlobalSettings = TestClient.Settings(3, true, false);
+			client = TestClient.Reopen(client);
+			Assert.Equal(TestClient.Settings(3, true, false), client.GlobalSettings);
+		}
+
+		[Fact]
+		public void TaskRunnerDispatchesAQueuedItemAndRaisesTaskComplete()
+		{
+			Guid folder = NewFolder("Sync", client.Inbox.Guid);
+			TaskRunner runner = new TaskRunner(client);
+			List<TaskItem> completed = new List<TaskItem>();
+			ManualResetEvent done = new ManualResetEvent(false);
+			runner.TaskComplete += (sender, e) => { completed.Add(e.Item); done.Set(); };
+			TaskItem item = new TaskItem(TaskType.SynchronizeFolder) { FolderGuid = folder };
+
+			runner.EnqueueItem(item);
+			Assert.True(done.WaitOne(10000));
+			Assert.Same(item, completed.Single());
+			Assert.Equal(0, runner.TaskCount);
+		}
+	}
+}
