@@ -53,11 +53,8 @@ namespace TalnoMex.iHunter.Tests
 			Guid b = NewFolder("B", client.Inbox.Guid);
 			Assert.Equal(Guid.Empty, NewFolder("A", client.Inbox.Guid));
 
-			IFolder folderB = client.FindFolderByGuid(b);
-			folderB.Name = "A";
-			Assert.False(client.StoreFolder(folderB));
-			folderB.Name = "C";
-			Assert.True(client.StoreFolder(folderB));
+			Assert.False(client.StoreFolder(new LocalFolder { Guid = b, Name = "A", Parent = client.Inbox }));
+			Assert.True(client.StoreFolder(new LocalFolder { Guid = b, Name = "C", Parent = client.Inbox }));
 			client.MoveFolder(b, a);
 			client.NewMessage(NewMessage("m", "x"), b);
 			Guid copy = client.CopyFolder(a, client.Drafts.Guid);

@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace TalnoMex.iHunter.Tests
@@ -11,7 +8,7 @@ namespace TalnoMex.iHunter.Tests
 	{
 		static readonly Guid RssProvider = new Guid("3B07E46D-484C-42e7-922C-E5101D0FD620");
 
-		static string Item(string title, string link, string category, DateTime? pubDate)
+		internal static string Item(string title, string link, string category, DateTime? pubDate)
 		{
 			return "<item><title>" + title + "</title><link>" + link + "</link>"
 				+ (category == null ? "" : "<category>" + category + "</category>")
@@ -19,48 +16,31 @@ namespace TalnoMex.iHunter.Tests
 				+ "<description>About " + title + "</description></item>";
 		}
 
-		static Guid AddChannel(LocalClient client, string uri)
+		internal static Guid AddChannel(LocalClient client, string uri)
 		{
 			client.AddChannle(new ChannelInfo { Name = "Feed", ProviderGuid = RssProvider, FolderGuid = client.Inbox.Guid,
 				Settings = "<RssChannel><Uri>" + uri + "</Uri></RssChannel>" });
 			return client.GetChannelInfos().Single().Guid;
 		}
 
+		internal static string Feed(params string[] items)
+		{
+			return "<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\"><channel><title>F</title>" + string.Concat(items) + "</channel></rss>";
+		}
+
 		[Fact]
 		public void FeedItemsLandInCategoryFoldersOnceAndOldItemsStayOut()
 		{
-			string feed = "<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\"><channel><title>F</title>"
-				+ Item("Match", "http://news/1", "Sports", DateTime.Now.AddDays(-1))
-				+ Item("Chip", "http://news/2", "Tech", DateTime.Now.AddDays(-2))
-				+ Item("Undated", "http://news/3", "Tech", null)
-				+ Item("Old", "http://news/4", "Tech", DateTime.Now.AddDays(-30))
-				+ "</channel></rss>";
-			HttpListener listener = new HttpListener();
-			int port = new Random().Next(20000, 40000);
-			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			listener.Start();
-			new Thread(() =>
-			{
-				while (listener.IsListening)
-				{
-					try
-					{
-						HttpListenerContext context = listener.GetContext();
-						byte[] body = Encoding.UTF8.GetBytes(feed);
-						context.Response.OutputStream.Write(body, 0, body.Length);
-						context.Response.Close();
-					}
-					catch (HttpListenerException)
-					{
-					}
-				}
-			}) { IsBackground = true }.Start();
-
+			string feed = Feed(Item("Match", "http://news/1", "Sports", DateTime.Now.AddDays(-1)),
+				Item("Chip", "http://news/2", "Tech", DateTime.Now.AddDays(-2)),
+				Item("Undated", "http://news/3", "Tech", null),
+				Item("Old", "http://news/4", "Tech", DateTime.Now.AddDays(-30)));
+			FeedServer server = new FeedServer(feed);
 			LocalClient client = TestClient.Create();
 			try
 			{
 				client.GlobalSettings = TestClient.Settings(7, false, false);
-				Guid channel = AddChannel(client, "http://127.0.0.1:" + port + "/feed.xml");
+				Guid channel = AddChannel(client, server.Uri);
 				client.SynchronizeChannel(channel);
 				client.SynchronizeChannel(channel);
 
@@ -71,7 +51,7 @@ namespace TalnoMex.iHunter.Tests
 			}
 			finally
 			{
-				listener.Stop();
+				server.Stop();
 				client.Dispose();
 			}
 		}
