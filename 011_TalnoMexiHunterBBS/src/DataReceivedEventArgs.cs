@@ -1,18 +1,18 @@
 using System;
 
-namespace TalnoMex.iHunter.BBS
+namespace TalnoMex.iHunter.Plugins.BBS
 {
 	public class DataReceivedEventArgs : EventArgs
 	{
-		private string str;
+		private byte[] data;
 		/// <summary>
-		/// Public setter lets listeners replace the received text; null allowed.
+		/// The received bytes, undecoded. Public setter lets listeners replace them; null allowed.
 		/// </summary>
-		public string Data { get => str; set => str = value; }
+		public byte[] Data { get => data; set => data = value; }
 
-		public DataReceivedEventArgs(string str)
+		public DataReceivedEventArgs(byte[] data)
 		{
-			Data = str;
+			Data = data;
 		}
 	}
 }

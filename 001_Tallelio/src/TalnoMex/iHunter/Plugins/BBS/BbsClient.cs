@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using TalnoMex.iHunter.Common.IO;
-using TalnoMex.iHunter.Common.Database;
-using TalnoMex.iHunter.Common.Functions;
-using TalnoMex.iHunter.Common.Native;
 
 namespace TalnoMex.iHunter.Plugins.BBS
 {

@@ -67,7 +67,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		{
 			get
 			{
-				return typeof(BbsNewItemEditor);
+				return typeof(BbsItemEditor);
 			}
 		}
 
@@ -75,7 +75,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		{
 			get
 			{
-				return typeof(BbsReplyEditor);
+				return typeof(BbsItemEditor);
 			}
 		}
 

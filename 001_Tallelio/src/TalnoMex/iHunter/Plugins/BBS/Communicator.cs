@@ -291,6 +291,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		private void ConnectCallback(IAsyncResult ar) {
 			try {
 				Socket response = (Socket) ar.AsyncState;
+				// A failed connect throws here and is reported through OnError.
+				response.EndConnect(ar);
 				// Check if we were sucessful
 				if (response.Connected) {
 					CommsStateObject cso = new CommsStateObject();

@@ -1,0 +1,69 @@
+using System;
+using System.Windows.Forms;
+using System.Xml.XPath;
+
+namespace TalnoMex.iHunter.Plugins.BBS
+{
+    /// <summary>
+    /// Shows a post or a mail: its title, board or mailbox, author and time above the screen
+    /// text, which is HTML as Terminal.ToHtml drew it.
+    /// </summary>
+    public class BbsItemViewer : UserControl, IMessageViewer
+    {
+        private Label label_Header;
+        private WebBrowser webBrowser_Content;
+
+        public BbsItemViewer()
+        {
+            InitializeComponent();
+        }
+
+        #region IMessageViewer Members
+
+        public void DisplayMessage(IMessage message)
+        {
+            this.label_Header.Text = string.Format("{0}\r\n{1}    From: {2}    {3}", message.Title, message.Category, message.Author, message.PublishTime);
+            this.webBrowser_Content.DocumentText = message.Content ?? string.Empty;
+        }
+
+        public XPathNavigator ContextualCommands
+        {
+            get { return null; }
+        }
+
+        public void ExcuteCommand(CommandUIEventArgs uiElement)
+        {
+        }
+
+        public event CommandUIEventHandler UpdateCommandUI;
+
+        #endregion
+
+        private void InitializeComponent()
+        {
+            this.label_Header = new System.Windows.Forms.Label();
+            this.webBrowser_Content = new System.Windows.Forms.WebBrowser();
+            this.SuspendLayout();
+            // 
+            // label_Header
+            // 
+            this.label_Header.Dock = System.Windows.Forms.DockStyle.Top;
+            this.label_Header.Height = 36;
+            this.label_Header.Name = "label_Header";
+            // 
+            // webBrowser_Content
+            // 
+            this.webBrowser_Content.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.webBrowser_Content.AllowNavigation = false;
+            this.webBrowser_Content.ScriptErrorsSuppressed = true;
+            this.webBrowser_Content.Name = "webBrowser_Content";
+            // 
+            // BbsItemViewer
+            // 
+            this.Controls.Add(this.webBrowser_Content);
+            this.Controls.Add(this.label_Header);
+            this.Name = "BbsItemViewer";
+            this.ResumeLayout(false);
+        }
+    }
+}
