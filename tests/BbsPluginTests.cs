@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace TalnoMex.iHunter.Tests
+{
+	public class BbsPluginTests
+	{
+		static readonly Guid BbsProvider = new Guid("402623EE-37C1-48f8-8B65-F6AEFB17B9BE");
+		static readonly Encoding Gb2312 = Encoding.GetEncoding("gb2312");
+
+		/// <summary>
+		/// A plugin type, from the assembly in the Plugins folder that PluginManager loads.
+		/// </summary>
+		static dynamic New(string type, params object[] args)
+		{
+			Assembly bbs = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "TalnoMex.iHunter.Plugins.BBS.dll"));
+			return Activator.CreateInstance(bbs.GetType("TalnoMex.iHunter.Plugins.BBS." + type), args);
+		}
+
+		[Fact]
+		public void TerminalDrawsAScreenCutAnywhereIntoTextAndHtml()
+		{
+			dynamic term = New("Terminal");
+			// The packets end inside a Chinese character and inside an escape sequence.
+			byte[] first = Gb2312.GetBytes("\x1b[H\x1b[J\x1b[1;31m发");
+			term.Write(first.Take(first.Length - 1).ToArray());
+			term.Write(new[] { first[first.Length - 1] }.Concat(Gb2312.GetBytes("信人\x1b[m: SYSOP\r\n\x1b[3")).ToArray());
+			term.Write(Gb2312.GetBytes(";5H<a & b>\x1b[K"));
+
+			Assert.Equal("发信人: SYSOP", ((string)term.GetLine(0)).TrimEnd());
+			Assert.Equal("    <a & b>", ((string)term.GetLine(2)).TrimEnd());
+			Assert.Equal(new[] { 2, 11 }, new int[] { term.CurrentCursor.X, term.CurrentCursor.Y });
+			Assert.Equal(new[] { true, true, true, false }, ((bool[])term.Updated).Take(4));
+			string html = term.ToHtml(0, 2);
+			Assert.Contains("<font color=\"ff0000\">发信人</font><font color=\"ffffff\">:&nbsp;SYSOP&nbsp;", html);
+			Assert.Contains("&nbsp;&lt;a&nbsp;&amp;&nbsp;b&gt;&nbsp;", html);
+		}
+
+		[Fact]
+		public void MailStoredAsAMessageComesBackWithItsFields()
+		{
+			LocalClient client = TestClient.Create();
+			try
+			{
+				Message source = new Message { Author = "alice", Receiver = "bob", Title = "Re: 你好", PublishTime = new DateTime(2020, 3, 5, 14, 2, 9), Content = "<b>hi</b>" };
+				source.CustomFields["PlainText"] = "hi\n";
+				source.CustomFields["MailType"] = "ForwardedPost";
+				IMessage message = New("Mail", source).ToMessage();
+				Guid guid = client.NewMessage(message, client.Inbox.Guid);
+				dynamic mail = New("Mail", client.FindMessageByGuid(guid));
+
+				Assert.Equal(new object[] { "alice", "bob", "Re: 你好", source.PublishTime, "<b>hi</b>", "hi\n", "ForwardedPost" },
+					new object[] { mail.Sender, mail.Receiver, mail.Title, mail.SendTime, mail.HtmlText, mail.PlainText, mail.Type.ToString() });
+				Assert.Equal("BBS Mail", message.Category);
+				Assert.True(client.ViewerProvidersDictionary.ContainsKey(message.ViewerGuid));
+				Assert.True(client.EditorProvidersDictionary.ContainsKey(message.EditorGuid));
+			}
+			finally
+			{
+				client.Dispose();
+			}
+		}
+
+		[Theory]
+		[InlineData("Telnet")]
+		[InlineData("SSH1")]
+		public void ChannelFromTheConfigureControlLogsInToItsHost(string connection)
+		{
+			TcpListener board = new TcpListener(IPAddress.Loopback, 0);
+			board.Start();
+			LocalClient client = TestClient.Create();
+			IChannel channel = null;
+			try
+			{
+				IChannelProvider provider = client.ChannelProvidersDictionary[BbsProvider];
+				UserControl page = provider.GetNewChannelWizardPages()[0];
+				PropertyInfo settings = page.GetType().GetProperty("Settings");
+				settings.SetValue(page, "<BbsChannel><HostType>SMTH</HostType><HostAddress>127.0.0.1</HostAddress><Port>" + ((IPEndPoint)board.LocalEndpoint).Port
+					+ "</Port><ConnectionType>" + connection + "</ConnectionType><Username>alice</Username><Password>secret</Password><Boards><Board>Test</Board></Boards></BbsChannel>");
+				channel = provider.CreateChannelInstance(new ChannelInfo { Settings = (string)settings.GetValue(page) });
+				IEnumerator<IMessage> download = channel.DownloadMessages(DateTime.Now.AddDays(-1), DateTime.Now, Path.GetTempPath()).GetEnumerator();
+				new Thread(() => { try { download.MoveNext(); } catch { } }) { IsBackground = true }.Start();
+
+				Assert.True(board.Server.Poll(15000000, SelectMode.SelectRead));
+				using (Socket session = board.AcceptSocket())
+				{
+					byte[] buffer = new byte[64];
+					session.ReceiveTimeout = 10000;
+					session.Send(Gb2312.GetBytes("请输入代号: "));
+					Assert.Equal("alice\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
+					session.Send(Gb2312.GetBytes("\r\n请输入密码: "));
+					Assert.Equal("secret\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
+				}
+			}
+			finally
+			{
+				if (channel != null)
+					channel.Dispose();
+				board.Stop();
+				client.Dispose();
+			}
+		}
+
+		[Fact]
+		public void HostThatRefusesTheConnectionEndsTheSynchronizationWithAnError()
+		{
+			LocalClient client = TestClient.Create();
+			try
+			{
+				int errors = 0;
+				client.ErrorOccur += (sender, e) => errors++;
+				client.AddChannle(new ChannelInfo { Name = "Board", ProviderGuid = BbsProvider, FolderGuid = client.Inbox.Guid,
+					Settings = "<BbsChannel><HostType>SMTH</HostType><HostAddress>127.0.0.1</HostAddress><Port>1</Port><ConnectionType>Telnet</ConnectionType><Username>alice</Username><Password>secret</Password><Boards /></BbsChannel>" });
+				Thread sync = new Thread(() => client.SynchronizeChannel(client.GetChannelInfos().Single().Guid)) { IsBackground = true };
+				sync.Start();
+				// One retry after 20 seconds, each try 3 seconds after the request.
+				Assert.True(sync.Join(60000));
+				Assert.True(errors > 0);
+				Assert.Empty(client.GetSubFolders(client.Inbox.Guid));
+			}
+			finally
+			{
+				client.Dispose();
+			}
+		}
+	}
+}
