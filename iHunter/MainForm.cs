@@ -28,24 +28,51 @@ namespace TalnoMex.iHunter.UI
 			InitializeComponent();
 
 			// The client and the runner raise these on worker threads.
-			client.FolderChanged += delegate { ReloadLater(); };
-			client.MessageChanged += delegate { ReloadLater(); };
-			client.ErrorOccur += delegate(object sender, PluginErrorEventArgs e)
-			{
-				BeginInvoke(new MethodInvoker(delegate { MessageBox.Show(this, e.ErrorMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }));
-			};
-			runner.TaskComplete += delegate(object sender, TaskCompleteEventArgs e)
-			{
-				BeginInvoke(new MethodInvoker(delegate
-				{
-					ShowTasks(e.Item == null ? "Cancelled" : "Done: " + e.Item.Type);
-					ReloadAll();
-				}));
-			};
+			client.FolderChanged += client_FolderChanged;
+			client.MessageChanged += client_MessageChanged;
+			client.ErrorOccur += client_ErrorOccur;
+			runner.TaskComplete += runner_TaskComplete;
 
 			ReloadAll();
 			this.treeView_Folders.SelectedNode = this.treeView_Folders.Nodes.Count > 0 ? this.treeView_Folders.Nodes[0] : null;
 			ApplyAutoUpdate();
+		}
+
+		private void client_FolderChanged(object sender, FolderEventArgs e)
+		{
+			ReloadLater();
+		}
+
+		private void client_MessageChanged(object sender, MessageEventArgs e)
+		{
+			ReloadLater();
+		}
+
+		private void client_ErrorOccur(object sender, PluginErrorEventArgs e)
+		{
+			BeginInvoke(new MethodInvoker(delegate { MessageBox.Show(this, e.ErrorMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }));
+		}
+
+		private void runner_TaskComplete(object sender, TaskCompleteEventArgs e)
+		{
+			BeginInvoke(new MethodInvoker(delegate
+			{
+				ShowTasks(e.Item == null ? "Cancelled" : "Done: " + e.Item.Type);
+				ReloadAll();
+			}));
+		}
+
+		/// <summary>
+		/// The window stops listening when it closes, before the program disposes the runner and
+		/// the client.
+		/// </summary>
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			client.FolderChanged -= client_FolderChanged;
+			client.MessageChanged -= client_MessageChanged;
+			client.ErrorOccur -= client_ErrorOccur;
+			runner.TaskComplete -= runner_TaskComplete;
+			base.OnFormClosed(e);
 		}
 
 		#region Folder tree, channels and message list
@@ -292,6 +319,12 @@ namespace TalnoMex.iHunter.UI
 		{
 			runner.EnqueueItem(item);
 			ShowTasks(null);
+		}
+
+		public void ShowError(Exception error)
+		{
+			Console.Error.WriteLine(error);
+			this.label_Status.Text = "Error: " + error.Message;
 		}
 
 		private void ShowTasks(string last)

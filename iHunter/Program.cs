@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace TalnoMex.iHunter.UI
@@ -18,7 +19,6 @@ namespace TalnoMex.iHunter.UI
 			AppDomain.CurrentDomain.SetData("DataDirectory", dataDirectory);
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-
 			using (LocalClient client = new LocalClient())
 			{
 				if (!client.DatabaseManager.IsDatabaseExist())
@@ -29,7 +29,10 @@ namespace TalnoMex.iHunter.UI
 				client.EditorProvidersDictionary[HtmlEditorProvider.Guid] = new HtmlEditorProvider();
 				using (TaskRunner runner = new TaskRunner(client))
 				{
-					Application.Run(new MainForm(client, runner));
+					MainForm form = new MainForm(client, runner);
+					// An error in a window's event goes to the status bar, and the program goes on.
+					Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e) { form.ShowError(e.Exception); };
+					Application.Run(form);
 				}
 			}
 		}
