@@ -175,16 +175,16 @@ namespace TalnoMex.iHunter.Plugins.BBS
             OnError(this,new WebException("Receive timeout"));
         }
         /// <summary>
-        /// Stops the timeout, empties the queue and closes the link. onError is held during this so
+        /// Stops the timeout, closes the link and empties the queue. onError is held during this so
         /// that packets arriving meanwhile are ignored.
         /// </summary>
         private void OnError(object sender,Exception exception)
         {
             onError = true;
             receiveExpireTimer.Change(-1, -1);
+            this.Disconnect();
             CurState = State.NotConnected;
             ClearTaskQueue(exception);
-            this.Disconnect();
             onError = false;            
         }
         /// <summary>
@@ -377,8 +377,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
                         else
                             Send(configure.MainMenuToMailbox + cmd_End);
                     }
+                    // An account without a mailbox (a guest) has no mails; its boards are still
+                    // read.
                     else
-                        FinishCurrentTask(false, new InvalidOperationException("You do not have a mailbox"),false);
+                        FinishCurrentTask(true);
                     break;
                 case Task.Type.ReplyMail:
                     if (HaveMailbox())
@@ -570,7 +572,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
                     OnError(this, new InvalidOperationException("Username does not exist"));
                 else if (lastLine.Contains("密码输入错误"))
                     OnError(this, new InvalidOperationException("Incorrect password"));
-                Send(Host.Username + '\r');
+                else
+                    Send(Host.Username + '\r');
                 return;
             }
             else if (promptLine.StartsWith("请输入密码: "))
@@ -694,7 +697,11 @@ namespace TalnoMex.iHunter.Plugins.BBS
             if (secondLine.StartsWith("一个都没有找到"))
             {
                 CurState = State.ToMainMenu;
-                FinishCurrentTask(false, new InvalidOperationException("Unable to find required posts"));
+                // As at the top of the list, a download that finds nothing ends with no posts.
+                if (ActiveTask.TaskType == Task.Type.DownloadPosts)
+                    FinishCurrentTask(true);
+                else
+                    FinishCurrentTask(false, new InvalidOperationException("Unable to find required posts"));
                 Send(configure.BoardToMainMenu);
             }
             else
