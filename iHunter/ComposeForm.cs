@@ -37,6 +37,13 @@ namespace TalnoMex.iHunter.UI
 			control.BringToFront();
 			this.toolStrip_Commands.LoadCommands(editor.ContextualCommands);
 			editor.UpdateCommandUI += delegate(object sender, CommandUIEventArgs e) { this.toolStrip_Commands.Apply(e); };
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				// Mono's WebBrowser has no engine, so an editor that has both modes is kept in
+				// plain-text mode there.
+				editor.ExcuteCommand(new CommandUIEventArgs { Name = "Edit.PlainText" });
+				this.toolStrip_Commands.Apply(new CommandUIEventArgs { Name = "Edit.Html", Mask = CommandUIMask.Enabled, Enabled = false });
+			}
 			if (source != null)
 			{
 				this.replyGuid = source.ReplyGuid;

@@ -624,6 +624,7 @@ namespace TalnoMex.iHunter.UI
             {
                 //enter HTML mode
                 this.splitContainer_Edit.Panel2Collapsed = true;
+                this.splitContainer_Edit.Panel1Collapsed = false;
 
                 // Cleared first so the pasted plain text becomes the whole HTML body.
                 this.htmlTextBox_Edit.HtmlText = "";
@@ -651,6 +652,8 @@ namespace TalnoMex.iHunter.UI
                 // after the plain-text button states are set below.
                 this.timer_Update.Stop();
                 this.splitContainer_Edit.Panel1Collapsed = true;
+                // Mono does not show the other panel by itself when one collapses.
+                this.splitContainer_Edit.Panel2Collapsed = false;
                 textBox_Text.Text = "";
 
                 if (hasContent)
