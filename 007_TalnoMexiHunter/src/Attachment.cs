@@ -4,7 +4,8 @@ namespace TalnoMex.iHunter
 {
 	/// <summary>
 	/// An attachment held in memory. Two attachments are equal when they describe the same remote
-	/// file (name, type, size, address and description), whatever their Guid or local copy.
+	/// file (name, size, address and description), whatever their Guid, type or local copy; the
+	/// type is not stored, so an attachment read back from the database has none.
 	/// </summary>
 	public class Attachment : IAttachment
 	{
@@ -42,7 +43,7 @@ namespace TalnoMex.iHunter
 		public override bool Equals(object obj)
 		{
 			Attachment other = obj as Attachment;
-			return other != null && FileName == other.FileName && FileType == other.FileType
+			return other != null && FileName == other.FileName
 				&& Size == other.Size && RemoteUrl == other.RemoteUrl && Description == other.Description;
 		}
 

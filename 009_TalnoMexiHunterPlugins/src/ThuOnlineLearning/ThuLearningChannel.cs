@@ -1257,6 +1257,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 return true;
             }
@@ -1356,6 +1357,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
 
@@ -1373,6 +1375,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 return true;
             }
@@ -1423,6 +1426,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 return true;
             }
@@ -1517,6 +1521,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
 
@@ -1534,6 +1539,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 return true;
             }
@@ -1589,6 +1595,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 return true;
             }
@@ -1694,10 +1701,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
 
-                request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/public/bbs/bbs_talk_reply_submit.jsp");
+                request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/public/bbs/bbs_talk_submit.jsp");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
@@ -1711,6 +1719,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
+                sr.Close();
 
                 return true;
             }
