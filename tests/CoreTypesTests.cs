@@ -51,14 +51,16 @@ namespace TalnoMex.iHunter.Tests
 		}
 
 		[Fact]
-		public void BuiltInEditorInPlainTextModeTakesTheBodyFromTheTextBox()
+		public void BuiltInEditorInPlainTextModeKeepsTheBodyInTheTextBox()
 		{
 			IMessageEditor editor = new HtmlEditorProvider().CreateEditorInstance();
 			Form form = new Form();
 			form.Controls.Add((Control)editor);
-			editor.ImportMessage(new Message { Title = "Hello" });
 			editor.ExcuteCommand(new CommandUIEventArgs { Name = "Edit.PlainText" });
-			((Control)editor).Controls.Find("textBox_Text", true)[0].Text = "typed body";
+			editor.ImportMessage(new Message { Title = "Hello", Content = "draft body" });
+			TextBox body = (TextBox)((Control)editor).Controls.Find("textBox_Text", true)[0];
+			Assert.Equal("draft body", body.Text);
+			body.Text = "typed body";
 
 			Assert.Equal("typed body", editor.GetMessage().Content);
 			Assert.Equal("typed body", editor.GetDraft().Content);

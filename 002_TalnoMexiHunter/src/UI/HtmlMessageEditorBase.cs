@@ -228,7 +228,10 @@ namespace TalnoMex.iHunter.UI
                 this.txtBoxes[field].Text = fieldValue;
             }
 
-            htmlTextBox_Edit.HtmlText = source.Content;
+            if (this.PlainTextMode)
+                this.textBox_Text.Text = source.Content;
+            else
+                htmlTextBox_Edit.HtmlText = source.Content;
 
             // Locking applies only to replies, marked by a non-empty ReplyGuid. ReadOnly is only
             // ever set here and never cleared in this class.
