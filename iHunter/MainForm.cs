@@ -308,7 +308,11 @@ namespace TalnoMex.iHunter.UI
 				MessageBox.Show(this, "Download the attachment first.", "Open attachment");
 				return;
 			}
-			Process.Start(new ProcessStartInfo(attachment.LocalPath) { UseShellExecute = true });
+			// Mono opens no document by itself on Unix; the desktop's opener does it there.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				Process.Start("xdg-open", "\"" + attachment.LocalPath + "\"");
+			else
+				Process.Start(new ProcessStartInfo(attachment.LocalPath) { UseShellExecute = true });
 		}
 
 		#endregion
