@@ -228,7 +228,10 @@ namespace TalnoMex.iHunter.UI
                 this.txtBoxes[field].Text = fieldValue;
             }
 
-            htmlTextBox_Edit.HtmlText = source.Content;
+            if (this.PlainTextMode)
+                this.textBox_Text.Text = source.Content;
+            else
+                htmlTextBox_Edit.HtmlText = source.Content;
 
             // Locking applies only to replies, marked by a non-empty ReplyGuid. ReadOnly is only
             // ever set here and never cleared in this class.
@@ -624,6 +627,7 @@ namespace TalnoMex.iHunter.UI
             {
                 //enter HTML mode
                 this.splitContainer_Edit.Panel2Collapsed = true;
+                this.splitContainer_Edit.Panel1Collapsed = false;
 
                 // Cleared first so the pasted plain text becomes the whole HTML body.
                 this.htmlTextBox_Edit.HtmlText = "";
@@ -651,6 +655,8 @@ namespace TalnoMex.iHunter.UI
                 // after the plain-text button states are set below.
                 this.timer_Update.Stop();
                 this.splitContainer_Edit.Panel1Collapsed = true;
+                // Mono does not show the other panel by itself when one collapses.
+                this.splitContainer_Edit.Panel2Collapsed = false;
                 textBox_Text.Text = "";
 
                 if (hasContent)
