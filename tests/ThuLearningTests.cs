@@ -22,9 +22,8 @@ namespace TalnoMex.iHunter.Tests
 
 		public ThuLearningTests()
 		{
-			int port = new Random().Next(20000, 40000);
-			site.Start(port);
-			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+			site.Start(0);
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + site.Port);
 			client.GlobalSettings = TestClient.Settings(7, false, false);
 		}
 

@@ -42,6 +42,14 @@ namespace LearningSite
 			listener.Stop();
 		}
 
+		/// <summary>
+		/// The port it listens on, the one the system chose when Start was given 0.
+		/// </summary>
+		public int Port
+		{
+			get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
+		}
+
 		void Accept()
 		{
 			while (true)
