@@ -57,8 +57,8 @@ namespace TalnoMex.iHunter.UI
 		{
 			BeginInvoke(new MethodInvoker(delegate
 			{
-				ShowTasks(e.Item == null ? "Cancelled" : "Done: " + e.Item.Type);
 				ReloadAll();
+				ShowTasks(e.Item == null ? "Cancelled" : "Done: " + e.Item.Type);
 			}));
 		}
 

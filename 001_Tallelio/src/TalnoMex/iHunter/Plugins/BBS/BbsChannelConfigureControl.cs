@@ -220,6 +220,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
                         | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right)));
             this.textBox_Boards.Location = new System.Drawing.Point(110, 177);
+            this.textBox_Boards.AcceptsReturn = true;
             this.textBox_Boards.Multiline = true;
             this.textBox_Boards.Name = "textBox_Boards";
             this.textBox_Boards.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
