@@ -99,6 +99,9 @@ namespace TalnoMex.iHunter.Tests
 					Assert.Equal("alice\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
 					session.Send(Gb2312.GetBytes("\r\n请输入密码: "));
 					Assert.Equal("secret\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
+					// The channel hangs up before the board does, as a channel is closed in use.
+					channel.Dispose();
+					channel = null;
 				}
 			}
 			finally

@@ -45,15 +45,17 @@ namespace Tallelio.SSHC
 		}
 
 		/// <summary>
-		/// The shell channel is the socket itself. From here on what arrives is handed to the
-		/// channel's receiver on a reading thread, and the connection's receiver hears when the
+		/// The shell channel is the socket itself. Once it is returned, what arrives is handed to
+		/// the channel's receiver on a reading thread, and the connection's receiver hears when the
 		/// socket closes.
 		/// </summary>
 		public SSHChannel OpenShell(ISSHChannelEventReceiver channelReceiver)
 		{
 			SSHChannel channel = new SSHChannel(socket);
 			channelReceiver.OnChannelReady();
-			Thread reading = new Thread(() => Receive(channelReceiver));
+			// As after a real channel request, the shell's first bytes come a moment after the
+			// caller has the channel in hand.
+			Thread reading = new Thread(() => { Thread.Sleep(100); Receive(channelReceiver); });
 			reading.IsBackground = true;
 			reading.Start();
 			return channel;
