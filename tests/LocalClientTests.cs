@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using TalnoMex.iHunter.UI;
 using Xunit;
@@ -153,6 +155,33 @@ namespace TalnoMex.iHunter.Tests
 			Assert.True(done.WaitOne(10000));
 			Assert.Same(item, completed.Single());
 			Assert.Equal(0, runner.TaskCount);
+		}
+
+		[Fact]
+		public void CancelAllStopsAHangingSynchronizationAndTheRunnerGoesOn()
+		{
+			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			Guid channel = RssReaderTests.AddChannel(client, "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/feed.xml");
+			TaskRunner runner = new TaskRunner(client);
+			TaskItem next = new TaskItem(TaskType.SynchronizeFolder) { FolderGuid = client.Outbox.Guid };
+			List<TaskItem> completed = new List<TaskItem>();
+			ManualResetEvent done = new ManualResetEvent(false);
+			runner.TaskComplete += (sender, e) => { completed.Add(e.Item); if (e.Item == next) done.Set(); };
+			object unhandled = null;
+			UnhandledExceptionEventHandler watch = (sender, e) => unhandled = e.ExceptionObject;
+			AppDomain.CurrentDomain.UnhandledException += watch;
+			runner.EnqueueItem(new TaskItem(TaskType.SynchronizeChannel) { ChannelGuid = channel });
+			Thread.Sleep(1000);
+
+			runner.CancelAll();
+			Thread.Sleep(1000);
+			runner.EnqueueItem(next);
+			Assert.True(done.WaitOne(10000));
+			AppDomain.CurrentDomain.UnhandledException -= watch;
+			silent.Stop();
+			Assert.Null(unhandled);
+			Assert.Contains(null, completed);
 		}
 	}
 }

@@ -228,7 +228,17 @@ namespace TalnoMex.iHunter.UI
 				while (Tasks.Count == 0)
 				{
 					Monitor.Exit(Tasks);
-					reqAvail.WaitOne();
+					try
+					{
+						reqAvail.WaitOne();
+					}
+					catch (ThreadInterruptedException)
+					{
+						// CancelAll interrupts a worker that outlived its abort (Mono can lose an
+						// abort that a plugin's catch-all takes); it ends here, and EnqueueItem
+						// starts a new one.
+						return;
+					}
 					Monitor.Enter(Tasks);
 				}
 				// Peek rather than Dequeue keeps the running item visible to GetTaskInfos and
