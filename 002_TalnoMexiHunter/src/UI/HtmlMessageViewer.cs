@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.XPath;
 
@@ -12,6 +13,7 @@ namespace TalnoMex.iHunter.UI
 	{
 		private Label label_Header;
 		private WebBrowser webBrowser_Content;
+		private TextBox textBox_Content;
 
 		public HtmlMessageViewer()
 		{
@@ -21,7 +23,10 @@ namespace TalnoMex.iHunter.UI
 		public void DisplayMessage(IMessage message)
 		{
 			this.label_Header.Text = string.Format("{0}\r\nFrom: {1}    {2}", message.Title, message.Author, message.PublishTime);
-			this.webBrowser_Content.DocumentText = message.Content ?? string.Empty;
+			if (this.webBrowser_Content != null)
+				this.webBrowser_Content.DocumentText = message.Content ?? string.Empty;
+			else
+				this.textBox_Content.Text = Regex.Replace(message.Content ?? string.Empty, "<[^>]*>", string.Empty);
 		}
 
 		public XPathNavigator ContextualCommands
@@ -37,8 +42,13 @@ namespace TalnoMex.iHunter.UI
 
 		private void InitializeComponent()
 		{
+			// Mono's WebBrowser has no engine: there the body is shown as text.
+			bool mono = Type.GetType("Mono.Runtime") != null;
 			this.label_Header = new Label();
-			this.webBrowser_Content = new WebBrowser();
+			if (mono)
+				this.textBox_Content = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Name = "textBox_Content" };
+			else
+				this.webBrowser_Content = new WebBrowser();
 			this.SuspendLayout();
 			// 
 			// label_Header
@@ -49,14 +59,17 @@ namespace TalnoMex.iHunter.UI
 			// 
 			// webBrowser_Content
 			// 
-			this.webBrowser_Content.Dock = DockStyle.Fill;
-			this.webBrowser_Content.AllowNavigation = false;
-			this.webBrowser_Content.ScriptErrorsSuppressed = true;
-			this.webBrowser_Content.Name = "webBrowser_Content";
+			if (!mono)
+			{
+				this.webBrowser_Content.Dock = DockStyle.Fill;
+				this.webBrowser_Content.AllowNavigation = false;
+				this.webBrowser_Content.ScriptErrorsSuppressed = true;
+				this.webBrowser_Content.Name = "webBrowser_Content";
+			}
 			// 
 			// HtmlMessageViewer
 			// 
-			this.Controls.Add(this.webBrowser_Content);
+			this.Controls.Add(mono ? (Control)this.textBox_Content : this.webBrowser_Content);
 			this.Controls.Add(this.label_Header);
 			this.Name = "HtmlMessageViewer";
 			this.ResumeLayout(false);
