@@ -49,7 +49,9 @@ namespace TalnoMex.iHunter.UI
 				this.replyGuid = source.ReplyGuid;
 				if (client.FindMessageHeaderByGuid(source.Guid) != null)
 					this.draftGuid = source.Guid;
-				editor.ImportMessage(source);
+				// Imported once the form is shown: before that every control reads Visible false,
+				// and an editor that shows its rows by Visible would lay them out wrong.
+				this.Shown += delegate { editor.ImportMessage(source); };
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -76,6 +77,7 @@ namespace TalnoMex.iHunter.Tests
 
 			using (ComposeForm form = new ComposeForm(client, runner, channel, new Message { Title = "Hello", Receiver = "bob" }, null))
 			{
+				form.Show();
 				Assert.True(form.Send());
 			}
 			Assert.True(done.WaitOne(10000));
@@ -95,6 +97,38 @@ namespace TalnoMex.iHunter.Tests
 			}
 			Assert.Empty(client.GetMessageHeaders(client.Outbox.Guid));
 			Assert.Equal(0, runner.TaskCount);
+		}
+
+		[Fact]
+		public void ViewersShowTheBodyAsTextUnderMono()
+		{
+			HtmlMessageViewer html = new HtmlMessageViewer();
+			html.DisplayMessage(new Message { Title = "Harbour", Content = "<p>The new <b>harbour</b> opens.</p>" });
+			Assert.Equal("The new harbour opens.", Find<TextBox>(html, "textBox_Content").Text);
+
+			Control bbs = (Control)client.ViewerProvidersDictionary[new Guid("751B6808-5676-43b6-B9B7-B167CF9743F4")].CreateViewerInstance();
+			Message post = new Message { Title = "Hi", Content = "<span>screen</span>" };
+			((IMessageViewer)bbs).DisplayMessage(post);
+			Assert.Equal("<span>screen</span>", Find<TextBox>(bbs, "textBox_Content").Text);
+			post.CustomFields["PlainText"] = "screen text";
+			((IMessageViewer)bbs).DisplayMessage(post);
+			Assert.Equal("screen text", Find<TextBox>(bbs, "textBox_Content").Text);
+		}
+
+		static IEnumerable<Control> All(Control parent)
+		{
+			return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+		}
+
+		[Fact]
+		public void BbsMailReplyShowsTheReplyToAndTitleRowsOnly()
+		{
+			Message reply = new Message { ReplyGuid = Guid.NewGuid(), Title = "Lunch?", Receiver = "bob", Category = "BBS Mail" };
+			using (ComposeForm form = new ComposeForm(client, runner, Guid.Empty, reply, new Guid("3F1BCDC9-F402-448E-BBE2-785F94CAD5BD")))
+			{
+				form.Show();
+				Assert.Equal(new[] { "bob", "Lunch?" }, All(form).OfType<FieldTextBox>().Where(box => box.Visible && box.Name != "textBox_Contents").Select(box => box.Text));
+			}
 		}
 	}
 }

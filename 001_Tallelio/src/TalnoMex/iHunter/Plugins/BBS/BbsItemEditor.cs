@@ -715,6 +715,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			if(e.KeyCode == Keys.Return)
 			{
 				e.Handled = true;
+				e.SuppressKeyPress = true;
 				// Return is handled here so the text always gets Environment.NewLine.
 				textBox_Contents.SelectedText = Environment.NewLine; 
 			}
