@@ -43,12 +43,11 @@ namespace TalnoMex.iHunter.UI
 		private void InitializeComponent()
 		{
 			// Mono's WebBrowser has no engine: there the body is shown as text.
-			bool mono = Type.GetType("Mono.Runtime") != null;
 			this.label_Header = new Label();
-			if (mono)
+			if (Type.GetType("Mono.Runtime") != null)
 				this.textBox_Content = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Name = "textBox_Content" };
 			else
-				this.webBrowser_Content = new WebBrowser();
+				this.webBrowser_Content = new WebBrowser { Dock = DockStyle.Fill, AllowNavigation = false, ScriptErrorsSuppressed = true, Name = "webBrowser_Content" };
 			this.SuspendLayout();
 			// 
 			// label_Header
@@ -57,19 +56,9 @@ namespace TalnoMex.iHunter.UI
 			this.label_Header.Height = 36;
 			this.label_Header.Name = "label_Header";
 			// 
-			// webBrowser_Content
-			// 
-			if (!mono)
-			{
-				this.webBrowser_Content.Dock = DockStyle.Fill;
-				this.webBrowser_Content.AllowNavigation = false;
-				this.webBrowser_Content.ScriptErrorsSuppressed = true;
-				this.webBrowser_Content.Name = "webBrowser_Content";
-			}
-			// 
 			// HtmlMessageViewer
 			// 
-			this.Controls.Add(mono ? (Control)this.textBox_Content : this.webBrowser_Content);
+			this.Controls.Add((Control)this.textBox_Content ?? this.webBrowser_Content);
 			this.Controls.Add(this.label_Header);
 			this.Name = "HtmlMessageViewer";
 			this.ResumeLayout(false);

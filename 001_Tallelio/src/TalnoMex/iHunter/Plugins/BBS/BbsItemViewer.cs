@@ -24,11 +24,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
         public void DisplayMessage(IMessage message)
         {
             this.label_Header.Text = string.Format("{0}\r\n{1}    From: {2}    {3}", message.Title, message.Category, message.Author, message.PublishTime);
-            string plainText;
             if (this.webBrowser_Content != null)
                 this.webBrowser_Content.DocumentText = message.Content ?? string.Empty;
             else
-                this.textBox_Content.Text = message.CustomFields.TryGetValue("PlainText", out plainText) ? plainText : message.Content;
+                this.textBox_Content.Text = message.CustomFields.TryGetValue("PlainText", out string plainText) ? plainText : message.Content;
         }
 
         public XPathNavigator ContextualCommands
@@ -47,12 +46,11 @@ namespace TalnoMex.iHunter.Plugins.BBS
         private void InitializeComponent()
         {
             // Mono's WebBrowser has no engine: there the screen text is shown as plain text.
-            bool mono = Type.GetType("Mono.Runtime") != null;
             this.label_Header = new System.Windows.Forms.Label();
-            if (mono)
+            if (Type.GetType("Mono.Runtime") != null)
                 this.textBox_Content = new System.Windows.Forms.TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Name = "textBox_Content" };
             else
-                this.webBrowser_Content = new System.Windows.Forms.WebBrowser();
+                this.webBrowser_Content = new System.Windows.Forms.WebBrowser { Dock = DockStyle.Fill, AllowNavigation = false, ScriptErrorsSuppressed = true, Name = "webBrowser_Content" };
             this.SuspendLayout();
             // 
             // label_Header
@@ -61,19 +59,9 @@ namespace TalnoMex.iHunter.Plugins.BBS
             this.label_Header.Height = 36;
             this.label_Header.Name = "label_Header";
             // 
-            // webBrowser_Content
-            // 
-            if (!mono)
-            {
-                this.webBrowser_Content.Dock = System.Windows.Forms.DockStyle.Fill;
-                this.webBrowser_Content.AllowNavigation = false;
-                this.webBrowser_Content.ScriptErrorsSuppressed = true;
-                this.webBrowser_Content.Name = "webBrowser_Content";
-            }
-            // 
             // BbsItemViewer
             // 
-            this.Controls.Add(mono ? (Control)this.textBox_Content : this.webBrowser_Content);
+            this.Controls.Add((Control)this.textBox_Content ?? this.webBrowser_Content);
             this.Controls.Add(this.label_Header);
             this.Name = "BbsItemViewer";
             this.ResumeLayout(false);
