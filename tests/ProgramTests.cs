@@ -103,8 +103,8 @@ namespace TalnoMex.iHunter.Tests
 		public void ViewersShowTheBodyAsTextUnderMono()
 		{
 			HtmlMessageViewer html = new HtmlMessageViewer();
-			html.DisplayMessage(new Message { Title = "Harbour", Content = "<p>The new <b>harbour</b> opens.</p>" });
-			Assert.Equal("The new harbour opens.", Find<TextBox>(html, "textBox_Content").Text);
+			html.DisplayMessage(new Message { Title = "Harbour", Content = "<p>The new <b>harbour</b> opens.</p><br/>&lt;Link&gt;: x?a=1&amp;b=2" });
+			Assert.Equal("The new harbour opens.\r\n<Link>: x?a=1&b=2", Find<TextBox>(html, "textBox_Content").Text);
 
 			Control bbs = (Control)client.ViewerProvidersDictionary[new Guid("751B6808-5676-43b6-B9B7-B167CF9743F4")].CreateViewerInstance();
 			Message post = new Message { Title = "Hi", Content = "<span>screen</span>" };

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.XPath;
@@ -26,7 +27,7 @@ namespace TalnoMex.iHunter.UI
 			if (this.webBrowser_Content != null)
 				this.webBrowser_Content.DocumentText = message.Content ?? string.Empty;
 			else
-				this.textBox_Content.Text = Regex.Replace(message.Content ?? string.Empty, "<[^>]*>", string.Empty);
+				this.textBox_Content.Text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(message.Content ?? string.Empty, @"<br\s*/?>", "\r\n", RegexOptions.IgnoreCase), "<[^>]*>", string.Empty));
 		}
 
 		public XPathNavigator ContextualCommands
