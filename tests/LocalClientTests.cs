@@ -167,7 +167,8 @@ namespace TalnoMex.iHunter.Tests
 			TaskItem next = new TaskItem(TaskType.SynchronizeFolder) { FolderGuid = client.Outbox.Guid };
 			List<TaskItem> completed = new List<TaskItem>();
 			ManualResetEvent done = new ManualResetEvent(false);
-			runner.TaskComplete += (sender, e) => { completed.Add(e.Item); if (e.Item == next) done.Set(); };
+			// The worker and CancelAll report at the same moment, from two threads.
+			runner.TaskComplete += (sender, e) => { lock (completed) completed.Add(e.Item); if (e.Item == next) done.Set(); };
 			object unhandled = null;
 			UnhandledExceptionEventHandler watch = (sender, e) => unhandled = e.ExceptionObject;
 			AppDomain.CurrentDomain.UnhandledException += watch;
