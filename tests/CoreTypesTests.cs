@@ -43,10 +43,12 @@ namespace TalnoMex.iHunter.Tests
 			Assert.False(editor.ImportMessage(draft));
 			Assert.Null(editor.GetMessage());
 
+			// The HTML box's page has not loaded yet (under Mono it never does): the body is kept.
 			draft.Title = "Hello";
+			draft.Content = "<p>Hi</p>";
 			Assert.True(editor.ImportMessage(draft));
 			IMessage message = editor.GetMessage();
-			Assert.Equal(new[] { "bob", "Hello", "news" }, new[] { message.Receiver, message.Title, message.Category });
+			Assert.Equal(new[] { "bob", "Hello", "news", "<p>Hi</p>" }, new[] { message.Receiver, message.Title, message.Category, message.Content });
 			form.Dispose();
 		}
 

@@ -23,6 +23,11 @@ namespace TalnoMex.iHunter.UI
         private IContainer components;
 
         /// <summary>
+        /// HtmlText written before the editor page has loaded; null when there is none.
+        /// </summary>
+        private string pendingHtml;
+
+        /// <summary>
         /// Backing delegates for the custom events; each is null until the first handler is added,
         /// so raisers check for null first.
         /// </summary>
@@ -92,12 +97,13 @@ namespace TalnoMex.iHunter.UI
 
                 try
                 {
-                    // Throws while the page is still loading or if the element is absent; the
-                    // empty catch turns that into an empty result.
+                    // Throws while the page is still loading or if the element is absent; then
+                    // the text written meanwhile, if any, is the result.
                     htmlContent = Document.All[EDITOR_ID].InnerHtml;
                 }
                 catch 
                 {
+                    htmlContent = pendingHtml;
                 }
                 
                 // InnerHtml may come back null for an empty element, and callers are promised a
@@ -122,14 +128,23 @@ namespace TalnoMex.iHunter.UI
 
                 try
                 {
-                    // A write before the document finishes loading is lost without notice, because
-                    // the exception is swallowed.
+                    // A write before the document finishes loading is kept and written when the
+                    // document completes.
                     Document.All[EDITOR_ID].InnerHtml = htmlContent;
+                    pendingHtml = null;
                 }
                 catch 
                 {
+                    pendingHtml = htmlContent;
                 }
             }
+        }
+
+        protected override void OnDocumentCompleted(WebBrowserDocumentCompletedEventArgs e)
+        {
+            base.OnDocumentCompleted(e);
+            if (pendingHtml != null)
+                HtmlText = pendingHtml;
         }
 
         protected override void Dispose(bool disposing)
