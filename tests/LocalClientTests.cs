@@ -141,6 +141,63 @@ namespace TalnoMex.iHunter.Tests
 			Assert.Equal(TestClient.Settings(3, true, false), client.GlobalSettings);
 		}
 
+		/// <summary>
+		/// A channel of three messages whose user cancels, once, while the second is downloaded.
+		/// </summary>
+		class CancelledChannel : IChannelProvider, IChannel
+		{
+			public static readonly Guid Id = new Guid("0C7A1D2E-3F40-4B5C-8D6E-7F8091A2B3C4");
+			public LocalClient Client;
+			public bool Cancel = true;
+
+			public IEnumerable<IMessage> DownloadMessages(DateTime startTime, DateTime endTime, string attachmentDirectoryPath)
+			{
+				for (int i = 1; i <= 3; i++)
+				{
+					if (i == 2 && Cancel)
+					{
+						Cancel = false;
+						Client.CancelBlockingCall();
+					}
+					yield return new Message { Title = "m" + i, HashCode = i, PublishTime = DateTime.Now };
+				}
+			}
+
+			public Guid Guid { get { return Id; } }
+			public string Name { get { return "Cancelled"; } }
+			public string Description { get { return ""; } }
+			public Guid NewMesssageEditorGuid { get { return Guid.Empty; } }
+			public void Initialize(IPluginClient client) { }
+			public System.Windows.Forms.UserControl GetPluginConfigureEditor() { return null; }
+			public System.Windows.Forms.UserControl GetChannelConfigureEditor() { return null; }
+			public System.Windows.Forms.UserControl[] GetNewChannelWizardPages() { return null; }
+			public IChannel CreateChannelInstance(ChannelInfo info) { return this; }
+			public IEnumerable<IMessage> UpdateMessage(IMessage message) { return new IMessage[0]; }
+			public bool DownloadAttachment(IAttachment attachment) { return false; }
+			public bool SendMessage(IMessage message) { return false; }
+			public bool ReplyMessage(IMessage original, IMessage reply) { return false; }
+			public void CancelBlockingCall() { }
+			public event PluginErrorEventHandler ErrorOccur;
+			public void Dispose() { }
+		}
+
+		[Fact]
+		public void CancelStopsTheDownloadKeepsTheUpdateTimeAndTheNextRunGoesOn()
+		{
+			client.ChannelProvidersDictionary[CancelledChannel.Id] = new CancelledChannel { Client = client };
+			client.AddChannle(new ChannelInfo { Name = "c", ProviderGuid = CancelledChannel.Id, FolderGuid = client.Inbox.Guid });
+			Guid channel = client.GetChannelInfos().Single().Guid;
+			DateTime never = client.GetChannelInfo(channel).UpdateTime;
+
+			client.SynchronizeChannel(channel);
+			Assert.Equal(new[] { "m1" }, client.GetMessageHeaders(client.Inbox.Guid).Select(m => m.Title));
+			Assert.Equal(never, client.GetChannelInfo(channel).UpdateTime);
+
+			client.SynchronizeChannel(channel);
+			Assert.Equal(new[] { "m1", "m2", "m3" }, client.GetMessageHeaders(client.Inbox.Guid).Select(m => m.Title).OrderBy(t => t));
+			Assert.True(client.GetChannelInfo(channel).UpdateTime > never);
+		}
+
 		[Fact]
 		public void TaskRunnerDispatchesAQueuedItemAndRaisesTaskComplete()
 		{

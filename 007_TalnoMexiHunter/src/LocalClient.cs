@@ -225,12 +225,24 @@ namespace TalnoMex.iHunter
 			// next run asks for the same range again.
 			try
 			{
-				IEnumerable<IMessage> messages = channel.DownloadMessages(latestTime, DateTime.Now, dir);
+				DateTime endTime = DateTime.Now;
+				IEnumerable<IMessage> messages = channel.DownloadMessages(latestTime, endTime, dir);
 				EnumerateDownloadedMessages(channelRow.Guid, folder, channel, downloadAttachments, messages, true);
+
+				// A cancelled download keeps the old UpdateTime too, so the messages it did not
+				// store are asked for again.
+				Monitor.Enter(this.activeChannelLock);
+				bool cancelled = this.cancelling;
+				Monitor.Exit(this.activeChannelLock);
+				if (cancelled)
+				{
+					return;
+				}
 				
-				// Update Channel's latest time
+				// Update Channel's latest time: the end of the range asked for, so what was
+				// published while the download ran falls into the next range.
 				ChannelInfo channelInfo = this.GetChannelInfo(channelRow.Guid);
-				channelInfo.UpdateTime = DateTime.Now;
+				channelInfo.UpdateTime = endTime;
 				channelInfo.FolderGuid = folder.Guid;
 				this.SetChannelInfo(channelInfo);
 			}
@@ -690,6 +702,12 @@ namespace TalnoMex.iHunter
 		// 和频道同步. 频道数据将下载到收件箱文件夹.
 		public void SynchronizeChannel(Guid channelGuid)
 		{
+			// Each synchronization starts uncancelled: a cancel stops only the run it came in,
+			// and its flag is cleared when the next one starts.
+			Monitor.Enter(this.activeChannelLock);
+			this.cancelling = false;
+			Monitor.Exit(this.activeChannelLock);
+
 			MasterDataSet.ChannelsRow row = this.MasterDataSet.Channels.FindByGuid(channelGuid);
 			if (row == null || row.RowState == DataRowState.Deleted)
 			{
@@ -970,6 +988,10 @@ namespace TalnoMex.iHunter
 		// 和频道进行同步
 		public void SynchronizeAll()
 		{
+			Monitor.Enter(this.activeChannelLock);
+			this.cancelling = false;
+			Monitor.Exit(this.activeChannelLock);
+
 			foreach (ChannelInfo info in this.GetChannelInfos())
 			{
 				Monitor.Enter(this.activeChannelLock);
@@ -1029,6 +1051,10 @@ namespace TalnoMex.iHunter
 
 		public void SynchronizeFolder(Guid guid)
 		{
+			Monitor.Enter(this.activeChannelLock);
+			this.cancelling = false;
+			Monitor.Exit(this.activeChannelLock);
+
 			MasterDataSet.FoldersRow folderRow = this.MasterDataSet.Folders.FindByGuid(guid);
 			this.SynchronizeFolder(folderRow, true);
 		}
@@ -1101,6 +1127,10 @@ namespace TalnoMex.iHunter
 
 		public void SynchronizeMessage(Guid guid)
 		{
+			Monitor.Enter(this.activeChannelLock);
+			this.cancelling = false;
+			Monitor.Exit(this.activeChannelLock);
+
 			MasterDataSet.MessagesDataTable table = MasterDataSetTableAdapters.TableAdapterManager.Instance.MessagesTableAdapter.GetDataByGuid(guid);
 			if (table.Count == 0)
 			{
@@ -1146,7 +1176,8 @@ namespace TalnoMex.iHunter
 		public void CancelBlockingCall()
 		{
 			// Cancellation flags the current run and aborts the active channel under the same lock
-			// the sync loops use. The active channel is cleared whether or not the abort throws.
+			// the sync loops use. The active channel is cleared whether or not the abort throws;
+			// the flag stays set until the next synchronization starts.
 			Monitor.Enter(this.activeChannelLock);
 			try
 			{
@@ -1165,7 +1196,6 @@ namespace TalnoMex.iHunter
 			finally
 			{
 				this.activeChannel = null;
-				this.cancelling = false;
 				Monitor.Exit(this.activeChannelLock);
 			}
 		}
