@@ -141,6 +141,18 @@ namespace TalnoMex.iHunter.Tests
 			Assert.Equal(TestClient.Settings(3, true, false), client.GlobalSettings);
 		}
 
+		[Fact]
+		public void FolderIsNotCopiedIntoItselfOrItsSubfolder()
+		{
+			Guid a = NewFolder("A", client.Inbox.Guid);
+			Guid b = NewFolder("B", a);
+
+			Assert.Equal(Guid.Empty, client.CopyFolder(a, a));
+			Assert.Equal(Guid.Empty, client.CopyFolder(a, b));
+			Assert.Equal(new[] { "B" }, client.GetSubFolders(a).Select(f => f.Name));
+			Assert.Empty(client.GetSubFolders(b));
+		}
+
 		/// <summary>
 		/// A channel of three messages whose user cancels, once, while the second is downloaded.
 		/// </summary>

@@ -1302,7 +1302,13 @@ namespace TalnoMex.iHunter
 		public Guid CopyFolder(Guid folderGuid, Guid newParentGuid)
 		{
 			// On failure every pending change in the Folders and Messages tables is rejected, not
-			// only the ones made by this copy.
+			// only the ones made by this copy. A folder is not copied into itself or below itself,
+			// where the copy would be copied again without end.
+			MasterDataSet.FoldersRow row = this.MasterDataSet.Folders.FindByGuid(folderGuid);
+			if (row != null && row.RowState != DataRowState.Deleted && row.IsAncestorOf(this.FindFolderByGuid(newParentGuid)))
+			{
+				return Guid.Empty;
+			}
 			Guid newGuid = this.CopyFolderRecursive(folderGuid, newParentGuid);
 			if (newGuid == Guid.Empty)
 			{
