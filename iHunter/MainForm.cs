@@ -50,7 +50,9 @@ namespace TalnoMex.iHunter.UI
 
 		private void client_ErrorOccur(object sender, PluginErrorEventArgs e)
 		{
-			BeginInvoke(new MethodInvoker(delegate { MessageBox.Show(this, e.ErrorMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }));
+			// A plugin's notification comes with its plugin client as the target.
+			bool notice = e.Target is IPluginClient;
+			BeginInvoke(new MethodInvoker(delegate { MessageBox.Show(this, e.ErrorMessage, notice ? "Notice" : "Error", MessageBoxButtons.OK, notice ? MessageBoxIcon.Information : MessageBoxIcon.Error); }));
 		}
 
 		private void runner_TaskComplete(object sender, TaskCompleteEventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -82,6 +83,27 @@ public class TestProvider : IChannelProvider {
 				client = TestClient.Reopen(client);
 				Assert.Equal(Guid.Empty, client.PluginManager.GetPluginInfo(AssemblyGuid).Guid);
 				Assert.False(Directory.Exists(folder));
+			}
+			finally
+			{
+				client.Dispose();
+			}
+		}
+
+		[Fact]
+		public void PluginNotificationReachesTheClientWithItsText()
+		{
+			LocalClient client = TestClient.Create();
+			try
+			{
+				client.PluginManager.InstallPlugin(BuildPlugin());
+				List<PluginErrorEventArgs> shown = new List<PluginErrorEventArgs>();
+				client.ErrorOccur += (sender, e) => shown.Add(e);
+				IPluginClient pluginClient = PluginClientOf(client);
+
+				pluginClient.ShowNotifyMessage("3 new posts");
+				Assert.Equal(new[] { "3 new posts" }, shown.Select(e => e.ErrorMessage));
+				Assert.Same(pluginClient, shown[0].Target);
 			}
 			finally
 			{

@@ -1164,7 +1164,7 @@ namespace TalnoMex.iHunter
 		/// <summary>
 		/// The sender is always this client; the target tells where the error came from.
 		/// </summary>
-		protected virtual void OnErrorOccur(object target, string message)
+		protected internal virtual void OnErrorOccur(object target, string message)
 		{
 			if (this.ErrorOccur != null)
 			{

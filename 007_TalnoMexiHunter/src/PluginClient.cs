@@ -164,12 +164,9 @@ namespace TalnoMex.iHunter
         /// <param name="message">Message to show</param>
         public void ShowNotifyMessage(string message)
         {
-            // This raises MessageSelected with a null message, and the message text is not passed
-            // on.
-            if (this.messageSelected != null)
-            {
-                this.messageSelected(this, new MessageEventArgs(null));
-            }
+            // The text goes out through the client's ErrorOccur, the one way the program shows a
+            // text; the target is this plugin client, so a listener can tell it from an error.
+            localClient.OnErrorOccur(this, message);
         }
 
         /// <summary>
