@@ -1419,7 +1419,7 @@ namespace TalnoMex.iHunter
 			int result = MasterDataSetTableAdapters.TableAdapterManager.Instance.MessagesTableAdapter.Insert(newGuid, folderGuid, message.ChannelGuid, message.Read, message.Title, publishDT, updateDT, message.Author, message.Category, message.Content, null, message.ReplyGuid, message.Receiver, message.ViewerGuid, message.EditorGuid, message.HashCode, originalFolderGuid);
 			if (result == 0)
 			{
-				rowMHeader.RejectChanges();
+				this.MasterDataSet.MessageHeaders.Rows.Remove(rowMHeader);
 				return Guid.Empty;
 			}
 
@@ -1429,7 +1429,7 @@ namespace TalnoMex.iHunter
 			MasterDataSet.MessagesDataTable msgTable = MasterDataSetTableAdapters.TableAdapterManager.Instance.MessagesTableAdapter.GetDataByGuid(newGuid);
 			if (msgTable.Count == 0)
 			{
-				rowMHeader.RejectChanges();
+				this.MasterDataSet.MessageHeaders.Rows.Remove(rowMHeader);
 				return Guid.Empty;
 			}
 
