@@ -139,8 +139,6 @@ namespace TalnoMex.iHunter
                         continue;
                     }
 
-                    pluginDict.Add(guid, new List<IPlugin>());
-
                     PluginClient pluginClient = new PluginClient(localClient, guid);
 
                     // Initialize Plugin
@@ -152,6 +150,8 @@ namespace TalnoMex.iHunter
                     }
                     else
                     {
+                        pluginDict.Add(guid, new List<IPlugin>());
+
                         // Create DataRow In Database;
                         TalnoMex.iHunter.Database.MasterDataSet.PluginsRow newRow =
                             masterDataSet.Plugins.NewPluginsRow();
@@ -291,8 +291,6 @@ namespace TalnoMex.iHunter
             // Build a new installed plugin dir
             // Append plugin folder to current path
 			// Get full path to the plugin directory
-            pluginDict.Add(assemblyGuid, new List<IPlugin>());
-
             string pluginFolder;
             if (isRoot)
             {
@@ -326,6 +324,8 @@ namespace TalnoMex.iHunter
             }
             else
             {
+                pluginDict.Add(assemblyGuid, new List<IPlugin>());
+
                 // Create DataRow In Database;
                 TalnoMex.iHunter.Database.MasterDataSet.PluginsRow newRow = 
                     masterDataSet.Plugins.NewPluginsRow();
@@ -482,13 +482,12 @@ namespace TalnoMex.iHunter
             // Initialize Plugin
             IPlugin[] plugins = LoadPluginsFromFile(pluginFile);
 
-            pluginDict.Add(guid, new List<IPlugin>());
-
             if (plugins.Length == 0)
             {
                 OnPluginError(null, "Enable plugin failed");
                 return;
             }
+            pluginDict.Add(guid, new List<IPlugin>());
             foreach (IPlugin plugin in plugins)
             {
                 if (plugin == null)
@@ -621,8 +620,9 @@ namespace TalnoMex.iHunter
             try
             {
                 // Any exception ends the whole scan, including a type that fails to load or a
-                // constructor that throws. Instances created before it are still returned. An
-                // empty array tells callers that nothing usable was found.
+                // constructor that throws, and is reported. Instances created before it are still
+                // returned. An empty array tells callers that nothing usable was found. Abstract
+                // types are passed over, as they cannot be created.
                 Assembly assembly = Assembly.LoadFrom(filename);
                 // get all modules in the assembly
                 foreach (Module module in assembly.GetModules())
@@ -635,7 +635,7 @@ namespace TalnoMex.iHunter
                         {
                             // GetInterfaces also lists interfaces inherited through base types and
                             // other interfaces, so indirect implementations match too.
-                            if (iface == typeof(IPlugin))
+                            if (iface == typeof(IPlugin) && !type.IsAbstract)
                             {
                                 // get all constructors in the type
                                 foreach (ConstructorInfo ctor in type.GetConstructors())
@@ -658,9 +658,9 @@ namespace TalnoMex.iHunter
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                OnPluginError(null, string.Format("Loading plugins from {0} failed: {1}", filename, e.Message));
             }
 
             return plugins.ToArray();
