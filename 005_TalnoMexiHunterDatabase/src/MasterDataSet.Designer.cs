@@ -24,8 +24,10 @@ namespace TalnoMex.iHunter.Database
 
 			Directory.CreateDirectory(base_dir);
 
-			SqlCeEngine eng = new SqlCeEngine(TableAdapterManager.Instance.Connection.ConnectionString);
-			eng.CreateDatabase();
+			using (SqlCeEngine eng = new SqlCeEngine(TableAdapterManager.Instance.Connection.ConnectionString))
+			{
+				eng.CreateDatabase();
+			}
 
 			SqlCeConnection connection = new SqlCeConnection(TableAdapterManager.Instance.Connection.ConnectionString);
 			connection.Open();
@@ -316,9 +318,9 @@ namespace TalnoMex.iHunter.Database
 			}
 
             TableAdapterManager.Instance.MessagesTableAdapter.Update(Messages);
-            if (Folders.HasErrors)
+            if (Messages.HasErrors)
             {
-                DataRow[] rows = Folders.GetErrors();
+                DataRow[] rows = Messages.GetErrors();
                 for (int i = 0; i < rows.Length; i++)
                 {
                     rows[i].RejectChanges();
@@ -334,11 +336,13 @@ namespace TalnoMex.iHunter.Database
 
 			TableAdapterManager.Instance.Connection.Close();
 
+			// Only a data directory that does not exist yet, as on the first start, is passed over;
+			// a file that cannot be deleted is an error.
 			try
 			{
 				File.Delete(filename);
 			}
-			catch { }
+			catch (DirectoryNotFoundException) { }
 		}
 
 		#endregion
