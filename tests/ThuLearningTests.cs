@@ -57,6 +57,18 @@ namespace TalnoMex.iHunter.Tests
 				.Select(header => client.FindMessageByGuid(header.Guid)).ToArray();
 		}
 
+		/// <summary>
+		/// The site grades the second homework, with a comment but no comment file.
+		/// </summary>
+		void GradeSecondHomework()
+		{
+			Homework homework = site.Course.Homeworks[1];
+			homework.Teacher = "李老师";
+			homework.ReviewDate = DateTime.Today;
+			homework.Score = "88";
+			homework.Comment = "可以。";
+		}
+
 		void Send(Guid channel, string title, string content, Guid replyTo, string file)
 		{
 			Message message = new Message { Title = title, Content = content, ChannelGuid = channel, ReplyGuid = replyTo };
@@ -95,7 +107,20 @@ namespace TalnoMex.iHunter.Tests
 		}
 
 		[Fact]
-		public void RefreshUpdatesAChangedNoteAndKeepsTheDownloadedAttachmentOfAnUnchangedTopic()
+		public void DownloadLogsInWithAPasswordOfFormCharactersAndGoesOnPastPagesItCannotRead()
+		{
+			site.Course.Password = "p&ss+w%rd=1";
+			site.Course.Notes[0].Failing = true;
+			GradeSecondHomework();
+			AddChannel(site.Course.Password);
+
+			Assert.Equal(new[] { "Office hours" }, In("课程公告").Select(m => m.Title));
+			Assert.Contains("作业得分:88", In("课程作业").Single(m => m.Title == "作业二").Content);
+			Assert.Equal("关于作业一的问题", In("课程讨论").Single().Title);
+		}
+
+		[Fact]
+		public void RefreshUpdatesAChangedNoteAndAGradedHomeworkAndKeepsTheDownloadedAttachmentOfAnUnchangedTopic()
 		{
 			AddChannel(site.Course.Password);
 			IMessage note = In("课程公告").Single(m => m.Title == "Office hours");
@@ -105,6 +130,11 @@ namespace TalnoMex.iHunter.Tests
 			IMessage refreshed = client.FindMessageByGuid(note.Guid);
 			Assert.Equal("Office hours (moved)", refreshed.Title);
 			Assert.Equal("Office hours move to Friday.", refreshed.Content);
+
+			IMessage homework = In("课程作业").Single(m => m.Title == "作业二");
+			GradeSecondHomework();
+			client.SynchronizeMessage(homework.Guid);
+			Assert.Contains("作业得分:88", client.FindMessageByGuid(homework.Guid).Content);
 
 			IMessage topic = In("课程讨论").Single();
 			client.DownloadAttachment(topic.Attachments.Single().Guid);

@@ -13,11 +13,15 @@ namespace LearningSite
 		public byte[] Data;
 	}
 
+	/// <summary>
+	/// A note; the site lists it but fails (500) on its page while Failing is set.
+	/// </summary>
 	public class Note
 	{
 		public int Id;
 		public string Title, Author, Content;
 		public DateTime Date;
+		public bool Failing;
 	}
 
 	public class CourseFile

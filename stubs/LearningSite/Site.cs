@@ -258,6 +258,8 @@ namespace LearningSite
 
 		Response NotePage(Note note)
 		{
+			if (note.Failing)
+				return Status("500 Internal Server Error");
 			return Page("<table>\r\n<tr><td class=\"tableTR\" >标 题</td><td class=\"tr_l2\"><font color=\"#000000\">" + Encode(note.Title) + "</font></td></tr>\r\n"
 				+ "<tr><td class=\"tableTR\" >正 文</td><td class=\"tr_l2\">" + note.Content + "</td></tr>\r\n"
 				+ "<tr><td class=\"textTD\" colspan=\"2\">" + note.Author + " " + Day(note.Date) + "</td></tr>\r\n</table>");
@@ -299,6 +301,9 @@ namespace LearningSite
 				+ "<tr><td class=\"title\">上交作业附件</td><td class=\"textTD\">" + Link(homework.SubmittedFileId) + "</td></tr>\r\n</table>");
 		}
 
+		/// <summary>
+		/// The review; without a comment file it has no comment-attachment row.
+		/// </summary>
 		Response ReviewPage(Homework homework)
 		{
 			if (homework.Score == null)
@@ -307,7 +312,7 @@ namespace LearningSite
 				+ "<tr><td class=\"title\">批阅时间</td><td class=\"textTD\">" + Day(homework.ReviewDate) + "</td></tr>\r\n"
 				+ "<tr><td class=\"title\">得分</td><td class=\"textTD\">" + homework.Score + "</td></tr>\r\n"
 				+ "<tr><td class=\"title\">评语</td><td class=\"textTD\">" + Encode(homework.Comment) + "</td></tr>\r\n"
-				+ "<tr><td class=\"title\">评语附件</td><td class=\"textTD\">" + Link(homework.CommentFileId) + "</td></tr>\r\n</table>");
+				+ (homework.CommentFileId == 0 ? "" : "<tr><td class=\"title\">评语附件</td><td class=\"textTD\">" + Link(homework.CommentFileId) + "</td></tr>\r\n") + "</table>");
 		}
 
 		Response SubmitPage(Homework homework)

@@ -355,7 +355,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         {
             if (isOpened && (DateTime.Now - lastLoginTime).TotalMinutes <= 25)
                 return true;
-            byte[] postData = Encoding.UTF8.GetBytes("userid=" + username + "&userpass=" + password + "&submit1=%B5%C7%C2%BC");
+            byte[] postData = Encoding.UTF8.GetBytes("userid=" + HttpUtility.UrlEncode(username, Encoding.GetEncoding("GB2312")) + "&userpass=" + HttpUtility.UrlEncode(password, Encoding.GetEncoding("GB2312")) + "&submit1=%B5%C7%C2%BC");
 
             HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/use_go.jsp");
 
@@ -504,14 +504,21 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 msg.PublishTime = DateTime.Parse(match.Groups["Date"].Value);
                 msg.Category = "课程公告";
 
-                string source = GetWebPage(link);
-                int start_con = source.IndexOf("class=\"tableTR\" >正 文");
-                start_con = source.IndexOf("<td", start_con);
-                start_con = source.IndexOf(">", start_con);
-                int end_con = source.IndexOf("class=\"textTD\"", start_con);
-                source = source.Substring(start_con + 1, end_con - start_con);
-                end_con = source.LastIndexOf(@"</td>");
-                msg.Content = source.Substring(0, end_con);
+                try
+                {
+                    string source = GetWebPage(link);
+                    int start_con = source.IndexOf("class=\"tableTR\" >正 文");
+                    start_con = source.IndexOf("<td", start_con);
+                    start_con = source.IndexOf(">", start_con);
+                    int end_con = source.IndexOf("class=\"textTD\"", start_con);
+                    source = source.Substring(start_con + 1, end_con - start_con);
+                    end_con = source.LastIndexOf(@"</td>");
+                    msg.Content = source.Substring(0, end_con);
+                }
+                catch
+                {
+                    continue;
+                }
 
                 yield return msg;
             }
@@ -781,7 +788,15 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 if (match.Groups["Score"].Value.Length == 0)
                 {
-                    string scorePage = GetWebPage(@"http://learn.tsinghua.edu.cn/lesson/student/hom_wk_view.jsp?id=" + match.Groups["Id"].Value + "&course_id=" + CourseId);
+                    string scorePage;
+                    try
+                    {
+                        scorePage = GetWebPage(@"http://learn.tsinghua.edu.cn/lesson/student/hom_wk_view.jsp?id=" + match.Groups["Id"].Value + "&course_id=" + CourseId);
+                    }
+                    catch
+                    {
+                        continue;
+                    }
                     int ind = scorePage.IndexOf(@"批阅老师");
                     if (ind != -1)
                     {
@@ -800,7 +815,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                         }
 
                         ind = scorePage.IndexOf(@"评语附件");
-                        int ind1 = scorePage.IndexOf("<a target", ind);
+                        int ind1 = ind == -1 ? -1 : scorePage.IndexOf("<a target", ind);
                         if (ind1 != -1)
                         {
                             attachmentContent = scorePage.Substring(ind1);
@@ -911,7 +926,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                                 }
 
                                 index = scorePage.IndexOf(@"评语附件");
-                                int ind1 = scorePage.IndexOf("<a target", index);
+                                int ind1 = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
                                 if (ind1 != -1)
                                 {
                                     attachmentContent = scorePage.Substring(ind1);
