@@ -183,6 +183,9 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 default:
                     throw new InvalidOperationException();
             }
+
+            if (ErrorOccur != null)
+                ErrorOccur(this, new PluginErrorEventArgs(this, "Failed to refresh " + msg.Title));
         }
 
         public bool DownloadAttachment(IAttachment attachment)
@@ -190,6 +193,8 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             if (!Login())
                 return false;
 
+            Stream responseStream = null;
+            Stream fs = null;
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(attachment.RemoteUrl);
@@ -199,9 +204,9 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 request.CookieContainer = cookies;
 
-                Stream responseStream = request.GetResponse().GetResponseStream();
+                responseStream = request.GetResponse().GetResponseStream();
 
-                Stream fs = File.Open(attachment.LocalPath, FileMode.Create);
+                fs = File.Open(attachment.LocalPath, FileMode.Create);
 
                 if (fs == null)
                 {
@@ -226,6 +231,10 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
             catch
             {
+                if (fs != null)
+                    fs.Close();
+                if (responseStream != null)
+                    responseStream.Close();
                 return false;
             }
 
@@ -992,7 +1001,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
             catch
             {
-                return true;
+                return false;
             }
         }
 
@@ -1668,7 +1677,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 postData.Append("\r\n" + bound + "\r\n");
                 postData1.Append("post_file_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
 
-                postData.Append("Content-Disposition: form-data; name=\"post_cate_id=\"\r\n\r\n");
+                postData.Append("Content-Disposition: form-data; name=\"post_cate_id\"\r\n\r\n");
                 postData.Append("1");
                 postData.Append("\r\n" + bound + "\r\n");
                 postData1.Append("post_cate_id=1&");
