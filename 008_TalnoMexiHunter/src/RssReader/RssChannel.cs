@@ -80,8 +80,12 @@ namespace TalnoMex.iHunter.RssReader
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                if (ErrorOccur != null)
+                {
+                    ErrorOccur(this, new PluginErrorEventArgs(this, e.Message));
+                }
             }
             finally
             {

@@ -46,7 +46,9 @@ namespace TalnoMex.iHunter.Plugins.RssReader {
 					}
 				}
 			}
-			catch {
+			catch(Exception e) {
+				if(pluginErrorEvent != null)
+					pluginErrorEvent(this, new PluginErrorEventArgs(this, e.Message));
 				yield break;
 			}
 
