@@ -183,6 +183,9 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 default:
                     throw new InvalidOperationException();
             }
+
+            if (ErrorOccur != null)
+                ErrorOccur(this, new PluginErrorEventArgs(this, "Failed to refresh " + msg.Title));
         }
 
         public bool DownloadAttachment(IAttachment attachment)
@@ -190,6 +193,8 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             if (!Login())
                 return false;
 
+            Stream responseStream = null;
+            Stream fs = null;
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(attachment.RemoteUrl);
@@ -199,9 +204,9 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 request.CookieContainer = cookies;
 
-                Stream responseStream = request.GetResponse().GetResponseStream();
+                responseStream = request.GetResponse().GetResponseStream();
 
-                Stream fs = File.Open(attachment.LocalPath, FileMode.Create);
+                fs = File.Open(attachment.LocalPath, FileMode.Create);
 
                 if (fs == null)
                 {
@@ -226,6 +231,10 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
             catch
             {
+                if (fs != null)
+                    fs.Close();
+                if (responseStream != null)
+                    responseStream.Close();
                 return false;
             }
 
@@ -355,7 +364,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         {
             if (isOpened && (DateTime.Now - lastLoginTime).TotalMinutes <= 25)
                 return true;
-            byte[] postData = Encoding.UTF8.GetBytes("userid=" + username + "&userpass=" + password + "&submit1=%B5%C7%C2%BC");
+            byte[] postData = Encoding.UTF8.GetBytes("userid=" + HttpUtility.UrlEncode(username, Encoding.GetEncoding("GB2312")) + "&userpass=" + HttpUtility.UrlEncode(password, Encoding.GetEncoding("GB2312")) + "&submit1=%B5%C7%C2%BC");
 
             HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/use_go.jsp");
 
@@ -504,14 +513,21 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 msg.PublishTime = DateTime.Parse(match.Groups["Date"].Value);
                 msg.Category = "课程公告";
 
-                string source = GetWebPage(link);
-                int start_con = source.IndexOf("class=\"tableTR\" >正 文");
-                start_con = source.IndexOf("<td", start_con);
-                start_con = source.IndexOf(">", start_con);
-                int end_con = source.IndexOf("class=\"textTD\"", start_con);
-                source = source.Substring(start_con + 1, end_con - start_con);
-                end_con = source.LastIndexOf(@"</td>");
-                msg.Content = source.Substring(0, end_con);
+                try
+                {
+                    string source = GetWebPage(link);
+                    int start_con = source.IndexOf("class=\"tableTR\" >正 文");
+                    start_con = source.IndexOf("<td", start_con);
+                    start_con = source.IndexOf(">", start_con);
+                    int end_con = source.IndexOf("class=\"textTD\"", start_con);
+                    source = source.Substring(start_con + 1, end_con - start_con);
+                    end_con = source.LastIndexOf(@"</td>");
+                    msg.Content = source.Substring(0, end_con);
+                }
+                catch
+                {
+                    continue;
+                }
 
                 yield return msg;
             }
@@ -781,7 +797,15 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 if (match.Groups["Score"].Value.Length == 0)
                 {
-                    string scorePage = GetWebPage(@"http://learn.tsinghua.edu.cn/lesson/student/hom_wk_view.jsp?id=" + match.Groups["Id"].Value + "&course_id=" + CourseId);
+                    string scorePage;
+                    try
+                    {
+                        scorePage = GetWebPage(@"http://learn.tsinghua.edu.cn/lesson/student/hom_wk_view.jsp?id=" + match.Groups["Id"].Value + "&course_id=" + CourseId);
+                    }
+                    catch
+                    {
+                        continue;
+                    }
                     int ind = scorePage.IndexOf(@"批阅老师");
                     if (ind != -1)
                     {
@@ -800,7 +824,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                         }
 
                         ind = scorePage.IndexOf(@"评语附件");
-                        int ind1 = scorePage.IndexOf("<a target", ind);
+                        int ind1 = ind == -1 ? -1 : scorePage.IndexOf("<a target", ind);
                         if (ind1 != -1)
                         {
                             attachmentContent = scorePage.Substring(ind1);
@@ -911,7 +935,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                                 }
 
                                 index = scorePage.IndexOf(@"评语附件");
-                                int ind1 = scorePage.IndexOf("<a target", index);
+                                int ind1 = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
                                 if (ind1 != -1)
                                 {
                                     attachmentContent = scorePage.Substring(ind1);
@@ -977,7 +1001,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
             catch
             {
-                return true;
+                return false;
             }
         }
 
@@ -1653,7 +1677,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 postData.Append("\r\n" + bound + "\r\n");
                 postData1.Append("post_file_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
 
-                postData.Append("Content-Disposition: form-data; name=\"post_cate_id=\"\r\n\r\n");
+                postData.Append("Content-Disposition: form-data; name=\"post_cate_id\"\r\n\r\n");
                 postData.Append("1");
                 postData.Append("\r\n" + bound + "\r\n");
                 postData1.Append("post_cate_id=1&");
