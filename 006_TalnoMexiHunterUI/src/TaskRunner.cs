@@ -49,9 +49,11 @@ namespace TalnoMex.iHunter.UI
             try
             {
                 // A worker aborted by CancelAll ends its loop for good, so a new thread is started
-                // here before queuing; otherwise items queued after a cancel would never run.
-                if (worker.ThreadState == ThreadState.Aborted ||
-                    worker.ThreadState == ThreadState.AbortRequested)
+                // here before queuing; otherwise items queued after a cancel would never run. The
+                // state is tested by flag, as it also holds Background, and an aborted thread ends
+                // up Stopped.
+                if ((worker.ThreadState &
+                    (ThreadState.Aborted | ThreadState.AbortRequested | ThreadState.Stopped)) != 0)
                 {
                     worker = new Thread(WorkingThread);
                     worker.IsBackground = true;
@@ -105,8 +107,8 @@ namespace TalnoMex.iHunter.UI
                     client.SynchronizeFolder(item.FolderGuid);
                     break;
                 case TaskType.SynchronizeMessages:
-                    // Only the first entry of Messages is synchronised; an empty list throws here
-                    // and ends the worker thread.
+                    // Only the first entry of Messages is synchronised; an empty list throws here,
+                    // and the worker goes on with the next item.
                     client.SynchronizeMessage(item.Messages[0].Guid);
                     break;
                 case TaskType.DownloadAttachment:
@@ -130,8 +132,15 @@ namespace TalnoMex.iHunter.UI
                 TaskItem item = Tasks.Dequeue();
                 Monitor.Exit(Tasks);
                 // Runs outside the lock so callers can enqueue or cancel while a long
-                // synchronisation is in progress.
-                DispatchTask(item);
+                // synchronisation is in progress. A task that throws (a network failure, an
+                // empty message list) ends there, and the worker goes on with the next one.
+                try
+                {
+                    DispatchTask(item);
+                }
+                catch
+                {
+                }
                 OnTaskComplete(item);
             }
         }
