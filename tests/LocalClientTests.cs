@@ -158,6 +158,33 @@ namespace TalnoMex.iHunter.Tests
 		}
 
 		[Fact]
+		public void TaskRunnerGoesOnAfterTasksThatFail()
+		{
+			Guid folder = NewFolder("Sync", client.Inbox.Guid);
+			TaskRunner runner = new TaskRunner(client);
+			TaskItem first = new TaskItem(TaskType.SynchronizeFolder) { FolderGuid = client.Outbox.Guid };
+			TaskItem gone = new TaskItem(TaskType.SynchronizeFolder) { FolderGuid = folder };
+			TaskItem noFile = new TaskItem(TaskType.DownloadAttachment);
+			List<TaskItem> completed = new List<TaskItem>();
+			ManualResetEvent started = new ManualResetEvent(false), release = new ManualResetEvent(false), done = new ManualResetEvent(false);
+			// The worker waits in the first item's report, so the others are still queued below.
+			runner.TaskComplete += (sender, e) => { completed.Add(e.Item); if (e.Item == first) { started.Set(); release.WaitOne(10000); } if (e.Item == noFile) done.Set(); };
+			runner.EnqueueItem(first);
+			Assert.True(started.WaitOne(10000));
+
+			// The folder goes before its synchronization runs, and a download item has no
+			// attachment to describe.
+			runner.EnqueueItem(gone);
+			client.DeleteFolder(folder);
+			runner.EnqueueItem(noFile);
+			Assert.Throws<ArgumentOutOfRangeException>(() => runner.GetTaskInfos());
+			release.Set();
+			Assert.True(done.WaitOne(10000));
+			Assert.Equal(new[] { first, gone, noFile }, completed);
+			Assert.Equal(0, runner.TaskCount);
+		}
+
+		[Fact]
 		public void CancelAllStopsAHangingSynchronizationAndTheRunnerGoesOn()
 		{
 			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);

@@ -63,39 +63,45 @@ namespace TalnoMex.iHunter.UI
 		{
 			List<string> list = new List<string>();
 			Monitor.Enter(Tasks);
-			foreach (var item in Tasks)
+			try
 			{
-				switch (item.Type)
+				foreach (var item in Tasks)
 				{
-					case TaskType.DownloadAttachment:
-						// Only the first attachment is described; an item with an empty attachment
-						// list throws here.
-						list.Add(string.Format("Download attachment {0}", item.Attachments[0].FileName));
-						break;
-					case TaskType.SynchronizeAll:
-						list.Add("Synchronize all channels ... ");
-						break;
-					case TaskType.SynchronizeChannel:
-						ChannelInfo channelInfo = client.GetChannelInfo(item.ChannelGuid);
-						// An empty Guid marks a channel the client does not know.
-						if (channelInfo.Guid == Guid.Empty)
-							list.Add("Synchronize channel (unknown)");
-						else
-							list.Add(string.Format("Synchronize channel {0}", channelInfo.Name));
-						break;
-					case TaskType.SynchronizeFolder:
-						IFolder folder = client.FindFolderByGuid(item.FolderGuid);
-						if (folder == null)
-							list.Add("Synchronize folder (unknown)");
-						else
-							list.Add(string.Format("Synchronizing folder {0}", folder.Name));
-						break;
-					case TaskType.SynchronizeMessages:
-						list.Add(string.Format("Synchronize message {0}.", item.Messages[0].Title));
-						break;
+					switch (item.Type)
+					{
+						case TaskType.DownloadAttachment:
+							// Only the first attachment is described; an item with an empty attachment
+							// list throws here.
+							list.Add(string.Format("Download attachment {0}", item.Attachments[0].FileName));
+							break;
+						case TaskType.SynchronizeAll:
+							list.Add("Synchronize all channels ... ");
+							break;
+						case TaskType.SynchronizeChannel:
+							ChannelInfo channelInfo = client.GetChannelInfo(item.ChannelGuid);
+							// An empty Guid marks a channel the client does not know.
+							if (channelInfo.Guid == Guid.Empty)
+								list.Add("Synchronize channel (unknown)");
+							else
+								list.Add(string.Format("Synchronize channel {0}", channelInfo.Name));
+							break;
+						case TaskType.SynchronizeFolder:
+							IFolder folder = client.FindFolderByGuid(item.FolderGuid);
+							if (folder == null)
+								list.Add("Synchronize folder (unknown)");
+							else
+								list.Add(string.Format("Synchronizing folder {0}", folder.Name));
+							break;
+						case TaskType.SynchronizeMessages:
+							list.Add(string.Format("Synchronize message {0}.", item.Messages[0].Title));
+							break;
+					}
 				}
 			}
-			Monitor.Exit(Tasks);
+			finally
+			{
+				Monitor.Exit(Tasks);
+			}
 			return list.ToArray();
 		}
 
@@ -247,8 +253,15 @@ namespace TalnoMex.iHunter.UI
 					itemToHandle = Tasks.Peek();
 				Monitor.Exit(Tasks);
 
-				// Handle item
-				DispatchTask(itemToHandle);
+				// Handle item; a task that throws (a network error, a folder deleted meanwhile)
+				// ends there, and the worker goes on with the next one.
+				try
+				{
+					DispatchTask(itemToHandle);
+				}
+				catch
+				{
+				}
 
 				// The item stays at the head of the queue while it runs, so it is removed only
 				// afterwards; the count check guards against a queue emptied or replaced by
