@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -155,6 +156,15 @@ namespace TalnoMex.iHunter.Tests
 			Assert.True(done.WaitOne(10000));
 			Assert.Same(item, completed.Single());
 			Assert.Equal(0, runner.TaskCount);
+
+			// An idle worker ends on CancelAll at once, and the next item gets a new one.
+			Stopwatch watch = Stopwatch.StartNew();
+			runner.CancelAll();
+			Assert.True(watch.ElapsedMilliseconds < 2000);
+			done.Reset();
+			runner.EnqueueItem(item);
+			Assert.True(done.WaitOne(10000));
+			Assert.Equal(new[] { item, null, item }, completed);
 		}
 
 		[Fact]

@@ -28,6 +28,7 @@ namespace TalnoMex.iHunter.UI
 		Thread worker;
 		AutoResetEvent reqAvail;
 		LocalClient client;
+		bool cancelled;
 
 		public TaskRunner(LocalClient client)
 		{
@@ -112,10 +113,11 @@ namespace TalnoMex.iHunter.UI
 			try
 			{
 				// A worker that has ended or been aborted, for example by CancelAll, is replaced
-				// so new items still get processed.
+				// so new items still get processed; the new one starts uncancelled.
 				if ((worker.ThreadState &
 					(ThreadState.Aborted | ThreadState.AbortRequested | ThreadState.StopRequested | ThreadState.Stopped)) != 0)
 				{
+					cancelled = false;
 					worker = new Thread(WorkingThread);
 					worker.IsBackground = true;
 					worker.Start();
@@ -135,10 +137,13 @@ namespace TalnoMex.iHunter.UI
 
 		public void CancelAll()
 		{
+			// The queue is emptied under its lock, and the worker told to end once it is idle, so
+			// the Join below returns.
+			Monitor.Enter(Tasks);
 			Tasks.Clear();
-			// Swapping in a new queue object means threads locking the old instance no longer
-			// share a lock with later callers.
-			Tasks = new Queue<TaskItem>();
+			cancelled = true;
+			reqAvail.Set();
+			Monitor.Exit(Tasks);
 			Thread t = new Thread(delegate(object e)
 				{
 					client.CancelBlockingCall();
@@ -233,6 +238,13 @@ namespace TalnoMex.iHunter.UI
 				// and the event auto-resets.
 				while (Tasks.Count == 0)
 				{
+					// After CancelAll the worker ends instead of waiting for more items; EnqueueItem
+					// starts a new one.
+					if (cancelled)
+					{
+						Monitor.Exit(Tasks);
+						return;
+					}
 					Monitor.Exit(Tasks);
 					try
 					{
@@ -264,10 +276,10 @@ namespace TalnoMex.iHunter.UI
 				}
 
 				// The item stays at the head of the queue while it runs, so it is removed only
-				// afterwards; the count check guards against a queue emptied or replaced by
-				// CancelAll meanwhile.
+				// afterwards, and only if it is still there: CancelAll may have emptied the queue
+				// meanwhile, and a new item may stand at its head.
 				Monitor.Enter(Tasks);
-				if (Tasks.Count > 0)
+				if (Tasks.Count > 0 && Tasks.Peek() == itemToHandle)
 					Tasks.Dequeue();
 				Monitor.Exit(Tasks);
 
