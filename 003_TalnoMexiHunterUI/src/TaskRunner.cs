@@ -28,6 +28,7 @@ namespace TalnoMex.iHunter.UI
 		Thread worker;
 		AutoResetEvent reqAvail;
 		LocalClient client;
+		bool cancelled;
 
 		public TaskRunner(LocalClient client)
 		{
@@ -63,39 +64,45 @@ namespace TalnoMex.iHunter.UI
 		{
 			List<string> list = new List<string>();
 			Monitor.Enter(Tasks);
-			foreach (var item in Tasks)
+			try
 			{
-				switch (item.Type)
+				foreach (var item in Tasks)
 				{
-					case TaskType.DownloadAttachment:
-						// Only the first attachment is described; an item with an empty attachment
-						// list throws here.
-						list.Add(string.Format("Download attachment {0}", item.Attachments[0].FileName));
-						break;
-					case TaskType.SynchronizeAll:
-						list.Add("Synchronize all channels ... ");
-						break;
-					case TaskType.SynchronizeChannel:
-						ChannelInfo channelInfo = client.GetChannelInfo(item.ChannelGuid);
-						// An empty Guid marks a channel the client does not know.
-						if (channelInfo.Guid == Guid.Empty)
-							list.Add("Synchronize channel (unknown)");
-						else
-							list.Add(string.Format("Synchronize channel {0}", channelInfo.Name));
-						break;
-					case TaskType.SynchronizeFolder:
-						IFolder folder = client.FindFolderByGuid(item.FolderGuid);
-						if (folder == null)
-							list.Add("Synchronize folder (unknown)");
-						else
-							list.Add(string.Format("Synchronizing folder {0}", folder.Name));
-						break;
-					case TaskType.SynchronizeMessages:
-						list.Add(string.Format("Synchronize message {0}.", item.Messages[0].Title));
-						break;
+					switch (item.Type)
+					{
+						case TaskType.DownloadAttachment:
+							// Only the first attachment is described; an item with an empty attachment
+							// list throws here.
+							list.Add(string.Format("Download attachment {0}", item.Attachments[0].FileName));
+							break;
+						case TaskType.SynchronizeAll:
+							list.Add("Synchronize all channels ... ");
+							break;
+						case TaskType.SynchronizeChannel:
+							ChannelInfo channelInfo = client.GetChannelInfo(item.ChannelGuid);
+							// An empty Guid marks a channel the client does not know.
+							if (channelInfo.Guid == Guid.Empty)
+								list.Add("Synchronize channel (unknown)");
+							else
+								list.Add(string.Format("Synchronize channel {0}", channelInfo.Name));
+							break;
+						case TaskType.SynchronizeFolder:
+							IFolder folder = client.FindFolderByGuid(item.FolderGuid);
+							if (folder == null)
+								list.Add("Synchronize folder (unknown)");
+							else
+								list.Add(string.Format("Synchronizing folder {0}", folder.Name));
+							break;
+						case TaskType.SynchronizeMessages:
+							list.Add(string.Format("Synchronize message {0}.", item.Messages[0].Title));
+							break;
+					}
 				}
 			}
-			Monitor.Exit(Tasks);
+			finally
+			{
+				Monitor.Exit(Tasks);
+			}
 			return list.ToArray();
 		}
 
@@ -106,10 +113,11 @@ namespace TalnoMex.iHunter.UI
 			try
 			{
 				// A worker that has ended or been aborted, for example by CancelAll, is replaced
-				// so new items still get processed.
+				// so new items still get processed; the new one starts uncancelled.
 				if ((worker.ThreadState &
 					(ThreadState.Aborted | ThreadState.AbortRequested | ThreadState.StopRequested | ThreadState.Stopped)) != 0)
 				{
+					cancelled = false;
 					worker = new Thread(WorkingThread);
 					worker.IsBackground = true;
 					worker.Start();
@@ -129,10 +137,13 @@ namespace TalnoMex.iHunter.UI
 
 		public void CancelAll()
 		{
+			// The queue is emptied under its lock, and the worker told to end once it is idle, so
+			// the Join below returns.
+			Monitor.Enter(Tasks);
 			Tasks.Clear();
-			// Swapping in a new queue object means threads locking the old instance no longer
-			// share a lock with later callers.
-			Tasks = new Queue<TaskItem>();
+			cancelled = true;
+			reqAvail.Set();
+			Monitor.Exit(Tasks);
 			Thread t = new Thread(delegate(object e)
 				{
 					client.CancelBlockingCall();
@@ -227,6 +238,13 @@ namespace TalnoMex.iHunter.UI
 				// and the event auto-resets.
 				while (Tasks.Count == 0)
 				{
+					// After CancelAll the worker ends instead of waiting for more items; EnqueueItem
+					// starts a new one.
+					if (cancelled)
+					{
+						Monitor.Exit(Tasks);
+						return;
+					}
 					Monitor.Exit(Tasks);
 					try
 					{
@@ -247,14 +265,21 @@ namespace TalnoMex.iHunter.UI
 					itemToHandle = Tasks.Peek();
 				Monitor.Exit(Tasks);
 
-				// Handle item
-				DispatchTask(itemToHandle);
+				// Handle item; a task that throws (a network error, a folder deleted meanwhile)
+				// ends there, and the worker goes on with the next one.
+				try
+				{
+					DispatchTask(itemToHandle);
+				}
+				catch
+				{
+				}
 
 				// The item stays at the head of the queue while it runs, so it is removed only
-				// afterwards; the count check guards against a queue emptied or replaced by
-				// CancelAll meanwhile.
+				// afterwards, and only if it is still there: CancelAll may have emptied the queue
+				// meanwhile, and a new item may stand at its head.
 				Monitor.Enter(Tasks);
-				if (Tasks.Count > 0)
+				if (Tasks.Count > 0 && Tasks.Peek() == itemToHandle)
 					Tasks.Dequeue();
 				Monitor.Exit(Tasks);
 
