@@ -26,6 +26,13 @@ namespace TalnoMex.iHunter.Tests
 			return Activator.CreateInstance(bbs.GetType("TalnoMex.iHunter.Plugins.BBS." + type), args);
 		}
 
+		static Thread Background(ThreadStart work)
+		{
+			Thread thread = new Thread(work) { IsBackground = true };
+			thread.Start();
+			return thread;
+		}
+
 		[Fact]
 		public void TerminalDrawsAScreenCutAnywhereIntoTextAndHtml()
 		{
@@ -133,6 +140,70 @@ namespace TalnoMex.iHunter.Tests
 			finally
 			{
 				client.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// A channel of alice on the stand-in at the port, made by the plugin as its provider does.
+		/// </summary>
+		static IChannel Channel(int port, string boards)
+		{
+			return New("BbsChannel", "<BbsChannel><HostType>Net9</HostType><HostAddress>127.0.0.1</HostAddress><Port>" + port
+				+ "</Port><ConnectionType>Telnet</ConnectionType><Username>alice</Username><Password>alice123</Password><Boards>" + boards + "</Boards></BbsChannel>", null);
+		}
+
+		/// <summary>
+		/// Reads the channel's mails (alice has three since March 1, 2024) and posts on a thread of its
+		/// own, adding each title and then taking the step; an error it ends in is added by its type.
+		/// </summary>
+		static Thread Download(IChannel channel, List<string> titles, Action step)
+		{
+			return Background(() =>
+			{
+				try
+				{
+					foreach (IMessage message in channel.DownloadMessages(new DateTime(2024, 3, 1), DateTime.Now, Path.GetTempPath()))
+					{
+						titles.Add(message.Title);
+						step();
+					}
+				}
+				catch (Exception e)
+				{
+					titles.Add(e.GetType().Name);
+				}
+			});
+		}
+
+		[Fact]
+		public void CancelEndsAWaitingSendAsNotSentAndADownloadBeingRead()
+		{
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			server.Start(0);
+			IChannel sender = Channel(server.Port, "");
+			IChannel reader = Channel(server.Port, "<Board>Test</Board>");
+			try
+			{
+				object sent = null;
+				Thread send = Background(() => { try { sent = sender.SendMessage(new Message { Category = "BBS Mail", Receiver = "bob", Title = "Hi", Content = "Hi" }); } catch (Exception e) { sent = e; } });
+				// The reader cancels once its first mail is in, then reads on.
+				List<string> titles = new List<string>();
+				Thread read = Download(reader, titles, () => reader.CancelBlockingCall());
+				// The send is still in its 3 second login.
+				Thread.Sleep(1000);
+				sender.CancelBlockingCall();
+
+				Assert.True(send.Join(10000));
+				Assert.Equal(false, sent);
+				Assert.True(read.Join(30000));
+				Assert.Equal("会议记录", titles[0]);
+				Assert.DoesNotContain("A long post", titles);
+			}
+			finally
+			{
+				sender.Dispose();
+				reader.Dispose();
+				server.Stop();
 			}
 		}
 	}

@@ -330,17 +330,19 @@ namespace TalnoMex.iHunter.Plugins.BBS
         }
 
         /// <summary>
-        /// Wakes every waiting request. Because canceled stays true, nothing queued afterwards
-        /// runs.
+        /// Wakes every waiting request with its error result, and ends a download being read with
+        /// what it has. Because canceled stays true, nothing queued afterwards runs.
         /// </summary>
         public void CancelAllTasks()
         {
             this.canceled = true;
             Monitor.Enter(this.taskResults);
-            foreach (Task task in taskResults.Keys)
+            Monitor.Enter(this.taskResetEvents);
+            foreach (Task task in taskResetEvents.Keys)
             {
                 taskResults[task] = new TaskResult(task, false, new InvalidOperationException("Manually cancelled"), this.ErrorResult(task));
             }
+            Monitor.Exit(this.taskResetEvents);
             Monitor.Exit(this.taskResults);
             Monitor.Enter(this.taskResetEvents);
             foreach (Task task in taskResetEvents.Keys)
@@ -348,6 +350,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 taskResetEvents[task].Set();
             }
             Monitor.Exit(this.taskResetEvents);
+            Monitor.Enter(this.itemDownloadResetEvent);
+            this.downloadFinished = true;
+            this.itemDownloadResetEvent.Set();
+            Monitor.Exit(this.itemDownloadResetEvent);
         }
 
         /// <summary>
@@ -410,6 +416,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
             }
 
             resetEvent.WaitOne();
+            // Woken by CancelAllTasks or Dispose instead of ExecuteNextTask: nothing is run.
+            if (canceled) yield break;
             
             // The buffer and flags are shared. The queue lets only one download run at a time, so
             // resetting them here cannot clobber another stream.
@@ -511,6 +519,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
             }
 
             resetEvent.WaitOne();
+            // Woken by CancelAllTasks or Dispose instead of ExecuteNextTask: nothing is run.
+            if (canceled) yield break;
 
             this.itemDownloadResetEvent.Reset();
             this.itemDownloaded = new Queue<object>();
