@@ -206,5 +206,36 @@ namespace TalnoMex.iHunter.Tests
 				server.Stop();
 			}
 		}
+
+		[Fact]
+		public void DownloadLeftAfterItsFirstMessageLeavesTheChannelFreeForTheNextOne()
+		{
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			server.Start(0);
+			IChannel channel = Channel(server.Port, "");
+			try
+			{
+				List<string> first = new List<string>();
+				Thread left = Background(() =>
+				{
+					foreach (IMessage message in channel.DownloadMessages(new DateTime(2024, 3, 1), DateTime.Now, Path.GetTempPath()))
+					{
+						first.Add(message.Title);
+						break;
+					}
+				});
+				Assert.True(left.Join(30000));
+				List<string> next = new List<string>();
+				Assert.True(Download(channel, next, () => { }).Join(30000));
+
+				Assert.Equal(new[] { "会议记录" }, first);
+				Assert.Equal(new[] { "会议记录", "Lunch?", "欢迎注册" }, next);
+			}
+			finally
+			{
+				channel.Dispose();
+				server.Stop();
+			}
+		}
 	}
 }

@@ -430,14 +430,17 @@ namespace TalnoMex.iHunter.Plugins.BBS
             {
                 // Wakes on each downloaded item and once more when the task finishes.
                 this.itemDownloadResetEvent.WaitOne();
-                // The lock stays held across each yield, so OnItemDownloaded blocks until the
-                // consumer asks for the next item.
+                // The lock is let go across each yield, so OnItemDownloaded keeps filling the
+                // buffer while the consumer works, and nothing stays locked if it stops early.
                 Monitor.Enter(this.itemDownloadResetEvent);
                 if (this.downloadFinished)
                 {
                     while (this.itemDownloaded.Count > 0)
                     {
-                        yield return this.itemDownloaded.Dequeue() as Mail;
+                        object item = this.itemDownloaded.Dequeue();
+                        Monitor.Exit(this.itemDownloadResetEvent);
+                        yield return item as Mail;
+                        Monitor.Enter(this.itemDownloadResetEvent);
                     }
                     Monitor.Exit(this.itemDownloadResetEvent);
                     if (this.downloadException != null)
@@ -457,7 +460,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 // get all items
                 while (this.itemDownloaded.Count > 0)
                 {
-                    yield return this.itemDownloaded.Dequeue() as Mail;
+                    object item = this.itemDownloaded.Dequeue();
+                    Monitor.Exit(this.itemDownloadResetEvent);
+                    yield return item as Mail;
+                    Monitor.Enter(this.itemDownloadResetEvent);
                 }
                 Monitor.Exit(this.itemDownloadResetEvent);
             }
@@ -530,14 +536,17 @@ namespace TalnoMex.iHunter.Plugins.BBS
             while (true)
             {
                 this.itemDownloadResetEvent.WaitOne();
-                // The lock stays held across each yield, so OnItemDownloaded blocks until the
-                // consumer asks for the next item.
+                // The lock is let go across each yield, so OnItemDownloaded keeps filling the
+                // buffer while the consumer works, and nothing stays locked if it stops early.
                 Monitor.Enter(this.itemDownloadResetEvent);
                 if (this.downloadFinished)
                 {
                     while (this.itemDownloaded.Count > 0)
                     {
-                        yield return this.itemDownloaded.Dequeue() as Post;
+                        object item = this.itemDownloaded.Dequeue();
+                        Monitor.Exit(this.itemDownloadResetEvent);
+                        yield return item as Post;
+                        Monitor.Enter(this.itemDownloadResetEvent);
                     }
                     Monitor.Exit(this.itemDownloadResetEvent);
                     if (this.downloadException != null)
@@ -557,7 +566,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 // get all items
                 while (this.itemDownloaded.Count > 0)
                 {
-                    yield return this.itemDownloaded.Dequeue() as Post;
+                    object item = this.itemDownloaded.Dequeue();
+                    Monitor.Exit(this.itemDownloadResetEvent);
+                    yield return item as Post;
+                    Monitor.Enter(this.itemDownloadResetEvent);
                 }
                 Monitor.Exit(this.itemDownloadResetEvent);
             }
