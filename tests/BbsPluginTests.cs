@@ -237,5 +237,37 @@ namespace TalnoMex.iHunter.Tests
 				server.Stop();
 			}
 		}
+
+		[Fact]
+		public void DownloadQueuedBehindASendThatIsTriedAgainRunsAfterIt()
+		{
+			// The first connect is refused; the board opens on the port while the send waits for its
+			// second try, 20 seconds after the first.
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			IChannel channel = Channel(port, "");
+			try
+			{
+				object sent = null;
+				Thread send = Background(() => { try { sent = channel.SendMessage(new Message { Category = "BBS Mail", Receiver = "bob", Title = "Hi", Content = "Hi" }); } catch (Exception e) { sent = e; } });
+				Thread.Sleep(6000);
+				server.Start(port);
+				List<string> titles = new List<string>();
+				Thread read = Download(channel, titles, () => { });
+
+				Assert.True(send.Join(40000));
+				Assert.Equal(true, sent);
+				Assert.True(read.Join(30000));
+				Assert.Equal(new[] { "会议记录", "Lunch?", "欢迎注册" }, titles);
+			}
+			finally
+			{
+				channel.Dispose();
+				server.Stop();
+			}
+		}
 	}
 }

@@ -200,10 +200,11 @@ namespace TalnoMex.iHunter.Plugins.BBS
 
             // On a retryable failure the task stays at the head of the queue. Sends are blocked
             // for 2000 ms, and the same task runs again after retryInterval from nextTaskTimer.
+            // Only a download's retry is run by ExecuteNextTask itself.
             if (!args.Success && args.Retry && this.retryTimes[task] < this.MaxRetry)
             {
                 this.retryTimes[task]++;
-                this.retryDownloadTask = true;
+                this.retryDownloadTask = task.TaskType == Task.Type.DownloadPosts || task.TaskType == Task.Type.DownloadMails;
                 this.sendBlockResetEvent.Reset();
                 this.enableSendTimer.Change(2000, Timeout.Infinite);
                 if (this.retryInterval <= 300000) this.retryInterval += 2000;
