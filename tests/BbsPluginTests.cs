@@ -95,7 +95,7 @@ namespace TalnoMex.iHunter.Tests
 					+ "</Port><ConnectionType>" + connection + "</ConnectionType><Username>alice</Username><Password>secret</Password><Boards><Board>Test</Board></Boards></BbsChannel>");
 				channel = provider.CreateChannelInstance(new ChannelInfo { Settings = (string)settings.GetValue(page) });
 				IEnumerator<IMessage> download = channel.DownloadMessages(DateTime.Now.AddDays(-1), DateTime.Now, Path.GetTempPath()).GetEnumerator();
-				new Thread(() => { try { download.MoveNext(); } catch { } }) { IsBackground = true }.Start();
+				Thread reader = Background(() => { try { download.MoveNext(); } catch { } });
 
 				Assert.True(board.Server.Poll(15000000, SelectMode.SelectRead));
 				using (Socket session = board.AcceptSocket())
@@ -106,9 +106,18 @@ namespace TalnoMex.iHunter.Tests
 					Assert.Equal("alice\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
 					session.Send(Gb2312.GetBytes("\r\n请输入密码: "));
 					Assert.Equal("secret\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
-					// The channel hangs up before the board does, as a channel is closed in use.
+					// A mail queued behind the download waits too.
+					object sent = null;
+					IChannel sender = channel;
+					Thread send = Background(() => { try { sent = sender.SendMessage(new Message { Category = "BBS Mail", Receiver = "bob", Title = "Hi", Content = "Hi" }); } catch (Exception e) { sent = e; } });
+					Thread.Sleep(1000);
+					// The channel hangs up before the board does, as a channel is closed in use:
+					// both requests end, the mail as not sent.
 					channel.Dispose();
 					channel = null;
+					Assert.True(reader.Join(10000));
+					Assert.True(send.Join(10000));
+					Assert.Equal(false, sent);
 				}
 			}
 			finally

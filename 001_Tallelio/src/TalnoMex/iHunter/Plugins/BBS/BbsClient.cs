@@ -160,11 +160,15 @@ namespace TalnoMex.iHunter.Plugins.BBS
             {
                 // Honours the 2000 ms gap after the previous send.
                 this.sendBlockResetEvent.WaitOne();
+                // Opened by Dispose: nothing is run.
+                if (this.taskQueue == null) return this.ErrorResult(task);
                 this.executor.ExecuteTask(task2execute);
             }
 
             // wait for the task's completion
             resetEvent.WaitOne();
+            // Woken by Dispose, which clears the tables below.
+            if (this.taskQueue == null) return this.ErrorResult(task);
 
             // return the task's result
             Monitor.Enter(this.taskResults);
@@ -288,6 +292,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
             // Blocks the timer thread until sending is enabled again, even when the head is a
             // download.
             sendBlockResetEvent.WaitOne();
+            // Released by Dispose.
+            if (this.taskQueue == null) return;
 
             Task task = null;
             Monitor.Enter(this.taskQueue);
@@ -586,6 +592,16 @@ namespace TalnoMex.iHunter.Plugins.BBS
             this.executor.Disconnect();
             this.taskQueue.Clear();
             this.taskQueue = null;
+            // Wakes the requests still waiting, also at the send gate. A send sees no queue and
+            // returns its error result, a download ends; neither touches the tables or its event.
+            this.CancelAllTasks();
+            this.sendBlockResetEvent.Set();
+            Monitor.Enter(this.taskResetEvents);
+            foreach (ManualResetEvent resetEvent in this.taskResetEvents.Values)
+            {
+                resetEvent.Dispose();
+            }
+            Monitor.Exit(this.taskResetEvents);
             this.taskResetEvents.Clear();
             this.taskResetEvents = null;
             this.taskResults.Clear();
