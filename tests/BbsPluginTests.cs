@@ -278,5 +278,37 @@ namespace TalnoMex.iHunter.Tests
 				server.Stop();
 			}
 		}
+
+		[Fact]
+		public void ExecutorDisconnectedBeforeATaskLogsInAndRunsIt()
+		{
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			server.Start(0);
+			dynamic host = New("BbsHost");
+			host.HostType = (dynamic)Enum.Parse(host.HostType.GetType(), "Net9");
+			host.HostAddress = "127.0.0.1";
+			host.Port = server.Port;
+			host.Username = "alice";
+			host.Password = "alice123";
+			dynamic executor = New("TaskExecutor", host);
+			try
+			{
+				bool success = false;
+				ManualResetEvent completed = new ManualResetEvent(false);
+				Action<object, EventArgs> onCompleted = (sender, e) => { success = ((dynamic)e).Success; completed.Set(); };
+				EventInfo taskCompleted = ((object)executor).GetType().GetEvent("TaskCompletedHandler");
+				taskCompleted.AddEventHandler(executor, Delegate.CreateDelegate(taskCompleted.EventHandlerType, onCompleted.Target, onCompleted.Method));
+				executor.Disconnect();
+				executor.ExecuteTask(New("DownloadPostsTask", "Test", new DateTime(2024, 3, 1)));
+
+				Assert.True(completed.WaitOne(30000));
+				Assert.True(success);
+			}
+			finally
+			{
+				executor.Disconnect();
+				server.Stop();
+			}
+		}
 	}
 }

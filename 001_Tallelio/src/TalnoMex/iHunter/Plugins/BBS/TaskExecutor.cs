@@ -278,6 +278,9 @@ namespace TalnoMex.iHunter.Plugins.BBS
             if (CurState == State.NotConnected)//第一次或刚断开需要登陆
             {
                 CurState = State.Login;
+                // A new login reads what arrives, and may meet the same extra question again.
+                onError = false;
+                lastIgnoredScreen = string.Empty;
                 // Blocks the calling thread for 3 seconds before every connect.
                 Thread.Sleep(3000);
                 communicator.Connect();
@@ -299,7 +302,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
         {
             receiveExpireTimer.Change(-1, -1);
             // While onError is set, incoming data is dropped without touching the terminal.
-            // OnError resets the flag when it finishes, but Disconnect leaves it set.
+            // OnError resets the flag when it finishes; after Disconnect it stays set until the
+            // next login starts in ExecuteTask.
             if(onError)
                 return;
 
