@@ -217,9 +217,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		public void Disconnect() {
 			if (connectionType == ConnectionType.Telnet) {
 				// The Connected check avoids Shutdown throwing on a socket that never connected or
-				// already closed.
-				if (CurSocket != null && CurSocket.Connected) {
-					CurSocket.Shutdown(SocketShutdown.Both);
+				// already closed; such a socket is still closed.
+				if (CurSocket != null) {
+					if (CurSocket.Connected)
+						CurSocket.Shutdown(SocketShutdown.Both);
 					CurSocket.Close();
 				}
 			} else if (connectionType == ConnectionType.SSH1) {
