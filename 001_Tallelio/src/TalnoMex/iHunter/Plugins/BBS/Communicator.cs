@@ -202,16 +202,18 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		// Raise a data event
 		public void OnReceivedData(byte[] data) {
 			// Raised on the socket or SSH library thread, not the caller's; listeners must marshal
-			// to the UI themselves.
-			if (DataReceived != null)
+			// to the UI themselves. The handler is read once, as it may be removed meanwhile.
+			DataReceivedEventHandler dataReceived = DataReceived;
+			if (dataReceived != null)
 			{
-				DataReceived (this, new DataReceivedEventArgs(data));
+				dataReceived (this, new DataReceivedEventArgs(data));
 			}
 		}
 		// Raise an error event
 		public void OnError(Exception exception) {
-			if (ErrorReceived != null)
-				ErrorReceived (this, exception);
+			ErrorEventHandler errorReceived = ErrorReceived;
+			if (errorReceived != null)
+				errorReceived (this, exception);
 		}
 		// Disconnect from the current socket
 		public void Disconnect() {
