@@ -642,8 +642,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		#region Send Type
 
 		/// <summary>
-		/// Posts always show only the board row. Reply mail shows only ReplyTo, and new mail shows
-		/// only Receiver. Any call marks the message modified.
+		/// Posts show the board row, and a reply to a post ReplyTo as well. Reply mail shows only
+		/// ReplyTo, and new mail shows only Receiver. Any call marks the message modified.
 		/// </summary>
 		private void SetMailMode(bool isMailMode)
 		{
@@ -652,7 +652,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 				isMail = false;
 				if(isReply)
 				{
-					ShowFieldRows(false,true,false);
+					ShowFieldRows(false,true,true);
 				}
 				else
 				{
