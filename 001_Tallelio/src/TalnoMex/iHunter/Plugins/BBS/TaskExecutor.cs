@@ -1189,12 +1189,15 @@ namespace TalnoMex.iHunter.Plugins.BBS
             curMail.Title = resMailInfo.Groups[4].Value.TrimEnd();
             if (curMail.Title == "")
                 curMail.Title = " ";
-            // The list shows only month and day, so the parsed date is in the current year at
-            // midnight. AllowInnerWhite accepts the padded day, as in "Mar  5".
+            // The list shows only month and day, so the parsed date is at midnight in the current
+            // year, or in the year before when that would be still to come. AllowInnerWhite
+            // accepts the padded day, as in "Mar  5".
             curMail.SendTime = DateTime.ParseExact(resMailInfo.Groups[3].Value,
                                         mailTimeFormat,
                                         formatProviderForDateTime,
                                         System.Globalization.DateTimeStyles.AllowInnerWhite);
+            if (curMail.SendTime > DateTime.Now)
+                curMail.SendTime = curMail.SendTime.AddYears(-1);
             if (ActiveTask.TaskType == Task.Type.DownloadMails)
             {
 				DownloadMailsTask downloadMailTask = ActiveTask as DownloadMailsTask;
