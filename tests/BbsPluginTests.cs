@@ -26,6 +26,13 @@ namespace TalnoMex.iHunter.Tests
 			return Activator.CreateInstance(bbs.GetType("TalnoMex.iHunter.Plugins.BBS." + type), args);
 		}
 
+		static Thread Background(ThreadStart work)
+		{
+			Thread thread = new Thread(work) { IsBackground = true };
+			thread.Start();
+			return thread;
+		}
+
 		[Fact]
 		public void TerminalDrawsAScreenCutAnywhereIntoTextAndHtml()
 		{
@@ -88,7 +95,7 @@ namespace TalnoMex.iHunter.Tests
 					+ "</Port><ConnectionType>" + connection + "</ConnectionType><Username>alice</Username><Password>secret</Password><Boards><Board>Test</Board></Boards></BbsChannel>");
 				channel = provider.CreateChannelInstance(new ChannelInfo { Settings = (string)settings.GetValue(page) });
 				IEnumerator<IMessage> download = channel.DownloadMessages(DateTime.Now.AddDays(-1), DateTime.Now, Path.GetTempPath()).GetEnumerator();
-				new Thread(() => { try { download.MoveNext(); } catch { } }) { IsBackground = true }.Start();
+				Thread reader = Background(() => { try { download.MoveNext(); } catch { } });
 
 				Assert.True(board.Server.Poll(15000000, SelectMode.SelectRead));
 				using (Socket session = board.AcceptSocket())
@@ -99,9 +106,18 @@ namespace TalnoMex.iHunter.Tests
 					Assert.Equal("alice\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
 					session.Send(Gb2312.GetBytes("\r\n请输入密码: "));
 					Assert.Equal("secret\r", Gb2312.GetString(buffer, 0, session.Receive(buffer)));
-					// The channel hangs up before the board does, as a channel is closed in use.
+					// A mail queued behind the download waits too.
+					object sent = null;
+					IChannel sender = channel;
+					Thread send = Background(() => { try { sent = sender.SendMessage(new Message { Category = "BBS Mail", Receiver = "bob", Title = "Hi", Content = "Hi" }); } catch (Exception e) { sent = e; } });
+					Thread.Sleep(1000);
+					// The channel hangs up before the board does, as a channel is closed in use:
+					// both requests end, the mail as not sent.
 					channel.Dispose();
 					channel = null;
+					Assert.True(reader.Join(10000));
+					Assert.True(send.Join(10000));
+					Assert.Equal(false, sent);
 				}
 			}
 			finally
@@ -133,6 +149,165 @@ namespace TalnoMex.iHunter.Tests
 			finally
 			{
 				client.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// A channel of alice on the stand-in at the port, made by the plugin as its provider does.
+		/// </summary>
+		static IChannel Channel(int port, string boards)
+		{
+			return New("BbsChannel", "<BbsChannel><HostType>Net9</HostType><HostAddress>127.0.0.1</HostAddress><Port>" + port
+				+ "</Port><ConnectionType>Telnet</ConnectionType><Username>alice</Username><Password>alice123</Password><Boards>" + boards + "</Boards></BbsChannel>", null);
+		}
+
+		/// <summary>
+		/// Reads the channel's mails (alice has three since March 1, 2024) and posts on a thread of its
+		/// own, adding each title and then taking the step; an error it ends in is added by its type.
+		/// </summary>
+		static Thread Download(IChannel channel, List<string> titles, Action step)
+		{
+			return Background(() =>
+			{
+				try
+				{
+					foreach (IMessage message in channel.DownloadMessages(new DateTime(2024, 3, 1), DateTime.Now, Path.GetTempPath()))
+					{
+						titles.Add(message.Title);
+						step();
+					}
+				}
+				catch (Exception e)
+				{
+					titles.Add(e.GetType().Name);
+				}
+			});
+		}
+
+		[Fact]
+		public void CancelEndsAWaitingSendAsNotSentAndADownloadBeingRead()
+		{
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			server.Start(0);
+			IChannel sender = Channel(server.Port, "");
+			IChannel reader = Channel(server.Port, "<Board>Test</Board>");
+			try
+			{
+				object sent = null;
+				Thread send = Background(() => { try { sent = sender.SendMessage(new Message { Category = "BBS Mail", Receiver = "bob", Title = "Hi", Content = "Hi" }); } catch (Exception e) { sent = e; } });
+				// The reader cancels once its first mail is in, then reads on.
+				List<string> titles = new List<string>();
+				Thread read = Download(reader, titles, () => reader.CancelBlockingCall());
+				// The send is still in its 3 second login.
+				Thread.Sleep(1000);
+				sender.CancelBlockingCall();
+
+				Assert.True(send.Join(10000));
+				Assert.Equal(false, sent);
+				Assert.True(read.Join(30000));
+				Assert.Equal("会议记录", titles[0]);
+				Assert.DoesNotContain("A long post", titles);
+			}
+			finally
+			{
+				sender.Dispose();
+				reader.Dispose();
+				server.Stop();
+			}
+		}
+
+		[Fact]
+		public void DownloadLeftAfterItsFirstMessageLeavesTheChannelFreeForTheNextOne()
+		{
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			server.Start(0);
+			IChannel channel = Channel(server.Port, "");
+			try
+			{
+				List<string> first = new List<string>();
+				Thread left = Background(() =>
+				{
+					foreach (IMessage message in channel.DownloadMessages(new DateTime(2024, 3, 1), DateTime.Now, Path.GetTempPath()))
+					{
+						first.Add(message.Title);
+						break;
+					}
+				});
+				Assert.True(left.Join(30000));
+				List<string> next = new List<string>();
+				Assert.True(Download(channel, next, () => { }).Join(30000));
+
+				Assert.Equal(new[] { "会议记录" }, first);
+				Assert.Equal(new[] { "会议记录", "Lunch?", "欢迎注册" }, next);
+			}
+			finally
+			{
+				channel.Dispose();
+				server.Stop();
+			}
+		}
+
+		[Fact]
+		public void DownloadQueuedBehindASendThatIsTriedAgainRunsAfterIt()
+		{
+			// The first connect is refused; the board opens on the port while the send waits for its
+			// second try, 20 seconds after the first.
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			IChannel channel = Channel(port, "");
+			try
+			{
+				object sent = null;
+				Thread send = Background(() => { try { sent = channel.SendMessage(new Message { Category = "BBS Mail", Receiver = "bob", Title = "Hi", Content = "Hi" }); } catch (Exception e) { sent = e; } });
+				Thread.Sleep(6000);
+				server.Start(port);
+				List<string> titles = new List<string>();
+				Thread read = Download(channel, titles, () => { });
+
+				Assert.True(send.Join(40000));
+				Assert.Equal(true, sent);
+				Assert.True(read.Join(30000));
+				Assert.Equal(new[] { "会议记录", "Lunch?", "欢迎注册" }, titles);
+			}
+			finally
+			{
+				channel.Dispose();
+				server.Stop();
+			}
+		}
+
+		[Fact]
+		public void ExecutorDisconnectedBeforeATaskLogsInAndRunsIt()
+		{
+			BbsStandIn.BbsServer server = new BbsStandIn.BbsServer("Net9");
+			server.Start(0);
+			dynamic host = New("BbsHost");
+			host.HostType = (dynamic)Enum.Parse(host.HostType.GetType(), "Net9");
+			host.HostAddress = "127.0.0.1";
+			host.Port = server.Port;
+			host.Username = "alice";
+			host.Password = "alice123";
+			dynamic executor = New("TaskExecutor", host);
+			try
+			{
+				bool success = false;
+				ManualResetEvent completed = new ManualResetEvent(false);
+				Action<object, EventArgs> onCompleted = (sender, e) => { success = ((dynamic)e).Success; completed.Set(); };
+				EventInfo taskCompleted = ((object)executor).GetType().GetEvent("TaskCompletedHandler");
+				taskCompleted.AddEventHandler(executor, Delegate.CreateDelegate(taskCompleted.EventHandlerType, onCompleted.Target, onCompleted.Method));
+				executor.Disconnect();
+				executor.ExecuteTask(New("DownloadPostsTask", "Test", new DateTime(2024, 3, 1)));
+
+				Assert.True(completed.WaitOne(30000));
+				Assert.True(success);
+			}
+			finally
+			{
+				executor.Disconnect();
+				server.Stop();
 			}
 		}
 	}

@@ -160,11 +160,15 @@ namespace TalnoMex.iHunter.Plugins.BBS
             {
                 // Honours the 2000 ms gap after the previous send.
                 this.sendBlockResetEvent.WaitOne();
+                // Opened by Dispose: nothing is run.
+                if (this.taskQueue == null) return this.ErrorResult(task);
                 this.executor.ExecuteTask(task2execute);
             }
 
             // wait for the task's completion
             resetEvent.WaitOne();
+            // Woken by Dispose, which clears the tables below.
+            if (this.taskQueue == null) return this.ErrorResult(task);
 
             // return the task's result
             Monitor.Enter(this.taskResults);
@@ -200,10 +204,11 @@ namespace TalnoMex.iHunter.Plugins.BBS
 
             // On a retryable failure the task stays at the head of the queue. Sends are blocked
             // for 2000 ms, and the same task runs again after retryInterval from nextTaskTimer.
+            // Only a download's retry is run by ExecuteNextTask itself.
             if (!args.Success && args.Retry && this.retryTimes[task] < this.MaxRetry)
             {
                 this.retryTimes[task]++;
-                this.retryDownloadTask = true;
+                this.retryDownloadTask = task.TaskType == Task.Type.DownloadPosts || task.TaskType == Task.Type.DownloadMails;
                 this.sendBlockResetEvent.Reset();
                 this.enableSendTimer.Change(2000, Timeout.Infinite);
                 if (this.retryInterval <= 300000) this.retryInterval += 2000;
@@ -287,6 +292,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
             // Blocks the timer thread until sending is enabled again, even when the head is a
             // download.
             sendBlockResetEvent.WaitOne();
+            // Released by Dispose.
+            if (this.taskQueue == null) return;
 
             Task task = null;
             Monitor.Enter(this.taskQueue);
@@ -330,17 +337,19 @@ namespace TalnoMex.iHunter.Plugins.BBS
         }
 
         /// <summary>
-        /// Wakes every waiting request. Because canceled stays true, nothing queued afterwards
-        /// runs.
+        /// Wakes every waiting request with its error result, and ends a download being read with
+        /// what it has. Because canceled stays true, nothing queued afterwards runs.
         /// </summary>
         public void CancelAllTasks()
         {
             this.canceled = true;
             Monitor.Enter(this.taskResults);
-            foreach (Task task in taskResults.Keys)
+            Monitor.Enter(this.taskResetEvents);
+            foreach (Task task in taskResetEvents.Keys)
             {
                 taskResults[task] = new TaskResult(task, false, new InvalidOperationException("Manually cancelled"), this.ErrorResult(task));
             }
+            Monitor.Exit(this.taskResetEvents);
             Monitor.Exit(this.taskResults);
             Monitor.Enter(this.taskResetEvents);
             foreach (Task task in taskResetEvents.Keys)
@@ -348,6 +357,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 taskResetEvents[task].Set();
             }
             Monitor.Exit(this.taskResetEvents);
+            Monitor.Enter(this.itemDownloadResetEvent);
+            this.downloadFinished = true;
+            this.itemDownloadResetEvent.Set();
+            Monitor.Exit(this.itemDownloadResetEvent);
         }
 
         /// <summary>
@@ -410,6 +423,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
             }
 
             resetEvent.WaitOne();
+            // Woken by CancelAllTasks or Dispose instead of ExecuteNextTask: nothing is run.
+            if (canceled) yield break;
             
             // The buffer and flags are shared. The queue lets only one download run at a time, so
             // resetting them here cannot clobber another stream.
@@ -422,14 +437,17 @@ namespace TalnoMex.iHunter.Plugins.BBS
             {
                 // Wakes on each downloaded item and once more when the task finishes.
                 this.itemDownloadResetEvent.WaitOne();
-                // The lock stays held across each yield, so OnItemDownloaded blocks until the
-                // consumer asks for the next item.
+                // The lock is let go across each yield, so OnItemDownloaded keeps filling the
+                // buffer while the consumer works, and nothing stays locked if it stops early.
                 Monitor.Enter(this.itemDownloadResetEvent);
                 if (this.downloadFinished)
                 {
                     while (this.itemDownloaded.Count > 0)
                     {
-                        yield return this.itemDownloaded.Dequeue() as Mail;
+                        object item = this.itemDownloaded.Dequeue();
+                        Monitor.Exit(this.itemDownloadResetEvent);
+                        yield return item as Mail;
+                        Monitor.Enter(this.itemDownloadResetEvent);
                     }
                     Monitor.Exit(this.itemDownloadResetEvent);
                     if (this.downloadException != null)
@@ -449,7 +467,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 // get all items
                 while (this.itemDownloaded.Count > 0)
                 {
-                    yield return this.itemDownloaded.Dequeue() as Mail;
+                    object item = this.itemDownloaded.Dequeue();
+                    Monitor.Exit(this.itemDownloadResetEvent);
+                    yield return item as Mail;
+                    Monitor.Enter(this.itemDownloadResetEvent);
                 }
                 Monitor.Exit(this.itemDownloadResetEvent);
             }
@@ -511,6 +532,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
             }
 
             resetEvent.WaitOne();
+            // Woken by CancelAllTasks or Dispose instead of ExecuteNextTask: nothing is run.
+            if (canceled) yield break;
 
             this.itemDownloadResetEvent.Reset();
             this.itemDownloaded = new Queue<object>();
@@ -520,14 +543,17 @@ namespace TalnoMex.iHunter.Plugins.BBS
             while (true)
             {
                 this.itemDownloadResetEvent.WaitOne();
-                // The lock stays held across each yield, so OnItemDownloaded blocks until the
-                // consumer asks for the next item.
+                // The lock is let go across each yield, so OnItemDownloaded keeps filling the
+                // buffer while the consumer works, and nothing stays locked if it stops early.
                 Monitor.Enter(this.itemDownloadResetEvent);
                 if (this.downloadFinished)
                 {
                     while (this.itemDownloaded.Count > 0)
                     {
-                        yield return this.itemDownloaded.Dequeue() as Post;
+                        object item = this.itemDownloaded.Dequeue();
+                        Monitor.Exit(this.itemDownloadResetEvent);
+                        yield return item as Post;
+                        Monitor.Enter(this.itemDownloadResetEvent);
                     }
                     Monitor.Exit(this.itemDownloadResetEvent);
                     if (this.downloadException != null)
@@ -547,7 +573,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 // get all items
                 while (this.itemDownloaded.Count > 0)
                 {
-                    yield return this.itemDownloaded.Dequeue() as Post;
+                    object item = this.itemDownloaded.Dequeue();
+                    Monitor.Exit(this.itemDownloadResetEvent);
+                    yield return item as Post;
+                    Monitor.Enter(this.itemDownloadResetEvent);
                 }
                 Monitor.Exit(this.itemDownloadResetEvent);
             }
@@ -563,6 +592,16 @@ namespace TalnoMex.iHunter.Plugins.BBS
             this.executor.Disconnect();
             this.taskQueue.Clear();
             this.taskQueue = null;
+            // Wakes the requests still waiting, also at the send gate. A send sees no queue and
+            // returns its error result, a download ends; neither touches the tables or its event.
+            this.CancelAllTasks();
+            this.sendBlockResetEvent.Set();
+            Monitor.Enter(this.taskResetEvents);
+            foreach (ManualResetEvent resetEvent in this.taskResetEvents.Values)
+            {
+                resetEvent.Dispose();
+            }
+            Monitor.Exit(this.taskResetEvents);
             this.taskResetEvents.Clear();
             this.taskResetEvents = null;
             this.taskResults.Clear();

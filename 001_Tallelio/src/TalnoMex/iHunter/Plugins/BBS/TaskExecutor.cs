@@ -278,6 +278,9 @@ namespace TalnoMex.iHunter.Plugins.BBS
             if (CurState == State.NotConnected)//第一次或刚断开需要登陆
             {
                 CurState = State.Login;
+                // A new login reads what arrives, and may meet the same extra question again.
+                onError = false;
+                lastIgnoredScreen = string.Empty;
                 // Blocks the calling thread for 3 seconds before every connect.
                 Thread.Sleep(3000);
                 communicator.Connect();
@@ -299,7 +302,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
         {
             receiveExpireTimer.Change(-1, -1);
             // While onError is set, incoming data is dropped without touching the terminal.
-            // OnError resets the flag when it finishes, but Disconnect leaves it set.
+            // OnError resets the flag when it finishes; after Disconnect it stays set until the
+            // next login starts in ExecuteTask.
             if(onError)
                 return;
 
@@ -1185,12 +1189,15 @@ namespace TalnoMex.iHunter.Plugins.BBS
             curMail.Title = resMailInfo.Groups[4].Value.TrimEnd();
             if (curMail.Title == "")
                 curMail.Title = " ";
-            // The list shows only month and day, so the parsed date is in the current year at
-            // midnight. AllowInnerWhite accepts the padded day, as in "Mar  5".
+            // The list shows only month and day, so the parsed date is at midnight in the current
+            // year, or in the year before when that would be still to come. AllowInnerWhite
+            // accepts the padded day, as in "Mar  5".
             curMail.SendTime = DateTime.ParseExact(resMailInfo.Groups[3].Value,
                                         mailTimeFormat,
                                         formatProviderForDateTime,
                                         System.Globalization.DateTimeStyles.AllowInnerWhite);
+            if (curMail.SendTime > DateTime.Now)
+                curMail.SendTime = curMail.SendTime.AddYears(-1);
             if (ActiveTask.TaskType == Task.Type.DownloadMails)
             {
 				DownloadMailsTask downloadMailTask = ActiveTask as DownloadMailsTask;
