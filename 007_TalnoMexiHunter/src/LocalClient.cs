@@ -1046,7 +1046,8 @@ namespace TalnoMex.iHunter
 				}
 			}
 
-			this.SynchronizeFolder(this.Outbox.Guid);
+			// Through the row, as the public overload would clear a cancel that came meanwhile.
+			this.SynchronizeFolder(this.MasterDataSet.Folders.FindByGuid(this.Outbox.Guid), true);
 		}
 
 		public void SynchronizeFolder(Guid guid)
