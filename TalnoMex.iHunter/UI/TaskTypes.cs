@@ -1,7 +1,7 @@
 namespace TalnoMex.iHunter.UI
 {
-    // The two types of this older TaskRunner that the fuller one in 003 needs; its class stays
-    // out of the build.
+    // The two types of the older TaskRunner (TalnoMex.iHunter.UI/TaskRunner.cs) that the fuller
+    // one beside this file needs; the older class stays out of the build.
     public delegate void TaskCompleteEventHandler(object sender, TaskCompleteEventArgs e);
     public enum TaskType { None, SynchronizeAll, SynchronizeChannel, SynchronizeFolder, SynchronizeMessages, DownloadAttachment }
 }
