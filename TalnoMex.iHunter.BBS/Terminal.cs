@@ -195,7 +195,7 @@ font-family: monospace;
 
                 switch (ch)
                 {
-                    case '\x1b':
+                    case Character.ESC:
                         if (curPos + 1 >= text.Length)
                         {
                             lastRemain += Character.ESC;
@@ -211,7 +211,7 @@ font-family: monospace;
 
                         // 要用从curPos+2开始的第一个字母来首先截断，否则无法确定控制字符序列的边界
                         int tempPos = curPos + 2;
-                        while (tempPos < text.Length && text[tempPos] != '\r'
+                        while (tempPos < text.Length && text[tempPos] != Character.CR
                             && !Char.IsLetter((char)text[tempPos]))
                         {
                             tempPos++;
