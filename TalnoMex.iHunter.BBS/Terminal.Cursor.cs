@@ -63,7 +63,7 @@ namespace TalnoMex.iHunter.BBS
             {
                 get
                 {
-                    return (x == rowNum ? true : false);
+                    return x == rowNum;
                 }
             }
 
@@ -71,7 +71,7 @@ namespace TalnoMex.iHunter.BBS
             {
                 get
                 {
-                    return (y >= colNum ? true : false);
+                    return y >= colNum;
                 }
 
             }

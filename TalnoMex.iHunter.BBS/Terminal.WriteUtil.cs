@@ -60,8 +60,7 @@ namespace TalnoMex.iHunter.BBS
         private void AppendNewLine()
         {
             // 把除了Contents buffer的后续的各行往上一行移动
-            int start = 0;
-            for (int i = start; i < RowNum - 1; i++)
+            for (int i = 0; i < RowNum - 1; i++)
             {
                 for (int j = 0; j < ColNum; j++)
                 {

@@ -191,7 +191,7 @@ font-family: monospace;
 
             for (int curPos = 0; curPos < text.Length; curPos++)
             {
-                char ch = (char)text[curPos];
+                char ch = text[curPos];
 
                 switch (ch)
                 {
@@ -212,7 +212,7 @@ font-family: monospace;
                         // 要用从curPos+2开始的第一个字母来首先截断，否则无法确定控制字符序列的边界
                         int tempPos = curPos + 2;
                         while (tempPos < text.Length && text[tempPos] != Character.CR
-                            && !Char.IsLetter((char)text[tempPos]))
+                            && !Char.IsLetter(text[tempPos]))
                         {
                             tempPos++;
                         }
@@ -224,7 +224,7 @@ font-family: monospace;
                             break;
                         }
 
-                        if ((char)text[tempPos] == Character.CR)
+                        if (text[tempPos] == Character.CR)
                         {
                             // MultiSpace的情况
                             Write('*');
@@ -232,7 +232,7 @@ font-family: monospace;
                         }
 
                         // 取出控制指令和参数
-                        char sequence = Convert.ToChar(text[tempPos]);
+                        char sequence = text[tempPos];
                         string param = "";
                         if (tempPos > curPos + 2)
                         {
