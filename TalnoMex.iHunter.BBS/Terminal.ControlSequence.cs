@@ -13,14 +13,14 @@ namespace TalnoMex.iHunter.BBS
         /// <param name="param">控制命令的参数，字符串型传递参数值，便于同现存的一参数或多参数的形式兼容。</param>
         private void ParseCmd(char ctrlChar, string param)
         {
-            int times, num;
+            int times, paramValue;
             switch (ctrlChar)
             {
                 case 'A':
                     times = 1;
-                    num = 1;
-                    if (Int32.TryParse(param, out num))
-                        times = num;
+                    paramValue = 1;
+                    if (Int32.TryParse(param, out paramValue))
+                        times = paramValue;
 
                     for (int i = 0; i < times; i++)
                         CurrentCursor.MoveUp();
@@ -29,9 +29,9 @@ namespace TalnoMex.iHunter.BBS
 
                 case 'B':
                     times = 1;
-                    num = 1;
-                    if (Int32.TryParse(param, out num))
-                        times = num;
+                    paramValue = 1;
+                    if (Int32.TryParse(param, out paramValue))
+                        times = paramValue;
 
                     for (int i = 0; i < times; i++)
                         CurrentCursor.MoveDown();
@@ -40,9 +40,9 @@ namespace TalnoMex.iHunter.BBS
 
                 case 'C':
                     times = 1;
-                    num = 1;
-                    if (Int32.TryParse(param, out num))
-                        times = num;
+                    paramValue = 1;
+                    if (Int32.TryParse(param, out paramValue))
+                        times = paramValue;
 
                     for (int i = 0; i < times; i++)
                         CurrentCursor.MoveRight();
@@ -50,9 +50,9 @@ namespace TalnoMex.iHunter.BBS
 
                 case 'D':
                     times = 1;
-                    num = 1;
-                    if (Int32.TryParse(param, out num))
-                        times = num;
+                    paramValue = 1;
+                    if (Int32.TryParse(param, out paramValue))
+                        times = paramValue;
 
                     for (int i = 0; i < times; i++)
                         CurrentCursor.MoveLeft();
@@ -67,15 +67,15 @@ namespace TalnoMex.iHunter.BBS
                         return;
                     }
 
-                    string[] nums = param.Split(new char[] { ';' },
+                    string[] colorParams = param.Split(new char[] { ';' },
                                                       System.StringSplitOptions.RemoveEmptyEntries);
 
-                    foreach (string s in nums)
+                    foreach (string s in colorParams)
                     {
-                        num = 0;
-                        if (Int32.TryParse(s, out num))
+                        paramValue = 0;
+                        if (Int32.TryParse(s, out paramValue))
                         {
-                            SetColor(num);
+                            SetColor(paramValue);
                         }
                     }
 
@@ -90,12 +90,12 @@ namespace TalnoMex.iHunter.BBS
                     return;
 
                 case 'H':
-                    Match m = twoParam_re.Match(param);
+                    Match match = twoParam_re.Match(param);
 
-                    if (m.Success && m.Length == param.Length)
+                    if (match.Success && match.Length == param.Length)
                     {
-                        int x = int.Parse(m.Groups[1].Value);
-                        int y = int.Parse(m.Groups[2].Value);
+                        int x = int.Parse(match.Groups[1].Value);
+                        int y = int.Parse(match.Groups[2].Value);
 
                         if (x <= 0 || y <= 0)
                             return;

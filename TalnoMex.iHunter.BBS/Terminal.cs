@@ -210,21 +210,21 @@ font-family: monospace;
                         }
 
                         // 要用从curPos+2开始的第一个字母来首先截断，否则无法确定控制字符序列的边界
-                        int tempPos = curPos + 2;
-                        while (tempPos < text.Length && text[tempPos] != Character.CR
-                            && !Char.IsLetter(text[tempPos]))
+                        int endPos = curPos + 2;
+                        while (endPos < text.Length && text[endPos] != Character.CR
+                            && !Char.IsLetter(text[endPos]))
                         {
-                            tempPos++;
+                            endPos++;
                         }
 
-                        if (tempPos >= text.Length)
+                        if (endPos >= text.Length)
                         {
                             lastRemain += text.Substring(curPos);
-                            curPos = tempPos;
+                            curPos = endPos;
                             break;
                         }
 
-                        if (text[tempPos] == Character.CR)
+                        if (text[endPos] == Character.CR)
                         {
                             // MultiSpace的情况
                             Write('*');
@@ -232,17 +232,17 @@ font-family: monospace;
                         }
 
                         // 取出控制指令和参数
-                        char sequence = text[tempPos];
+                        char ctrlChar = text[endPos];
                         string param = "";
-                        if (tempPos > curPos + 2)
+                        if (endPos > curPos + 2)
                         {
-                            param = text.Substring(curPos + 2, tempPos - curPos - 2);
+                            param = text.Substring(curPos + 2, endPos - curPos - 2);
                         }
 
-                        ParseCmd(sequence, param);
+                        ParseCmd(ctrlChar, param);
 
                         // 更新curpos
-                        curPos = tempPos;
+                        curPos = endPos;
 
                         break;
 
