@@ -113,8 +113,7 @@ namespace TalnoMex.iHunter.Database
         }
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            // The cast selects the generic enumerator, so this call does not recurse into itself.
-            return ((IEnumerable<IFolder>)this).GetEnumerator();
+            return GetEnumerator();
         }
     }
     #endregion
