@@ -252,59 +252,59 @@ namespace TalnoMex.iHunter.Database
 			String xml = doc.OuterXml;
 
 			// Add the GlobalSettings
-			GlobalSettingsRow row0 = GlobalSettings.NewGlobalSettingsRow();
-			row0.Guid = Guid.NewGuid();
-			row0.Settings = xml;
-			GlobalSettings.AddGlobalSettingsRow(row0);
-			TableAdapterManager.Instance.GlobalSettingsTableAdapter.Update(row0);
+			GlobalSettingsRow settingsRow = GlobalSettings.NewGlobalSettingsRow();
+			settingsRow.Guid = Guid.NewGuid();
+			settingsRow.Settings = xml;
+			GlobalSettings.AddGlobalSettingsRow(settingsRow);
+			TableAdapterManager.Instance.GlobalSettingsTableAdapter.Update(settingsRow);
 
 			// Add the Root folder
 			Guid rootGuid = Guid.NewGuid();
-			FoldersRow row1 = Folders.NewFoldersRow();
-			row1 = Folders.NewFoldersRow();
-			row1.Guid = rootGuid;
-			row1.SetParentGuidNull();
-			row1.Name = "[Root]";
-			row1.Settings = xml;
-			Folders.AddFoldersRow(row1);
-			TableAdapterManager.Instance.FoldersTableAdapter.Update(row1);
+			FoldersRow folderRow = Folders.NewFoldersRow();
+			folderRow = Folders.NewFoldersRow();
+			folderRow.Guid = rootGuid;
+			folderRow.SetParentGuidNull();
+			folderRow.Name = "[Root]";
+			folderRow.Settings = xml;
+			Folders.AddFoldersRow(folderRow);
+			TableAdapterManager.Instance.FoldersTableAdapter.Update(folderRow);
 
 			// Add a few sub folders
 			Guid inboxGuid = Guid.NewGuid();
-			row1 = Folders.NewFoldersRow();
-			row1.Guid = inboxGuid;
-			row1.ParentGuid = rootGuid;
-			row1.Name = "[Inbox]";
-			row1.Settings = xml;
-			Folders.AddFoldersRow(row1);
+			folderRow = Folders.NewFoldersRow();
+			folderRow.Guid = inboxGuid;
+			folderRow.ParentGuid = rootGuid;
+			folderRow.Name = "[Inbox]";
+			folderRow.Settings = xml;
+			Folders.AddFoldersRow(folderRow);
 
-			row1 = Folders.NewFoldersRow();
-			row1.Guid = Guid.NewGuid();
-			row1.ParentGuid = rootGuid;
-			row1.Name = "[Outbox]";
-			row1.Settings = xml;
-			Folders.AddFoldersRow(row1);
+			folderRow = Folders.NewFoldersRow();
+			folderRow.Guid = Guid.NewGuid();
+			folderRow.ParentGuid = rootGuid;
+			folderRow.Name = "[Outbox]";
+			folderRow.Settings = xml;
+			Folders.AddFoldersRow(folderRow);
 
-			row1 = Folders.NewFoldersRow();
-			row1.Guid = Guid.NewGuid();
-			row1.ParentGuid = rootGuid;
-			row1.Name = "[Drafts]";
-			row1.Settings = xml;
-			Folders.AddFoldersRow(row1);
+			folderRow = Folders.NewFoldersRow();
+			folderRow.Guid = Guid.NewGuid();
+			folderRow.ParentGuid = rootGuid;
+			folderRow.Name = "[Drafts]";
+			folderRow.Settings = xml;
+			Folders.AddFoldersRow(folderRow);
 
-			row1 = Folders.NewFoldersRow();
-			row1.Guid = Guid.NewGuid();
-			row1.ParentGuid = rootGuid;
-			row1.Name = "[Sent]";
-			row1.Settings = xml;
-			Folders.AddFoldersRow(row1);
+			folderRow = Folders.NewFoldersRow();
+			folderRow.Guid = Guid.NewGuid();
+			folderRow.ParentGuid = rootGuid;
+			folderRow.Name = "[Sent]";
+			folderRow.Settings = xml;
+			Folders.AddFoldersRow(folderRow);
 
-			row1 = Folders.NewFoldersRow();
-			row1.Guid = Guid.NewGuid();
-			row1.ParentGuid = rootGuid;
-			row1.Name = "[Deleted]";
-			row1.Settings = xml;
-			Folders.AddFoldersRow(row1);
+			folderRow = Folders.NewFoldersRow();
+			folderRow.Guid = Guid.NewGuid();
+			folderRow.ParentGuid = rootGuid;
+			folderRow.Name = "[Deleted]";
+			folderRow.Settings = xml;
+			Folders.AddFoldersRow(folderRow);
 
 			TableAdapterManager.Instance.FoldersTableAdapter.Update(Folders);
 			if (Folders.HasErrors)
