@@ -20,7 +20,6 @@ namespace TalnoMex.iHunter.Database
 		public void CreateDataBase()
 		{
 			string base_dir = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
-			string filename = Path.Combine(base_dir, "Master.sdf");
 
 			Directory.CreateDirectory(base_dir);
 
@@ -32,8 +31,7 @@ namespace TalnoMex.iHunter.Database
 			SqlCeConnection connection = new SqlCeConnection(TableAdapterManager.Instance.Connection.ConnectionString);
 			connection.Open();
 
-			SqlCeCommand command = null;
-			command = connection.CreateCommand();
+			SqlCeCommand command = connection.CreateCommand();
 
 			command.CommandText = 
 				@"CREATE TABLE Attachments (Guid			uniqueidentifier		primary key not null,
@@ -261,7 +259,6 @@ namespace TalnoMex.iHunter.Database
 			// Add the Root folder
 			Guid rootGuid = Guid.NewGuid();
 			FoldersRow folderRow = Folders.NewFoldersRow();
-			folderRow = Folders.NewFoldersRow();
 			folderRow.Guid = rootGuid;
 			folderRow.SetParentGuidNull();
 			folderRow.Name = "[Root]";
@@ -270,9 +267,8 @@ namespace TalnoMex.iHunter.Database
 			TableAdapterManager.Instance.FoldersTableAdapter.Update(folderRow);
 
 			// Add a few sub folders
-			Guid inboxGuid = Guid.NewGuid();
 			folderRow = Folders.NewFoldersRow();
-			folderRow.Guid = inboxGuid;
+			folderRow.Guid = Guid.NewGuid();
 			folderRow.ParentGuid = rootGuid;
 			folderRow.Name = "[Inbox]";
 			folderRow.Settings = xml;
