@@ -481,18 +481,18 @@ namespace TalnoMex.iHunter.UI
                 EnableClipboardButtons(isTextSelected, canUndo, canRedo);
 
                 //update checked-status of font family
-                CommandUIEventArgs fontFamilyArgs = new CommandUIEventArgs();
-                fontFamilyArgs.Name = "Font.Family";
-                fontFamilyArgs.Mask = CommandUIMask.Value;
+                CommandUIEventArgs fontArgs = new CommandUIEventArgs();
+                fontArgs.Name = "Font.Family";
+                fontArgs.Mask = CommandUIMask.Value;
                 // GetFont may return null, for example on mixed fonts. That maps to an empty
                 // value, so no family is shown as selected.
-                fontFamilyArgs.Value = (htmlTextBox_Edit.Document.InvokeScript("GetFont") ?? string.Empty).ToString();
-                UpdateCommandUI(this, fontFamilyArgs);
+                fontArgs.Value = (htmlTextBox_Edit.Document.InvokeScript("GetFont") ?? string.Empty).ToString();
+                UpdateCommandUI(this, fontArgs);
 
                 //update checked-status of font size
-                fontFamilyArgs.Name = "Font.HtmlFontSize";
-                fontFamilyArgs.Value = htmlTextBox_Edit.Document.InvokeScript("GetFontSize").ToString();
-                UpdateCommandUI(this, fontFamilyArgs);
+                fontArgs.Name = "Font.HtmlFontSize";
+                fontArgs.Value = htmlTextBox_Edit.Document.InvokeScript("GetFontSize").ToString();
+                UpdateCommandUI(this, fontArgs);
 
                 CommandUIEventArgs e = new CommandUIEventArgs();
 
