@@ -73,7 +73,7 @@ namespace TalnoMex.iHunter
 		/*
 		 * 邮件相关接口
 		 */
-		Guid NewMessage(IMessage messgae, Guid folderGuid);
+		Guid NewMessage(IMessage message, Guid folderGuid);
 		IMessage FindMessageByGuid(Guid guid);
 		IMessage[] GetMessageHeaders(Guid folderGuid);
 		void MoveMessage(Guid guid, Guid folderGuid);
@@ -112,7 +112,7 @@ namespace TalnoMex.iHunter
 		/*
 		 * 搜索
 		 */
-		IMessage[] Search(string title, string author, bool unreadonly);
+		IMessage[] Search(string title, string author, bool unreadOnly);
 		event MessageEventHandler MessageChanged;
 		event FolderEventHandler FolderChanged;
 	}
