@@ -99,7 +99,7 @@ namespace TalnoMex.iHunter.Plugins.RssReader {
 			return false;
 		}
 
-		bool IChannel.ReplyMessage(IMessage orginal, IMessage reply) {
+		bool IChannel.ReplyMessage(IMessage original, IMessage reply) {
 			return false;
 		}
 

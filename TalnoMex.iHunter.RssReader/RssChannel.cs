@@ -111,7 +111,7 @@ namespace TalnoMex.iHunter.RssReader
             return false;
         }
 
-        bool IChannel.ReplyMessage(IMessage orginal, IMessage reply)
+        bool IChannel.ReplyMessage(IMessage original, IMessage reply)
         {
             return false;
         }
