@@ -54,9 +54,9 @@ namespace TalnoMex.iHunter.UI
 			get
 			{
 				Monitor.Enter(Tasks);
-				int i = Tasks.Count;
+				int count = Tasks.Count;
 				Monitor.Exit(Tasks);
-				return i;
+				return count;
 			}
 		}
 
@@ -144,17 +144,17 @@ namespace TalnoMex.iHunter.UI
 			cancelled = true;
 			reqAvail.Set();
 			Monitor.Exit(Tasks);
-			Thread t = new Thread(delegate(object e)
+			Thread canceller = new Thread(delegate(object state)
 				{
 					client.CancelBlockingCall();
 					worker.Join();
 				});
-			t.Start();
+			canceller.Start();
 			try
 			{
 				// Gives the blocking call and the worker three seconds to finish before both
 				// threads are forcibly stopped.
-				if (!t.Join(3000))
+				if (!canceller.Join(3000))
 				{
 					try
 					{
@@ -172,14 +172,14 @@ namespace TalnoMex.iHunter.UI
 					}
 					try
 					{
-						t.Abort();
+						canceller.Abort();
 					}
 					catch
 					{
 					}
 					try
 					{
-						t.Interrupt();
+						canceller.Interrupt();
 					}
 					catch
 					{
