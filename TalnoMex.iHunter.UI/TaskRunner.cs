@@ -76,7 +76,7 @@ namespace TalnoMex.iHunter.UI
             // Aborts the worker about 3 ms later, after CancelBlockingCall below has had a chance
             // to release a blocked call; the timer fires once because its period is
             // Timeout.Infinite.
-            new Timer(delegate(object c)
+            new Timer(delegate(object state)
             {
                 try
                 {
