@@ -130,10 +130,10 @@ namespace TalnoMex.iHunter
 
 			// The wrapper forwards the plugin's errors through this client's ErrorOccur.
 			ChannelWrapper wrap = new ChannelWrapper(iChannel);
-			wrap.ErrorOccur += (PluginErrorEventHandler)((sender, args) =>
+			wrap.ErrorOccur += (sender, args) =>
 					{
 						OnErrorOccur(this, args.ErrorMessage);
-					});
+					};
 			return wrap;
 		}
 
@@ -1438,7 +1438,7 @@ namespace TalnoMex.iHunter
 			// 复制自定义域
 			foreach (KeyValuePair<string, string> pair in message.CustomFields)
 			{
-				((IMessage)msgRow).CustomFields.Add(pair);
+				msgRow.CustomFields.Add(pair);
 			}
 			// 复制附件
 			foreach (IAttachment att in message.Attachments)
@@ -1563,10 +1563,10 @@ namespace TalnoMex.iHunter
 			msgRow.EditorGuid = message.EditorGuid;
 			
 			// 更新自定义域
-			((IMessage)msgRow).CustomFields.Clear();
+			msgRow.CustomFields.Clear();
 			foreach (KeyValuePair<string, string> pair in message.CustomFields)
 			{
-				((IMessage)msgRow).CustomFields.Add(pair);
+				msgRow.CustomFields.Add(pair);
 			}
 			
 			// 更新附件
