@@ -109,7 +109,7 @@ namespace TalnoMex.iHunter
 			MasterDataSet .ChannelsRow iChannelRow = MasterDataSet.Channels.FindByGuid(guid);
 			if (iChannelRow == null || iChannelRow.RowState == DataRowState.Deleted)
 			{
-				OnErrorOccur(this, string.Format("Channel not found"));
+				OnErrorOccur(this, "Channel not found");
 				return null;
 			}
 
@@ -284,7 +284,6 @@ namespace TalnoMex.iHunter
 					if (realParentFolder == null)
 					{
 						this.NewFolder(new LocalFolder() { Name = message.Category, Settings = null }, folder.Guid);
-						realParentFolder = folder;
 						realParentFolder = FindFolderByName(message.Category, folder.Guid);
 					}
 				}
@@ -711,7 +710,7 @@ namespace TalnoMex.iHunter
 			MasterDataSet.ChannelsRow row = this.MasterDataSet.Channels.FindByGuid(channelGuid);
 			if (row == null || row.RowState == DataRowState.Deleted)
 			{
-				OnErrorOccur(this, string.Format("Channel not found"));
+				OnErrorOccur(this, "Channel not found");
 				return;
 			}
 
@@ -1187,8 +1186,7 @@ namespace TalnoMex.iHunter
 				{
 					return;
 				}
-				IChannel channel = this.activeChannel;
-				channel.CancelBlockingCall();
+				this.activeChannel.CancelBlockingCall();
 			}
 			catch
 			{
@@ -1511,9 +1509,7 @@ namespace TalnoMex.iHunter
 				return Guid.Empty;
 			}
 
-			Guid newGuid = this.NewMessage(msgTable[0], folderGuid);
-
-			return newGuid;
+			return this.NewMessage(msgTable[0], folderGuid);
 		}
 
 		// 存储一条消息
@@ -1732,7 +1728,7 @@ namespace TalnoMex.iHunter
 				{
 					builder.Append(" AND ");
 				}
-				builder.Append(string.Format("[Read] = 'FALSE'"));
+				builder.Append("[Read] = 'FALSE'");
 				empty = false;
 			}
 
