@@ -795,15 +795,15 @@ namespace TalnoMex.iHunter
 
 		private int NumOfInUseRows(DataRow[] rows)
 		{
-			int num = 0;
+			int count = 0;
 			foreach (DataRow row in rows)
 			{
 				if (row.RowState != DataRowState.Deleted)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		// 转义过滤表达式中的单引号
@@ -1605,13 +1605,13 @@ namespace TalnoMex.iHunter
 			}
 
 			ICollection<IMessage> collection = folder.MessageHeaders;
-			int num = 0;
+			int unreadCount = 0;
 
 			foreach (IMessage msg in collection)
 			{
 				if (!msg.Read)
 				{
-					num++;
+					unreadCount++;
 				}
 			}
 
@@ -1619,11 +1619,11 @@ namespace TalnoMex.iHunter
 			{
 				foreach (IFolder sub in folder.SubFolders)
 				{
-					num += this.GetUnreadMessageCount(sub.Guid, true);
+					unreadCount += this.GetUnreadMessageCount(sub.Guid, true);
 				}
 			}
 			
-			return num;
+			return unreadCount;
 		}
 
 		public void MarkAllMessages(Guid folderGuid, bool read)
