@@ -773,8 +773,8 @@ namespace TalnoMex.iHunter
 			// The GUID <> clause keeps the folder from clashing with itself. A rename to a name
 			// held by a non-deleted sibling is refused. Only Name and Settings are stored; the
 			// parent changes through MoveFolder.
-			DataRow[] links = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}' AND GUID <> '{2}'", EscapeFilterValue(folder.Name), folder.Parent.Guid, folder.Guid));
-			if (this.NumOfInUseRows(links) != 0)
+			DataRow[] sameNameRows = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}' AND GUID <> '{2}'", EscapeFilterValue(folder.Name), folder.Parent.Guid, folder.Guid));
+			if (this.NumOfInUseRows(sameNameRows) != 0)
 			{
 				return false;
 			}
@@ -1241,8 +1241,8 @@ namespace TalnoMex.iHunter
 		public Guid NewFolder(IFolder folder, Guid parentGuid)
 		{
 			// A name already used by a non-deleted sibling returns Guid.Empty and adds nothing.
-			DataRow[] links = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}'", EscapeFilterValue(folder.Name), parentGuid));
-			if (this.NumOfInUseRows(links) != 0)
+			DataRow[] sameNameRows = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}'", EscapeFilterValue(folder.Name), parentGuid));
+			if (this.NumOfInUseRows(sameNameRows) != 0)
 			{
 				return Guid.Empty;
 			}
