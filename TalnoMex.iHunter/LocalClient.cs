@@ -353,9 +353,9 @@ namespace TalnoMex.iHunter
 			// The walk goes from the folder up to the root and the stack reverses it, so the path
 			// runs top down without the root's name. Example: Inbox > News gives
 			// DataDirectory\Inbox\News.
-			IFolder i;	for (i = folder; !i.IsRoot; i = i.Parent)
+			IFolder current;	for (current = folder; !current.IsRoot; current = current.Parent)
 			{
-				nameStack.Push(i.Name);
+				nameStack.Push(current.Name);
 			}
 
 			string dir = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
@@ -1751,9 +1751,9 @@ namespace TalnoMex.iHunter
 			{
 				// path with name
 				Stack<string> nameStack = new Stack<string>();
-				IFolder i; for (i = ownerMessage.Folder; !i.IsRoot; i = i.Parent)
+				IFolder current; for (current = ownerMessage.Folder; !current.IsRoot; current = current.Parent)
 				{
-					nameStack.Push(i.Name);
+					nameStack.Push(current.Name);
 				}
 
 				string dir = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
