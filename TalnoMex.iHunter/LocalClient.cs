@@ -106,21 +106,21 @@ namespace TalnoMex.iHunter
 		{
 			// Returns null when the channel row is gone, no provider is loaded for it, or the
 			// provider returns null. Only the first two raise an error event.
-			MasterDataSet .ChannelsRow iChannelRow = MasterDataSet.Channels.FindByGuid(guid);
-			if (iChannelRow == null || iChannelRow.RowState == DataRowState.Deleted)
+			MasterDataSet .ChannelsRow channelRow = MasterDataSet.Channels.FindByGuid(guid);
+			if (channelRow == null || channelRow.RowState == DataRowState.Deleted)
 			{
 				OnErrorOccur(this, "Channel not found");
 				return null;
 			}
 
 			IChannelProvider iProvider;
-			if (!ChannelProvidersDictionary.TryGetValue(iChannelRow.ProviderGuid, out iProvider))
+			if (!ChannelProvidersDictionary.TryGetValue(channelRow.ProviderGuid, out iProvider))
 			{
-				OnErrorOccur(this, string.Format("Cannot find associated plugin for channel {0}", iChannelRow.Name));
+				OnErrorOccur(this, string.Format("Cannot find associated plugin for channel {0}", channelRow.Name));
 				return null;
 			}
 
-			ChannelInfo info = GetChannelInfoFromRow(iChannelRow);
+			ChannelInfo info = GetChannelInfoFromRow(channelRow);
 
 			IChannel iChannel = iProvider.CreateChannelInstance(info);
 			if (iChannel == null)
@@ -186,14 +186,14 @@ namespace TalnoMex.iHunter
 			DateTime latestTime = channelRow.UpdateTime;
 			bool downloadAttachments = false;
 
-			XmlDocument documentXMlDocument = new XmlDocument();
-			XPathNavigator docuNavigator = documentXMlDocument.CreateNavigator();
+			XmlDocument xmlDocument = new XmlDocument();
+			XPathNavigator navigator = xmlDocument.CreateNavigator();
 			
 			try
 			{
 				// load settings
-				documentXMlDocument.LoadXml(this.GlobalSettings);
-				int timespan = docuNavigator.SelectSingleNode("/GlobalSettings/TimeSpan").ValueAsInt;
+				xmlDocument.LoadXml(this.GlobalSettings);
+				int timespan = navigator.SelectSingleNode("/GlobalSettings/TimeSpan").ValueAsInt;
 				TimeSpan span = new TimeSpan(timespan, 0, 0, 0);
 				// A channel never synchronized (UpdateTime at or before miniTime) starts TimeSpan
 				// days back: with TimeSpan 7 it downloads from now minus 7 days. If the settings
@@ -204,8 +204,8 @@ namespace TalnoMex.iHunter
 					latestTime = DateTime.Now - span;
 				}
 				
-				bool checkExist = docuNavigator.SelectSingleNode("/GlobalSettings/CheckExists").ValueAsBoolean;
-				downloadAttachments = docuNavigator.SelectSingleNode("/GlobalSettings/DownloadAttachments").ValueAsBoolean;
+				bool checkExist = navigator.SelectSingleNode("/GlobalSettings/CheckExists").ValueAsBoolean;
+				downloadAttachments = navigator.SelectSingleNode("/GlobalSettings/DownloadAttachments").ValueAsBoolean;
 			}
 			catch
 			{
