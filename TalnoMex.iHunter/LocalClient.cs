@@ -106,21 +106,21 @@ namespace TalnoMex.iHunter
 		{
 			// Returns null when the channel row is gone, no provider is loaded for it, or the
 			// provider returns null. Only the first two raise an error event.
-			MasterDataSet .ChannelsRow iChannelRow = MasterDataSet.Channels.FindByGuid(guid);
-			if (iChannelRow == null || iChannelRow.RowState == DataRowState.Deleted)
+			MasterDataSet .ChannelsRow channelRow = MasterDataSet.Channels.FindByGuid(guid);
+			if (channelRow == null || channelRow.RowState == DataRowState.Deleted)
 			{
-				OnErrorOccur(this, string.Format("Channel not found"));
+				OnErrorOccur(this, "Channel not found");
 				return null;
 			}
 
 			IChannelProvider iProvider;
-			if (!ChannelProvidersDictionary.TryGetValue(iChannelRow.ProviderGuid, out iProvider))
+			if (!ChannelProvidersDictionary.TryGetValue(channelRow.ProviderGuid, out iProvider))
 			{
-				OnErrorOccur(this, string.Format("Cannot find associated plugin for channel {0}", iChannelRow.Name));
+				OnErrorOccur(this, string.Format("Cannot find associated plugin for channel {0}", channelRow.Name));
 				return null;
 			}
 
-			ChannelInfo info = GetChannelInfoFromRow(iChannelRow);
+			ChannelInfo info = GetChannelInfoFromRow(channelRow);
 
 			IChannel iChannel = iProvider.CreateChannelInstance(info);
 			if (iChannel == null)
@@ -130,10 +130,10 @@ namespace TalnoMex.iHunter
 
 			// The wrapper forwards the plugin's errors through this client's ErrorOccur.
 			ChannelWrapper wrap = new ChannelWrapper(iChannel);
-			wrap.ErrorOccur += (PluginErrorEventHandler)((sender, args) =>
+			wrap.ErrorOccur += (sender, args) =>
 					{
 						OnErrorOccur(this, args.ErrorMessage);
-					});
+					};
 			return wrap;
 		}
 
@@ -186,14 +186,14 @@ namespace TalnoMex.iHunter
 			DateTime latestTime = channelRow.UpdateTime;
 			bool downloadAttachments = false;
 
-			XmlDocument documentXMlDocument = new XmlDocument();
-			XPathNavigator docuNavigator = documentXMlDocument.CreateNavigator();
+			XmlDocument xmlDocument = new XmlDocument();
+			XPathNavigator navigator = xmlDocument.CreateNavigator();
 			
 			try
 			{
 				// load settings
-				documentXMlDocument.LoadXml(this.GlobalSettings);
-				int timespan = docuNavigator.SelectSingleNode("/GlobalSettings/TimeSpan").ValueAsInt;
+				xmlDocument.LoadXml(this.GlobalSettings);
+				int timespan = navigator.SelectSingleNode("/GlobalSettings/TimeSpan").ValueAsInt;
 				TimeSpan span = new TimeSpan(timespan, 0, 0, 0);
 				// A channel never synchronized (UpdateTime at or before miniTime) starts TimeSpan
 				// days back: with TimeSpan 7 it downloads from now minus 7 days. If the settings
@@ -204,8 +204,8 @@ namespace TalnoMex.iHunter
 					latestTime = DateTime.Now - span;
 				}
 				
-				bool checkExist = docuNavigator.SelectSingleNode("/GlobalSettings/CheckExists").ValueAsBoolean;
-				downloadAttachments = docuNavigator.SelectSingleNode("/GlobalSettings/DownloadAttachments").ValueAsBoolean;
+				bool checkExist = navigator.SelectSingleNode("/GlobalSettings/CheckExists").ValueAsBoolean;
+				downloadAttachments = navigator.SelectSingleNode("/GlobalSettings/DownloadAttachments").ValueAsBoolean;
 			}
 			catch
 			{
@@ -284,7 +284,6 @@ namespace TalnoMex.iHunter
 					if (realParentFolder == null)
 					{
 						this.NewFolder(new LocalFolder() { Name = message.Category, Settings = null }, folder.Guid);
-						realParentFolder = folder;
 						realParentFolder = FindFolderByName(message.Category, folder.Guid);
 					}
 				}
@@ -354,9 +353,9 @@ namespace TalnoMex.iHunter
 			// The walk goes from the folder up to the root and the stack reverses it, so the path
 			// runs top down without the root's name. Example: Inbox > News gives
 			// DataDirectory\Inbox\News.
-			IFolder i;	for (i = folder; !i.IsRoot; i = i.Parent)
+			IFolder current;	for (current = folder; !current.IsRoot; current = current.Parent)
 			{
-				nameStack.Push(i.Name);
+				nameStack.Push(current.Name);
 			}
 
 			string dir = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
@@ -711,7 +710,7 @@ namespace TalnoMex.iHunter
 			MasterDataSet.ChannelsRow row = this.MasterDataSet.Channels.FindByGuid(channelGuid);
 			if (row == null || row.RowState == DataRowState.Deleted)
 			{
-				OnErrorOccur(this, string.Format("Channel not found"));
+				OnErrorOccur(this, "Channel not found");
 				return;
 			}
 
@@ -774,8 +773,8 @@ namespace TalnoMex.iHunter
 			// The GUID <> clause keeps the folder from clashing with itself. A rename to a name
 			// held by a non-deleted sibling is refused. Only Name and Settings are stored; the
 			// parent changes through MoveFolder.
-			DataRow[] links = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}' AND GUID <> '{2}'", EscapeFilterValue(folder.Name), folder.Parent.Guid, folder.Guid));
-			if (this.NumOfInUseRows(links) != 0)
+			DataRow[] sameNameRows = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}' AND GUID <> '{2}'", EscapeFilterValue(folder.Name), folder.Parent.Guid, folder.Guid));
+			if (this.NumOfInUseRows(sameNameRows) != 0)
 			{
 				return false;
 			}
@@ -796,15 +795,15 @@ namespace TalnoMex.iHunter
 
 		private int NumOfInUseRows(DataRow[] rows)
 		{
-			int num = 0;
+			int count = 0;
 			foreach (DataRow row in rows)
 			{
 				if (row.RowState != DataRowState.Deleted)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		// 转义过滤表达式中的单引号
@@ -1187,8 +1186,7 @@ namespace TalnoMex.iHunter
 				{
 					return;
 				}
-				IChannel channel = this.activeChannel;
-				channel.CancelBlockingCall();
+				this.activeChannel.CancelBlockingCall();
 			}
 			catch
 			{
@@ -1243,8 +1241,8 @@ namespace TalnoMex.iHunter
 		public Guid NewFolder(IFolder folder, Guid parentGuid)
 		{
 			// A name already used by a non-deleted sibling returns Guid.Empty and adds nothing.
-			DataRow[] links = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}'", EscapeFilterValue(folder.Name), parentGuid));
-			if (this.NumOfInUseRows(links) != 0)
+			DataRow[] sameNameRows = MasterDataSet.Folders.Select(string.Format("NAME = '{0}' AND PARENTGUID = '{1}'", EscapeFilterValue(folder.Name), parentGuid));
+			if (this.NumOfInUseRows(sameNameRows) != 0)
 			{
 				return Guid.Empty;
 			}
@@ -1438,7 +1436,7 @@ namespace TalnoMex.iHunter
 			// 复制自定义域
 			foreach (KeyValuePair<string, string> pair in message.CustomFields)
 			{
-				((IMessage)msgRow).CustomFields.Add(pair);
+				msgRow.CustomFields.Add(pair);
 			}
 			// 复制附件
 			foreach (IAttachment att in message.Attachments)
@@ -1511,9 +1509,7 @@ namespace TalnoMex.iHunter
 				return Guid.Empty;
 			}
 
-			Guid newGuid = this.NewMessage(msgTable[0], folderGuid);
-
-			return newGuid;
+			return this.NewMessage(msgTable[0], folderGuid);
 		}
 
 		// 存储一条消息
@@ -1563,10 +1559,10 @@ namespace TalnoMex.iHunter
 			msgRow.EditorGuid = message.EditorGuid;
 			
 			// 更新自定义域
-			((IMessage)msgRow).CustomFields.Clear();
+			msgRow.CustomFields.Clear();
 			foreach (KeyValuePair<string, string> pair in message.CustomFields)
 			{
-				((IMessage)msgRow).CustomFields.Add(pair);
+				msgRow.CustomFields.Add(pair);
 			}
 			
 			// 更新附件
@@ -1609,13 +1605,13 @@ namespace TalnoMex.iHunter
 			}
 
 			ICollection<IMessage> collection = folder.MessageHeaders;
-			int num = 0;
+			int unreadCount = 0;
 
 			foreach (IMessage msg in collection)
 			{
 				if (!msg.Read)
 				{
-					num++;
+					unreadCount++;
 				}
 			}
 
@@ -1623,11 +1619,11 @@ namespace TalnoMex.iHunter
 			{
 				foreach (IFolder sub in folder.SubFolders)
 				{
-					num += this.GetUnreadMessageCount(sub.Guid, true);
+					unreadCount += this.GetUnreadMessageCount(sub.Guid, true);
 				}
 			}
 			
-			return num;
+			return unreadCount;
 		}
 
 		public void MarkAllMessages(Guid folderGuid, bool read)
@@ -1732,7 +1728,7 @@ namespace TalnoMex.iHunter
 				{
 					builder.Append(" AND ");
 				}
-				builder.Append(string.Format("[Read] = 'FALSE'"));
+				builder.Append("[Read] = 'FALSE'");
 				empty = false;
 			}
 
@@ -1755,9 +1751,9 @@ namespace TalnoMex.iHunter
 			{
 				// path with name
 				Stack<string> nameStack = new Stack<string>();
-				IFolder i; for (i = ownerMessage.Folder; !i.IsRoot; i = i.Parent)
+				IFolder current; for (current = ownerMessage.Folder; !current.IsRoot; current = current.Parent)
 				{
-					nameStack.Push(i.Name);
+					nameStack.Push(current.Name);
 				}
 
 				string dir = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
