@@ -214,16 +214,16 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 }
 
                 const int size = 1024;
-                byte[] dates = new byte[size];
+                byte[] buffer = new byte[size];
                 int totalSize = 0;
 
                 while (true)
                 {
-                    int readSize = responseStream.Read(dates, 0, size);
+                    int readSize = responseStream.Read(buffer, 0, size);
                     if (readSize == 0)
                         break;
                     totalSize += readSize;
-                    fs.Write(dates, 0, readSize);
+                    fs.Write(buffer, 0, readSize);
                 }
 
                 responseStream.Close();
@@ -262,11 +262,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             try
             {
 
-                string topicLink = GetWebPage("http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
-                int index = topicLink.IndexOf(@"<a id=new_url href=""");
-                index = topicLink.IndexOf(@"""", index);
-                int lastIndex = topicLink.IndexOf(@"""", index + 1);
-                link = @"http://learn.tsinghua.edu.cn/public/bbs/" + topicLink.Substring(index + 1, lastIndex - index - 1);
+                string listPage = GetWebPage("http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
+                int index = listPage.IndexOf(@"<a id=new_url href=""");
+                index = listPage.IndexOf(@"""", index);
+                int lastIndex = listPage.IndexOf(@"""", index + 1);
+                link = @"http://learn.tsinghua.edu.cn/public/bbs/" + listPage.Substring(index + 1, lastIndex - index - 1);
             }
             catch
             {
@@ -377,8 +377,8 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             webReq.CookieContainer = cookies;
 
             Stream outputStream = null;
-            HttpWebResponse requestRes = null;
-            StreamReader stSr = null;
+            HttpWebResponse response = null;
+            StreamReader reader = null;
             string result = null;
 
             try
@@ -387,14 +387,14 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 outputStream.Write(postData, 0, postData.Length);
                 outputStream.Close();
 
-                requestRes = (HttpWebResponse)webReq.GetResponse();
+                response = (HttpWebResponse)webReq.GetResponse();
 
-                stSr = new StreamReader(requestRes.GetResponseStream(), Encoding.Default);
+                reader = new StreamReader(response.GetResponseStream(), Encoding.Default);
 
-                result = stSr.ReadToEnd();
+                result = reader.ReadToEnd();
 
-                stSr.Close();
-                requestRes.Close();
+                reader.Close();
+                response.Close();
 
                 if (!result.Contains("/lesson/teacher/main.jsp"))
                     return false;
@@ -404,10 +404,10 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
             catch
             {
-                if (stSr != null)
-                    stSr.Close();
-                if (requestRes != null)
-                    requestRes.Close();
+                if (reader != null)
+                    reader.Close();
+                if (response != null)
+                    response.Close();
 
                 isOpened = false;
                 return false;
@@ -426,13 +426,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
             webReq.CookieContainer = cookies;
 
-            HttpWebResponse requestRes = (HttpWebResponse)webReq.GetResponse();
+            HttpWebResponse response = (HttpWebResponse)webReq.GetResponse();
 
-            StreamReader stSr = new StreamReader(requestRes.GetResponseStream(), Encoding.Default);
+            StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.Default);
 
-            string result = stSr.ReadToEnd();
+            string result = reader.ReadToEnd();
 
-            stSr.Close();
+            reader.Close();
 
             return result;
         }
@@ -448,11 +448,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
             webReq.CookieContainer = cookies;
 
-            HttpWebResponse requestRes = (HttpWebResponse)webReq.GetResponse();
+            HttpWebResponse response = (HttpWebResponse)webReq.GetResponse();
 
-            size = requestRes.ContentLength;
+            size = response.ContentLength;
 
-            requestRes.Close();
+            response.Close();
 
             return size;
         }
@@ -488,17 +488,17 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         #region Notes
         private IEnumerable<IMessage> GetNotes(DateTime startTime, DateTime endTime)
         {
-            string topicLink;
+            string listPage;
             try
             {
-                topicLink = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/getnoteid_student.jsp?course_id=" + CourseId);
+                listPage = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/getnoteid_student.jsp?course_id=" + CourseId);
             }
             catch
             {
                 yield break;
             }
 
-            MatchCollection mc = regexNote.Matches(topicLink);
+            MatchCollection mc = regexNote.Matches(listPage);
             foreach (Match match in mc)
             {
                 if (DateTime.Parse(match.Groups["Date"].Value) < startTime || DateTime.Parse(match.Groups["Date"].Value) > endTime)
@@ -1077,17 +1077,17 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         }
         private IEnumerable<IMessage> GetDiscussions(DateTime startTime, DateTime endTime)
         {
-            string topicLink;
+            string listPage;
             try
             {
-                topicLink = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
+                listPage = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
             }
             catch
             {
                 yield break;
             }
 
-            MatchCollection mc = regexDiscussTopic.Matches(topicLink);
+            MatchCollection mc = regexDiscussTopic.Matches(listPage);
             foreach (Match match in mc)
             {
                 if (DateTime.Parse(match.Groups["PubTime"].Value) < startTime || DateTime.Parse(match.Groups["PubTime"].Value) > endTime)
