@@ -39,7 +39,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         private static Regex regexHomework = null;
         private static Regex regexHomeworkScore = null;
         private static Regex regexDiscussTopic = null;
-        private static Regex regexLz = null;
+        private static Regex regexTopicPost = null;
         private static Regex regexRe = null;
         private static Regex regexAttach = null;
         private static Regex regexTableItem = null;
@@ -77,7 +77,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 + "<td[^>]*>(?<Author>[^<]*)</td>\\s*<td[^>]*>(?<Amount>[^<]*)</td>\\s*"
                 + "<td[^>]*>(?<PubTime>[^<]*)</td>",
                 RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
-            regexLz = new Regex(@"讨论主题</td>\s*<td[^>]*><p[^>]*>(?<Title>[^<]*)(?(?!<tr>)\s*.)*?"
+            regexTopicPost = new Regex(@"讨论主题</td>\s*<td[^>]*><p[^>]*>(?<Title>[^<]*)(?(?!<tr>)\s*.)*?"
                 + @"\s*<tr>\s*<td[^>]*>\s*发表人</td>\s*<td[^>]*><p[^>]*>(?<Author>[^<]*)</p></td>\s*<td[^>]*>[^<]*</td>\s*"
                 + @"<td[^>]*><p[^>]*>(?<PubTime>[^<]*)</p></td>\s*</tr>\s*<tr>\s*<td[^>]*>[^<]*</td>\s*<td[^>]*>\s*<p[^>]*>"
                 + @"(?<Content>(?(?!</td>)\s*.)*?)</p></td>\s*</tr>\s*<tr>\s*<td[^>]*>附件</td>\s*<td[^>]*><p[^>]*>"
@@ -1008,12 +1008,12 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         #endregion
 
         #region Discussions
-        private bool BuildDiscussionContentAndAttachment(string text, out string title, out string pubtime, out string content, out List<IAttachment> fos)
+        private bool BuildDiscussionContentAndAttachment(string text, out string title, out string pubtime, out string content, out List<IAttachment> attachments)
         {
             StringBuilder builder = new StringBuilder();
-            fos = new List<IAttachment>();
+            attachments = new List<IAttachment>();
 
-            Match match = regexLz.Match(text);
+            Match match = regexTopicPost.Match(text);
             title = HttpUtility.HtmlDecode(regexEscape.Replace(match.Groups["Title"].Value, addSemicolon)).Trim();
             pubtime = HttpUtility.HtmlDecode(regexEscape.Replace(match.Groups["PubTime"].Value, addSemicolon)).Trim();
             builder.Append("<p><b>[" + HttpUtility.HtmlDecode(regexEscape.Replace(match.Groups["Author"].Value, addSemicolon)).Trim()
@@ -1035,26 +1035,26 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 if (att != null)
                 {
-                    fos.Add(att);
+                    attachments.Add(att);
                     builder.Append("附件: " + att.FileName + "<br/>");
                 }
             }
             builder.Append("</p>\r\n");
 
             MatchCollection mc = regexRe.Matches(text);
-            foreach (Match mc1 in mc)
+            foreach (Match replyMatch in mc)
             {
-                builder.Append("<p><b>[" + mc1.Groups["Author"].Value.Trim() + "  "
-                    + mc1.Groups["PubTime"].Value.Trim() + "]</b><br/>");
-                builder.Append(mc1.Groups["Content"]);
+                builder.Append("<p><b>[" + replyMatch.Groups["Author"].Value.Trim() + "  "
+                    + replyMatch.Groups["PubTime"].Value.Trim() + "]</b><br/>");
+                builder.Append(replyMatch.Groups["Content"]);
                 builder.Append("<br/><br/>");
-                if (!mc1.Groups["Attachment"].Value.Contains("无附件"))
+                if (!replyMatch.Groups["Attachment"].Value.Contains("无附件"))
                 {
                     Attachment att;
 
                     try
                     {
-                        att = makeAttachment(mc1.Groups["Attachment"].Value, "附件");
+                        att = makeAttachment(replyMatch.Groups["Attachment"].Value, "附件");
                     }
                     catch
                     {
@@ -1063,7 +1063,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                     if (att != null)
                     {
-                        fos.Add(att);
+                        attachments.Add(att);
                         builder.Append("附件: " + att.FileName + "<br/>");
                     }
                 }
@@ -1105,7 +1105,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string title = null;
                 string pubtime = null;
                 string content = null;
-                List<IAttachment> fos;
+                List<IAttachment> attachments;
                 try
                 {
                     string source = GetWebPage(msg.CustomFields["Link"]);
@@ -1116,7 +1116,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                     continue;
                 }
 
-                if (!BuildDiscussionContentAndAttachment(body, out title, out pubtime, out content, out fos))
+                if (!BuildDiscussionContentAndAttachment(body, out title, out pubtime, out content, out attachments))
                 {
                     continue;
                 }
@@ -1132,11 +1132,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 }
 
                 msg.Content = content;
-                if (fos.Count != 0)
+                if (attachments.Count != 0)
                 {
-                    foreach (Attachment fo in fos)
+                    foreach (Attachment attachment in attachments)
                     {
-                        msg.Attachments.Add(fo);
+                        msg.Attachments.Add(attachment);
                     }
                 }
 
@@ -1152,8 +1152,8 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string title = null;
                 string pubtime = null;
                 string content = null;
-                List<IAttachment> fos;
-                if (!BuildDiscussionContentAndAttachment(source, out title, out pubtime, out content, out fos))
+                List<IAttachment> attachments;
+                if (!BuildDiscussionContentAndAttachment(source, out title, out pubtime, out content, out attachments))
                 {
                     return false;
                 }
@@ -1171,37 +1171,37 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                     }
                     msg.Content = content;
                     msg.Attachments.Clear();
-                    foreach (IAttachment fo in fos)
+                    foreach (IAttachment attachment in attachments)
                     {
-                        msg.Attachments.Add(fo);
+                        msg.Attachments.Add(attachment);
                     }
                     msg.Read = false;
                     return true;
                 }
 
-                if (msg.Attachments.Count != fos.Count)
+                if (msg.Attachments.Count != attachments.Count)
                 {
                     msg.Attachments.Clear();
-                    foreach (Attachment fo in fos)
+                    foreach (Attachment attachment in attachments)
                     {
-                        msg.Attachments.Add(fo);
+                        msg.Attachments.Add(attachment);
                     }
                     msg.Read = false;
                     return true;
                 }
 
-                List<IAttachment> oldFos = new List<IAttachment>(msg.Attachments);
+                List<IAttachment> oldAttachments = new List<IAttachment>(msg.Attachments);
 
                 {
                     int i;
-                    for (i = 0; i != fos.Count; i++)
+                    for (i = 0; i != attachments.Count; i++)
                     {
-                        if (!((Attachment)oldFos[i]).Equals((Attachment)fos[i]))
+                        if (!((Attachment)oldAttachments[i]).Equals(attachments[i]))
                         {
                             msg.Attachments.Clear();
-                            foreach (Attachment fo in fos)
+                            foreach (Attachment attachment in attachments)
                             {
-                                msg.Attachments.Add(fo);
+                                msg.Attachments.Add(attachment);
                             }
                             msg.Read = false;
                             return true;
