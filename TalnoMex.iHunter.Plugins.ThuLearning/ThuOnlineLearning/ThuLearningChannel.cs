@@ -751,13 +751,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                     continue;
                 }
 
-                int b1, e1;
+                int start, end;
 
-                b1 = page.IndexOf("<textarea");
-                b1 = page.IndexOf('>', b1);
-                e1 = page.IndexOf("</textarea>", b1);
+                start = page.IndexOf("<textarea");
+                start = page.IndexOf('>', start);
+                end = page.IndexOf("</textarea>", start);
 
-                string note = page.Substring(b1 + 1, e1 - b1 - 1);
+                string note = page.Substring(start + 1, end - start - 1);
 
                 if (note.Trim().Length != 0)
                 {
@@ -766,30 +766,30 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 else
                     content.Append("&lt;作业说明&gt;<br/>无<br/><br/>");
 
-                b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                e1 = page.IndexOf(@"</td>", b1);
+                start = page.IndexOf(@"<td class=""textTD"">", end);
+                end = page.IndexOf(@"</td>", start);
 
-                string attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                string attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                 Attachment attach = makeAttachment(attachmentContent, "作业附件");
                 if (attach != null)
                     msg.Attachments.Add(attach);
 
-                b1 = page.IndexOf("<textarea", e1);
-                b1 = page.IndexOf('>', b1);
-                e1 = page.IndexOf("</textarea>", b1);
+                start = page.IndexOf("<textarea", end);
+                start = page.IndexOf('>', start);
+                end = page.IndexOf("</textarea>", start);
 
-                note = page.Substring(b1 + 1, e1 - b1 - 1);
+                note = page.Substring(start + 1, end - start - 1);
 
                 if (note.Trim().Length != 0)
                 {
                     content.Append("&lt;上交作业内容&gt;<br/>" + note.Replace("\r\n", "<br/>") + "<br/><br/>");
                 }
 
-                b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                e1 = page.IndexOf(@"</td>", b1);
+                start = page.IndexOf(@"<td class=""textTD"">", end);
+                end = page.IndexOf(@"</td>", start);
 
-                attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                 attach = makeAttachment(attachmentContent, "上交作业附件");
                 if (attach != null)
@@ -806,10 +806,10 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                     {
                         continue;
                     }
-                    int ind = scorePage.IndexOf(@"批阅老师");
-                    if (ind != -1)
+                    int index = scorePage.IndexOf(@"批阅老师");
+                    if (index != -1)
                     {
-                        scorePage = scorePage.Substring(ind);
+                        scorePage = scorePage.Substring(index);
                         Match matchScore = regexHomeworkScore.Match(scorePage);
                         if (matchScore.Value.Length != 0)
                         {
@@ -823,11 +823,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                             content.Append("<br/>评语:<br/>  " + matchScore.Groups["Comment"].Value.Replace("\r\n", "<br/>"));
                         }
 
-                        ind = scorePage.IndexOf(@"评语附件");
-                        int ind1 = ind == -1 ? -1 : scorePage.IndexOf("<a target", ind);
-                        if (ind1 != -1)
+                        index = scorePage.IndexOf(@"评语附件");
+                        int linkIndex = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
+                        if (linkIndex != -1)
                         {
-                            attachmentContent = scorePage.Substring(ind1);
+                            attachmentContent = scorePage.Substring(linkIndex);
                             attach = makeAttachment(attachmentContent, "评语附件");
                             if (attach != null)
                                 msg.Attachments.Add(attach);
@@ -865,13 +865,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                         StringBuilder newContent = new StringBuilder();
 
-                        int b1, e1;
+                        int start, end;
 
-                        b1 = page.IndexOf("<textarea");
-                        b1 = page.IndexOf('>', b1);
-                        e1 = page.IndexOf("</textarea>", b1);
+                        start = page.IndexOf("<textarea");
+                        start = page.IndexOf('>', start);
+                        end = page.IndexOf("</textarea>", start);
 
-                        string note = page.Substring(b1 + 1, e1 - b1 - 1);
+                        string note = page.Substring(start + 1, end - start - 1);
 
                         if (note.Trim().Length != 0)
                         {
@@ -880,39 +880,39 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                         else
                             newContent.Append("&lt;作业说明&gt;<br/>无<br/><br/>");
 
-                        List<IAttachment> oldAttachmentList = new List<IAttachment>();
+                        List<IAttachment> newAttachments = new List<IAttachment>();
 
                         // read and generate attachment
 
-                        b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                        e1 = page.IndexOf(@"</td>", b1);
+                        start = page.IndexOf(@"<td class=""textTD"">", end);
+                        end = page.IndexOf(@"</td>", start);
 
-                        string attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                        string attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                         Attachment newAttach = makeAttachment(attachmentContent, "作业附件");
                         if (newAttach != null)
-                            oldAttachmentList.Add(newAttach);
+                            newAttachments.Add(newAttach);
 
 
-                        b1 = page.IndexOf("<textarea", e1);
-                        b1 = page.IndexOf('>', b1);
-                        e1 = page.IndexOf("</textarea>", b1);
+                        start = page.IndexOf("<textarea", end);
+                        start = page.IndexOf('>', start);
+                        end = page.IndexOf("</textarea>", start);
 
-                        note = page.Substring(b1 + 1, e1 - b1 - 1);
+                        note = page.Substring(start + 1, end - start - 1);
 
                         if (note.Trim().Length != 0)
                         {
                             newContent.Append("&lt;上交作业内容&gt;<br/>" + note.Replace("\r\n", "<br/>") + "<br/><br/>");
                         }
 
-                        b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                        e1 = page.IndexOf(@"</td>", b1);
+                        start = page.IndexOf(@"<td class=""textTD"">", end);
+                        end = page.IndexOf(@"</td>", start);
 
-                        attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                        attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                         newAttach = makeAttachment(attachmentContent, "上交作业附件");
                         if (newAttach != null)
-                            oldAttachmentList.Add(newAttach);
+                            newAttachments.Add(newAttach);
 
                         if (match.Groups["Score"].Value.Length == 0)
                         {
@@ -935,13 +935,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                                 }
 
                                 index = scorePage.IndexOf(@"评语附件");
-                                int ind1 = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
-                                if (ind1 != -1)
+                                int linkIndex = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
+                                if (linkIndex != -1)
                                 {
-                                    attachmentContent = scorePage.Substring(ind1);
+                                    attachmentContent = scorePage.Substring(linkIndex);
                                     newAttach = makeAttachment(attachmentContent, "评语附件");
                                     if (newAttach != null)
-                                        oldAttachmentList.Add(newAttach);
+                                        newAttachments.Add(newAttach);
                                 }
                             }
                         }
@@ -955,7 +955,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                             msg.Content = newContentStr;
                             msg.UpdateTime = DateTime.Now;
                             msg.Attachments.Clear();
-                            foreach (Attachment att in oldAttachmentList)
+                            foreach (Attachment att in newAttachments)
                             {
                                 msg.Attachments.Add(att);
                             }
@@ -964,29 +964,28 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                             break;
                         }
 
-                        if (msg.Attachments.Count != oldAttachmentList.Count)
+                        if (msg.Attachments.Count != newAttachments.Count)
                         {
                             msg.Attachments.Clear();
-                            foreach (IAttachment att in oldAttachmentList)
+                            foreach (IAttachment att in newAttachments)
                             {
-                                Attachment newAtt = (Attachment)att;
-                                msg.Attachments.Add(newAtt);
+                                msg.Attachments.Add(att);
                             }
 
                             msg.Read = false;
                             break;
                         }
 
-                        List<IAttachment> oldAttachmentList2 = new List<IAttachment>(msg.Attachments);
+                        List<IAttachment> oldAttachments = new List<IAttachment>(msg.Attachments);
 
                         {
                             int counter;
-                            for (counter = 0; counter != oldAttachmentList.Count; counter++)
+                            for (counter = 0; counter != newAttachments.Count; counter++)
                             {
-                                if (!(((Attachment)oldAttachmentList2[counter]).Equals((Attachment)oldAttachmentList[counter])))
+                                if (!(((Attachment)oldAttachments[counter]).Equals(newAttachments[counter])))
                                 {
                                     msg.Attachments.Clear();
-                                    foreach (Attachment att in oldAttachmentList)
+                                    foreach (Attachment att in newAttachments)
                                     {
                                         msg.Attachments.Add(att);
                                     }
