@@ -1303,9 +1303,9 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string bound = "---------------------------7d84e143e0330";
                 StringBuilder postData = new StringBuilder(bound);
                 postData.Append("\r\n");
-                StringBuilder postData1 = new StringBuilder();
+                StringBuilder formData = new StringBuilder();
 
-                string link1 = null;
+                string serverFileName = null;
 
                 MatchCollection mc = regexTableItem.Matches(source);
                 foreach (Match match in mc)
@@ -1315,85 +1315,85 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                     if (match.Groups["Name"].Value == @"newfilename")
                     {
-                        link1 = match.Groups["Value"].Value;
+                        serverFileName = match.Groups["Value"].Value;
                     }
 
                     postData.Append("Content-Disposition: form-data; name=");
                     postData.Append("\"" + match.Groups["Name"].Value + "\"");
-                    postData1.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
                     postData.Append("\r\n\r\n");
 
                     postData.Append(match.Groups["Value"].Value);
-                    postData1.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
 
                     postData.Append("\r\n" + bound + "\r\n");
-                    postData1.Append("&");
+                    formData.Append("&");
                 }
 
                 Random random = new Random();
 
                 postData.Append("Content-Disposition: form-data; name=\"filename\"\r\n\r\n");
-                link1 += Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
-                postData.Append(link1);
+                serverFileName += Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("filename=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("filename=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_homewk_link\"\r\n\r\n");
-                postData.Append(link1);
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_homewk_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_homewk_link=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_rec_homewk_detail\"\r\n\r\n");
                 postData.Append(text);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_rec_homewk_detail=");
-                postData1.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
-                postData1.Append("&Submit=%cc%e1%bd%bb&tj=%c8%b7%b6%a8");
+                formData.Append("post_rec_homewk_detail=");
+                formData.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
+                formData.Append("&Submit=%cc%e1%bd%bb&tj=%c8%b7%b6%a8");
 
                 postData.Append("Content-Disposition: form-data; name=\"upfile\"; filename=\"");
                 postData.Append(fi.FullName);
                 postData.Append("\"\r\nContent-Type: application/octet-stream\r\n\r\n");
 
-                byte[] dates1 = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
+                byte[] headBytes = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
 
-                byte[] dates2 = File.ReadAllBytes(fi.FullName);
+                byte[] fileBytes = File.ReadAllBytes(fi.FullName);
 
-                string str = "\r\n" + bound + "\r\n";
-                str += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提交\r\n";
-                str += bound + "--";
+                string tail = "\r\n" + bound + "\r\n";
+                tail += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提交\r\n";
+                tail += bound + "--";
 
-                byte[] dates3 = Encoding.GetEncoding("GB2312").GetBytes(str);
+                byte[] tailBytes = Encoding.GetEncoding("GB2312").GetBytes(tail);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/uploadFile/uploadFile.jsp");
 
                 request.Method = "POST";
                 request.ContentType = @"multipart/form-data; boundary=" + bound.Substring(2);
-                request.ContentLength = dates1.Length + dates2.Length + dates3.Length;
+                request.ContentLength = headBytes.Length + fileBytes.Length + tailBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 Stream stream = request.GetRequestStream();
-                stream.Write(dates1, 0, dates1.Length);
-                stream.Write(dates2, 0, dates2.Length);
-                stream.Write(dates3, 0, dates3.Length);
+                stream.Write(headBytes, 0, headBytes.Length);
+                stream.Write(fileBytes, 0, fileBytes.Length);
+                stream.Write(tailBytes, 0, tailBytes.Length);
                 stream.Close();
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
                 sr.Close();
 
-                byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
+                byte[] formBytes = Encoding.UTF8.GetBytes(formData.ToString());
 
                 request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/lesson/student/hom_wk_handin.jsp");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = dates.Length;
+                request.ContentLength = formBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 stream = request.GetRequestStream();
-                stream.Write(dates, 0, dates.Length);
+                stream.Write(formBytes, 0, formBytes.Length);
                 stream.Close();
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
@@ -1473,9 +1473,9 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string bound = "---------------------------7d84e143e0330";
                 StringBuilder postData = new StringBuilder(bound);
                 postData.Append("\r\n");
-                StringBuilder postData1 = new StringBuilder();
+                StringBuilder formData = new StringBuilder();
 
-                string link1 = null;
+                string serverFileName = null;
 
                 MatchCollection mc = regexTableItem.Matches(source);
                 foreach (Match match in mc)
@@ -1484,80 +1484,80 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                         continue;
                     postData.Append("Content-Disposition: form-data; name=");
                     postData.Append("\"" + match.Groups["Name"].Value + "\"");
-                    postData1.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
                     postData.Append("\r\n\r\n");
 
                     postData.Append(match.Groups["Value"].Value);
-                    postData1.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
 
                     postData.Append("\r\n" + bound + "\r\n");
-                    postData1.Append("&");
+                    formData.Append("&");
                 }
 
                 Random random = new Random();
 
                 postData.Append("Content-Disposition: form-data; name=\"filename\"\r\n\r\n");
-                link1 = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
-                postData.Append(link1);
+                serverFileName = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("filename=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("filename=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_file_link\"\r\n\r\n");
-                postData.Append(link1);
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_file_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_file_link=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_detail\"\r\n\r\n");
                 postData.Append(text);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_detail=");
-                postData1.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
-                postData1.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
+                formData.Append("post_detail=");
+                formData.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
+                formData.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
 
                 postData.Append("Content-Disposition: form-data; name=\"upfile\"; filename=\"");
                 postData.Append(fi.FullName);
                 postData.Append("\"\r\nContent-Type: application/octet-stream\r\n\r\n");
 
-                byte[] dates1 = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
+                byte[] headBytes = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
 
-                byte[] dates2 = File.ReadAllBytes(fi.FullName);
+                byte[] fileBytes = File.ReadAllBytes(fi.FullName);
 
-                string str = "\r\n" + bound + "\r\n";
-                str += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
-                str += bound + "--";
+                string tail = "\r\n" + bound + "\r\n";
+                tail += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
+                tail += bound + "--";
 
-                byte[] dates3 = Encoding.GetEncoding("GB2312").GetBytes(str);
+                byte[] tailBytes = Encoding.GetEncoding("GB2312").GetBytes(tail);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/uploadFile/uploadFile.jsp");
 
                 request.Method = "POST";
                 request.ContentType = @"multipart/form-data; boundary=" + bound.Substring(2);
-                request.ContentLength = dates1.Length + dates2.Length + dates3.Length;
+                request.ContentLength = headBytes.Length + fileBytes.Length + tailBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 Stream stream = request.GetRequestStream();
-                stream.Write(dates1, 0, dates1.Length);
-                stream.Write(dates2, 0, dates2.Length);
-                stream.Write(dates3, 0, dates3.Length);
+                stream.Write(headBytes, 0, headBytes.Length);
+                stream.Write(fileBytes, 0, fileBytes.Length);
+                stream.Write(tailBytes, 0, tailBytes.Length);
                 stream.Close();
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
                 sr.Close();
 
-                byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
+                byte[] formBytes = Encoding.UTF8.GetBytes(formData.ToString());
 
                 request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/public/bbs/bbs_talk_reply_submit.jsp");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = dates.Length;
+                request.ContentLength = formBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 stream = request.GetRequestStream();
-                stream.Write(dates, 0, dates.Length);
+                stream.Write(formBytes, 0, formBytes.Length);
                 stream.Close();
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
@@ -1642,9 +1642,9 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string bound = "---------------------------7d84e143e0330";
                 StringBuilder postData = new StringBuilder(bound);
                 postData.Append("\r\n");
-                StringBuilder postData1 = new StringBuilder();
+                StringBuilder formData = new StringBuilder();
 
-                string link1 = null;
+                string serverFileName = null;
 
                 MatchCollection mc = regexTableItem.Matches(source);
                 foreach (Match match in mc)
@@ -1653,91 +1653,91 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                         continue;
                     postData.Append("Content-Disposition: form-data; name=");
                     postData.Append("\"" + match.Groups["Name"].Value + "\"");
-                    postData1.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
                     postData.Append("\r\n\r\n");
 
                     postData.Append(match.Groups["Value"].Value);
-                    postData1.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
 
                     postData.Append("\r\n" + bound + "\r\n");
-                    postData1.Append("&");
+                    formData.Append("&");
                 }
 
                 Random random = new Random();
 
                 postData.Append("Content-Disposition: form-data; name=\"filename\"\r\n\r\n");
-                link1 = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
-                postData.Append(link1);
+                serverFileName = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("filename=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("filename=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_file_link\"\r\n\r\n");
-                postData.Append(link1);
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_file_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_file_link=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_cate_id\"\r\n\r\n");
                 postData.Append("1");
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_cate_id=1&");
+                formData.Append("post_cate_id=1&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_title\"\r\n\r\n");
                 postData.Append(title);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_title=");
-                postData1.Append(HttpUtility.UrlEncode(title, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_title=");
+                formData.Append(HttpUtility.UrlEncode(title, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_detail\"\r\n\r\n");
                 postData.Append(text);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_detail=");
-                postData1.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
-                postData1.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
+                formData.Append("post_detail=");
+                formData.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
+                formData.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
 
                 postData.Append("Content-Disposition: form-data; name=\"upfile\"; filename=\"");
                 postData.Append(fi.FullName);
                 postData.Append("\"\r\nContent-Type: application/octet-stream\r\n\r\n");
 
-                byte[] dates1 = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
+                byte[] headBytes = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
 
-                byte[] dates2 = File.ReadAllBytes(fi.FullName);
+                byte[] fileBytes = File.ReadAllBytes(fi.FullName);
 
-                string str = "\r\n" + bound + "\r\n";
-                str += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
-                str += bound + "--";
+                string tail = "\r\n" + bound + "\r\n";
+                tail += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
+                tail += bound + "--";
 
-                byte[] dates3 = Encoding.GetEncoding("GB2312").GetBytes(str);
+                byte[] tailBytes = Encoding.GetEncoding("GB2312").GetBytes(tail);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/uploadFile/uploadFile.jsp");
 
                 request.Method = "POST";
                 request.ContentType = @"multipart/form-data; boundary=" + bound.Substring(2);
-                request.ContentLength = dates1.Length + dates2.Length + dates3.Length;
+                request.ContentLength = headBytes.Length + fileBytes.Length + tailBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 Stream stream = request.GetRequestStream();
-                stream.Write(dates1, 0, dates1.Length);
-                stream.Write(dates2, 0, dates2.Length);
-                stream.Write(dates3, 0, dates3.Length);
+                stream.Write(headBytes, 0, headBytes.Length);
+                stream.Write(fileBytes, 0, fileBytes.Length);
+                stream.Write(tailBytes, 0, tailBytes.Length);
                 stream.Close();
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
                 sr.Close();
 
-                byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
+                byte[] formBytes = Encoding.UTF8.GetBytes(formData.ToString());
 
                 request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/public/bbs/bbs_talk_submit.jsp");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = dates.Length;
+                request.ContentLength = formBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 stream = request.GetRequestStream();
-                stream.Write(dates, 0, dates.Length);
+                stream.Write(formBytes, 0, formBytes.Length);
                 stream.Close();
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
