@@ -42,7 +42,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         private static Regex regexTopicPost = null;
         private static Regex regexRe = null;
         private static Regex regexAttach = null;
-        private static Regex regexTableItem = null;
+        private static Regex regexHiddenInput = null;
         private static Regex regexEscape = null;
         private static MatchEvaluator addSemicolon = new MatchEvaluator(AddSemicolon);
 
@@ -91,7 +91,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             regexAttach = new Regex(@"<a target=""_top"" href=""(?<Link>[^""]*)"">(?<FileName>\S*)</a>",
                 RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
 
-            regexTableItem = new Regex(@"<input type=""hidden"" name=""(?<Name>[^""]*)""( id=""post_id""| id=""post_rec_id"")?"
+            regexHiddenInput = new Regex(@"<input type=""hidden"" name=""(?<Name>[^""]*)""( id=""post_id""| id=""post_rec_id"")?"
                 + @" value=(""|')(?<Value>[^'""]*)(""|')>",
                 RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
 
@@ -1248,7 +1248,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             {
                 string source = GetWebPage(link);
                 StringBuilder postData = new StringBuilder();
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
 
@@ -1307,7 +1307,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 string serverFileName = null;
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     if (match.Groups["Name"].Value == @"post_homewk_link")
@@ -1417,7 +1417,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string source = GetWebPage(link);
                 StringBuilder postData = new StringBuilder();
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     postData.Append(match.Groups["Name"].Value);
@@ -1477,7 +1477,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 string serverFileName = null;
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     if (match.Groups["Name"].Value == @"post_file_link")
@@ -1582,7 +1582,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string source = GetWebPage(link);
                 StringBuilder postData = new StringBuilder();
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     postData.Append(match.Groups["Name"].Value);
@@ -1646,7 +1646,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 string serverFileName = null;
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     if (match.Groups["Name"].Value == @"post_file_link")
