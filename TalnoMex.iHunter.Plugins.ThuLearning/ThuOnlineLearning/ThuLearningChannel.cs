@@ -158,26 +158,25 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             if (!Login())
                 throw new InvalidOperationException();
 
-            IMessage msg = message;
-            if (msg == null)
+            if (message == null)
                 throw new InvalidOperationException();
 
-            switch (msg.Category)
+            switch (message.Category)
             {
                 case "课程公告":
-                    if (RefreshNote(msg))
+                    if (RefreshNote(message))
                         yield break;
                     break;
                 case "课程文件":
-                    if (RefreshCourseFile(msg))
+                    if (RefreshCourseFile(message))
                         yield break;
                     break;
                 case "课程作业":
-                    if (RefreshHomework(msg))
+                    if (RefreshHomework(message))
                         yield break;
                     break;
                 case "课程讨论":
-                    if (RefreshDiscussion(msg))
+                    if (RefreshDiscussion(message))
                         yield break;
                     break;
                 default:
@@ -185,7 +184,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
 
             if (ErrorOccur != null)
-                ErrorOccur(this, new PluginErrorEventArgs(this, "Failed to refresh " + msg.Title));
+                ErrorOccur(this, new PluginErrorEventArgs(this, "Failed to refresh " + message.Title));
         }
 
         public bool DownloadAttachment(IAttachment attachment)
@@ -1107,8 +1106,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 List<IAttachment> attachments;
                 try
                 {
-                    string source = GetWebPage(msg.CustomFields["Link"]);
-                    body = source;
+                    body = GetWebPage(msg.CustomFields["Link"]);
                 }
                 catch
                 {

@@ -14,18 +14,16 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
 		public IChannel CreateChannelInstance(ChannelInfo info)
 		{
-			IChannel channel = null;
 			// Any exception thrown while building the channel from the settings is swallowed, and
 			// null is returned in its place.
 			try
 			{
-				channel = new ThuLearningChannel(info.Settings);
+				return new ThuLearningChannel(info.Settings);
 			}
 			catch
 			{
 				return null;
 			}
-			return channel;
 		}
 
 		public System.Windows.Forms.UserControl GetChannelConfigureEditor()
