@@ -42,7 +42,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 		/// </summary>
 		public Guid NewMesssageEditorGuid
 		{
-			get { return new Guid("3B07E46D-484C-42e7-922C-E5101D0FD622"); }
+			get { return ThuLearningEditorProvider.Guid; }
 		}
 
 		#endregion
