@@ -39,10 +39,10 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         private static Regex regexHomework = null;
         private static Regex regexHomeworkScore = null;
         private static Regex regexDiscussTopic = null;
-        private static Regex regexLz = null;
+        private static Regex regexTopicPost = null;
         private static Regex regexRe = null;
         private static Regex regexAttach = null;
-        private static Regex regexTableItem = null;
+        private static Regex regexHiddenInput = null;
         private static Regex regexEscape = null;
         private static MatchEvaluator addSemicolon = new MatchEvaluator(AddSemicolon);
 
@@ -77,7 +77,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 + "<td[^>]*>(?<Author>[^<]*)</td>\\s*<td[^>]*>(?<Amount>[^<]*)</td>\\s*"
                 + "<td[^>]*>(?<PubTime>[^<]*)</td>",
                 RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
-            regexLz = new Regex(@"讨论主题</td>\s*<td[^>]*><p[^>]*>(?<Title>[^<]*)(?(?!<tr>)\s*.)*?"
+            regexTopicPost = new Regex(@"讨论主题</td>\s*<td[^>]*><p[^>]*>(?<Title>[^<]*)(?(?!<tr>)\s*.)*?"
                 + @"\s*<tr>\s*<td[^>]*>\s*发表人</td>\s*<td[^>]*><p[^>]*>(?<Author>[^<]*)</p></td>\s*<td[^>]*>[^<]*</td>\s*"
                 + @"<td[^>]*><p[^>]*>(?<PubTime>[^<]*)</p></td>\s*</tr>\s*<tr>\s*<td[^>]*>[^<]*</td>\s*<td[^>]*>\s*<p[^>]*>"
                 + @"(?<Content>(?(?!</td>)\s*.)*?)</p></td>\s*</tr>\s*<tr>\s*<td[^>]*>附件</td>\s*<td[^>]*><p[^>]*>"
@@ -91,7 +91,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             regexAttach = new Regex(@"<a target=""_top"" href=""(?<Link>[^""]*)"">(?<FileName>\S*)</a>",
                 RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
 
-            regexTableItem = new Regex(@"<input type=""hidden"" name=""(?<Name>[^""]*)""( id=""post_id""| id=""post_rec_id"")?"
+            regexHiddenInput = new Regex(@"<input type=""hidden"" name=""(?<Name>[^""]*)""( id=""post_id""| id=""post_rec_id"")?"
                 + @" value=(""|')(?<Value>[^'""]*)(""|')>",
                 RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
 
@@ -158,26 +158,25 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             if (!Login())
                 throw new InvalidOperationException();
 
-            IMessage msg = message;
-            if (msg == null)
+            if (message == null)
                 throw new InvalidOperationException();
 
-            switch (msg.Category)
+            switch (message.Category)
             {
                 case "课程公告":
-                    if (RefreshNote(msg))
+                    if (RefreshNote(message))
                         yield break;
                     break;
                 case "课程文件":
-                    if (RefreshCourseFile(msg))
+                    if (RefreshCourseFile(message))
                         yield break;
                     break;
                 case "课程作业":
-                    if (RefreshHomework(msg))
+                    if (RefreshHomework(message))
                         yield break;
                     break;
                 case "课程讨论":
-                    if (RefreshDiscussion(msg))
+                    if (RefreshDiscussion(message))
                         yield break;
                     break;
                 default:
@@ -185,7 +184,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
 
             if (ErrorOccur != null)
-                ErrorOccur(this, new PluginErrorEventArgs(this, "Failed to refresh " + msg.Title));
+                ErrorOccur(this, new PluginErrorEventArgs(this, "Failed to refresh " + message.Title));
         }
 
         public bool DownloadAttachment(IAttachment attachment)
@@ -214,16 +213,16 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 }
 
                 const int size = 1024;
-                byte[] dates = new byte[size];
+                byte[] buffer = new byte[size];
                 int totalSize = 0;
 
                 while (true)
                 {
-                    int readSize = responseStream.Read(dates, 0, size);
+                    int readSize = responseStream.Read(buffer, 0, size);
                     if (readSize == 0)
                         break;
                     totalSize += readSize;
-                    fs.Write(dates, 0, readSize);
+                    fs.Write(buffer, 0, readSize);
                 }
 
                 responseStream.Close();
@@ -262,11 +261,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             try
             {
 
-                string topicLink = GetWebPage("http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
-                int index = topicLink.IndexOf(@"<a id=new_url href=""");
-                index = topicLink.IndexOf(@"""", index);
-                int lastIndex = topicLink.IndexOf(@"""", index + 1);
-                link = @"http://learn.tsinghua.edu.cn/public/bbs/" + topicLink.Substring(index + 1, lastIndex - index - 1);
+                string listPage = GetWebPage("http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
+                int index = listPage.IndexOf(@"<a id=new_url href=""");
+                index = listPage.IndexOf(@"""", index);
+                int lastIndex = listPage.IndexOf(@"""", index + 1);
+                link = @"http://learn.tsinghua.edu.cn/public/bbs/" + listPage.Substring(index + 1, lastIndex - index - 1);
             }
             catch
             {
@@ -377,8 +376,8 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             webReq.CookieContainer = cookies;
 
             Stream outputStream = null;
-            HttpWebResponse requestRes = null;
-            StreamReader stSr = null;
+            HttpWebResponse response = null;
+            StreamReader reader = null;
             string result = null;
 
             try
@@ -387,14 +386,14 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 outputStream.Write(postData, 0, postData.Length);
                 outputStream.Close();
 
-                requestRes = (HttpWebResponse)webReq.GetResponse();
+                response = (HttpWebResponse)webReq.GetResponse();
 
-                stSr = new StreamReader(requestRes.GetResponseStream(), Encoding.Default);
+                reader = new StreamReader(response.GetResponseStream(), Encoding.Default);
 
-                result = stSr.ReadToEnd();
+                result = reader.ReadToEnd();
 
-                stSr.Close();
-                requestRes.Close();
+                reader.Close();
+                response.Close();
 
                 if (!result.Contains("/lesson/teacher/main.jsp"))
                     return false;
@@ -404,10 +403,10 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             }
             catch
             {
-                if (stSr != null)
-                    stSr.Close();
-                if (requestRes != null)
-                    requestRes.Close();
+                if (reader != null)
+                    reader.Close();
+                if (response != null)
+                    response.Close();
 
                 isOpened = false;
                 return false;
@@ -426,13 +425,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
             webReq.CookieContainer = cookies;
 
-            HttpWebResponse requestRes = (HttpWebResponse)webReq.GetResponse();
+            HttpWebResponse response = (HttpWebResponse)webReq.GetResponse();
 
-            StreamReader stSr = new StreamReader(requestRes.GetResponseStream(), Encoding.Default);
+            StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.Default);
 
-            string result = stSr.ReadToEnd();
+            string result = reader.ReadToEnd();
 
-            stSr.Close();
+            reader.Close();
 
             return result;
         }
@@ -448,11 +447,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
             webReq.CookieContainer = cookies;
 
-            HttpWebResponse requestRes = (HttpWebResponse)webReq.GetResponse();
+            HttpWebResponse response = (HttpWebResponse)webReq.GetResponse();
 
-            size = requestRes.ContentLength;
+            size = response.ContentLength;
 
-            requestRes.Close();
+            response.Close();
 
             return size;
         }
@@ -488,17 +487,17 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         #region Notes
         private IEnumerable<IMessage> GetNotes(DateTime startTime, DateTime endTime)
         {
-            string topicLink;
+            string listPage;
             try
             {
-                topicLink = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/getnoteid_student.jsp?course_id=" + CourseId);
+                listPage = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/getnoteid_student.jsp?course_id=" + CourseId);
             }
             catch
             {
                 yield break;
             }
 
-            MatchCollection mc = regexNote.Matches(topicLink);
+            MatchCollection mc = regexNote.Matches(listPage);
             foreach (Match match in mc)
             {
                 if (DateTime.Parse(match.Groups["Date"].Value) < startTime || DateTime.Parse(match.Groups["Date"].Value) > endTime)
@@ -751,13 +750,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                     continue;
                 }
 
-                int b1, e1;
+                int start, end;
 
-                b1 = page.IndexOf("<textarea");
-                b1 = page.IndexOf('>', b1);
-                e1 = page.IndexOf("</textarea>", b1);
+                start = page.IndexOf("<textarea");
+                start = page.IndexOf('>', start);
+                end = page.IndexOf("</textarea>", start);
 
-                string note = page.Substring(b1 + 1, e1 - b1 - 1);
+                string note = page.Substring(start + 1, end - start - 1);
 
                 if (note.Trim().Length != 0)
                 {
@@ -766,30 +765,30 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 else
                     content.Append("&lt;作业说明&gt;<br/>无<br/><br/>");
 
-                b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                e1 = page.IndexOf(@"</td>", b1);
+                start = page.IndexOf(@"<td class=""textTD"">", end);
+                end = page.IndexOf(@"</td>", start);
 
-                string attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                string attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                 Attachment attach = makeAttachment(attachmentContent, "作业附件");
                 if (attach != null)
                     msg.Attachments.Add(attach);
 
-                b1 = page.IndexOf("<textarea", e1);
-                b1 = page.IndexOf('>', b1);
-                e1 = page.IndexOf("</textarea>", b1);
+                start = page.IndexOf("<textarea", end);
+                start = page.IndexOf('>', start);
+                end = page.IndexOf("</textarea>", start);
 
-                note = page.Substring(b1 + 1, e1 - b1 - 1);
+                note = page.Substring(start + 1, end - start - 1);
 
                 if (note.Trim().Length != 0)
                 {
                     content.Append("&lt;上交作业内容&gt;<br/>" + note.Replace("\r\n", "<br/>") + "<br/><br/>");
                 }
 
-                b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                e1 = page.IndexOf(@"</td>", b1);
+                start = page.IndexOf(@"<td class=""textTD"">", end);
+                end = page.IndexOf(@"</td>", start);
 
-                attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                 attach = makeAttachment(attachmentContent, "上交作业附件");
                 if (attach != null)
@@ -806,10 +805,10 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                     {
                         continue;
                     }
-                    int ind = scorePage.IndexOf(@"批阅老师");
-                    if (ind != -1)
+                    int index = scorePage.IndexOf(@"批阅老师");
+                    if (index != -1)
                     {
-                        scorePage = scorePage.Substring(ind);
+                        scorePage = scorePage.Substring(index);
                         Match matchScore = regexHomeworkScore.Match(scorePage);
                         if (matchScore.Value.Length != 0)
                         {
@@ -823,11 +822,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                             content.Append("<br/>评语:<br/>  " + matchScore.Groups["Comment"].Value.Replace("\r\n", "<br/>"));
                         }
 
-                        ind = scorePage.IndexOf(@"评语附件");
-                        int ind1 = ind == -1 ? -1 : scorePage.IndexOf("<a target", ind);
-                        if (ind1 != -1)
+                        index = scorePage.IndexOf(@"评语附件");
+                        int linkIndex = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
+                        if (linkIndex != -1)
                         {
-                            attachmentContent = scorePage.Substring(ind1);
+                            attachmentContent = scorePage.Substring(linkIndex);
                             attach = makeAttachment(attachmentContent, "评语附件");
                             if (attach != null)
                                 msg.Attachments.Add(attach);
@@ -865,13 +864,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                         StringBuilder newContent = new StringBuilder();
 
-                        int b1, e1;
+                        int start, end;
 
-                        b1 = page.IndexOf("<textarea");
-                        b1 = page.IndexOf('>', b1);
-                        e1 = page.IndexOf("</textarea>", b1);
+                        start = page.IndexOf("<textarea");
+                        start = page.IndexOf('>', start);
+                        end = page.IndexOf("</textarea>", start);
 
-                        string note = page.Substring(b1 + 1, e1 - b1 - 1);
+                        string note = page.Substring(start + 1, end - start - 1);
 
                         if (note.Trim().Length != 0)
                         {
@@ -880,39 +879,39 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                         else
                             newContent.Append("&lt;作业说明&gt;<br/>无<br/><br/>");
 
-                        List<IAttachment> oldAttachmentList = new List<IAttachment>();
+                        List<IAttachment> newAttachments = new List<IAttachment>();
 
                         // read and generate attachment
 
-                        b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                        e1 = page.IndexOf(@"</td>", b1);
+                        start = page.IndexOf(@"<td class=""textTD"">", end);
+                        end = page.IndexOf(@"</td>", start);
 
-                        string attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                        string attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                         Attachment newAttach = makeAttachment(attachmentContent, "作业附件");
                         if (newAttach != null)
-                            oldAttachmentList.Add(newAttach);
+                            newAttachments.Add(newAttach);
 
 
-                        b1 = page.IndexOf("<textarea", e1);
-                        b1 = page.IndexOf('>', b1);
-                        e1 = page.IndexOf("</textarea>", b1);
+                        start = page.IndexOf("<textarea", end);
+                        start = page.IndexOf('>', start);
+                        end = page.IndexOf("</textarea>", start);
 
-                        note = page.Substring(b1 + 1, e1 - b1 - 1);
+                        note = page.Substring(start + 1, end - start - 1);
 
                         if (note.Trim().Length != 0)
                         {
                             newContent.Append("&lt;上交作业内容&gt;<br/>" + note.Replace("\r\n", "<br/>") + "<br/><br/>");
                         }
 
-                        b1 = page.IndexOf(@"<td class=""textTD"">", e1);
-                        e1 = page.IndexOf(@"</td>", b1);
+                        start = page.IndexOf(@"<td class=""textTD"">", end);
+                        end = page.IndexOf(@"</td>", start);
 
-                        attachmentContent = page.Substring(b1 + @"<td class=""textTD"">".Length, e1 - b1 - @"<td class=""textTD"">".Length);
+                        attachmentContent = page.Substring(start + @"<td class=""textTD"">".Length, end - start - @"<td class=""textTD"">".Length);
 
                         newAttach = makeAttachment(attachmentContent, "上交作业附件");
                         if (newAttach != null)
-                            oldAttachmentList.Add(newAttach);
+                            newAttachments.Add(newAttach);
 
                         if (match.Groups["Score"].Value.Length == 0)
                         {
@@ -935,13 +934,13 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                                 }
 
                                 index = scorePage.IndexOf(@"评语附件");
-                                int ind1 = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
-                                if (ind1 != -1)
+                                int linkIndex = index == -1 ? -1 : scorePage.IndexOf("<a target", index);
+                                if (linkIndex != -1)
                                 {
-                                    attachmentContent = scorePage.Substring(ind1);
+                                    attachmentContent = scorePage.Substring(linkIndex);
                                     newAttach = makeAttachment(attachmentContent, "评语附件");
                                     if (newAttach != null)
-                                        oldAttachmentList.Add(newAttach);
+                                        newAttachments.Add(newAttach);
                                 }
                             }
                         }
@@ -955,7 +954,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                             msg.Content = newContentStr;
                             msg.UpdateTime = DateTime.Now;
                             msg.Attachments.Clear();
-                            foreach (Attachment att in oldAttachmentList)
+                            foreach (Attachment att in newAttachments)
                             {
                                 msg.Attachments.Add(att);
                             }
@@ -964,29 +963,28 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                             break;
                         }
 
-                        if (msg.Attachments.Count != oldAttachmentList.Count)
+                        if (msg.Attachments.Count != newAttachments.Count)
                         {
                             msg.Attachments.Clear();
-                            foreach (IAttachment att in oldAttachmentList)
+                            foreach (IAttachment att in newAttachments)
                             {
-                                Attachment newAtt = (Attachment)att;
-                                msg.Attachments.Add(newAtt);
+                                msg.Attachments.Add(att);
                             }
 
                             msg.Read = false;
                             break;
                         }
 
-                        List<IAttachment> oldAttachmentList2 = new List<IAttachment>(msg.Attachments);
+                        List<IAttachment> oldAttachments = new List<IAttachment>(msg.Attachments);
 
                         {
                             int counter;
-                            for (counter = 0; counter != oldAttachmentList.Count; counter++)
+                            for (counter = 0; counter != newAttachments.Count; counter++)
                             {
-                                if (!(((Attachment)oldAttachmentList2[counter]).Equals((Attachment)oldAttachmentList[counter])))
+                                if (!(((Attachment)oldAttachments[counter]).Equals(newAttachments[counter])))
                                 {
                                     msg.Attachments.Clear();
-                                    foreach (Attachment att in oldAttachmentList)
+                                    foreach (Attachment att in newAttachments)
                                     {
                                         msg.Attachments.Add(att);
                                     }
@@ -1008,12 +1006,12 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         #endregion
 
         #region Discussions
-        private bool BuildDiscussionContentAndAttachment(string text, out string title, out string pubtime, out string content, out List<IAttachment> fos)
+        private bool BuildDiscussionContentAndAttachment(string text, out string title, out string pubtime, out string content, out List<IAttachment> attachments)
         {
             StringBuilder builder = new StringBuilder();
-            fos = new List<IAttachment>();
+            attachments = new List<IAttachment>();
 
-            Match match = regexLz.Match(text);
+            Match match = regexTopicPost.Match(text);
             title = HttpUtility.HtmlDecode(regexEscape.Replace(match.Groups["Title"].Value, addSemicolon)).Trim();
             pubtime = HttpUtility.HtmlDecode(regexEscape.Replace(match.Groups["PubTime"].Value, addSemicolon)).Trim();
             builder.Append("<p><b>[" + HttpUtility.HtmlDecode(regexEscape.Replace(match.Groups["Author"].Value, addSemicolon)).Trim()
@@ -1035,26 +1033,26 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                 if (att != null)
                 {
-                    fos.Add(att);
+                    attachments.Add(att);
                     builder.Append("附件: " + att.FileName + "<br/>");
                 }
             }
             builder.Append("</p>\r\n");
 
             MatchCollection mc = regexRe.Matches(text);
-            foreach (Match mc1 in mc)
+            foreach (Match replyMatch in mc)
             {
-                builder.Append("<p><b>[" + mc1.Groups["Author"].Value.Trim() + "  "
-                    + mc1.Groups["PubTime"].Value.Trim() + "]</b><br/>");
-                builder.Append(mc1.Groups["Content"]);
+                builder.Append("<p><b>[" + replyMatch.Groups["Author"].Value.Trim() + "  "
+                    + replyMatch.Groups["PubTime"].Value.Trim() + "]</b><br/>");
+                builder.Append(replyMatch.Groups["Content"]);
                 builder.Append("<br/><br/>");
-                if (!mc1.Groups["Attachment"].Value.Contains("无附件"))
+                if (!replyMatch.Groups["Attachment"].Value.Contains("无附件"))
                 {
                     Attachment att;
 
                     try
                     {
-                        att = makeAttachment(mc1.Groups["Attachment"].Value, "附件");
+                        att = makeAttachment(replyMatch.Groups["Attachment"].Value, "附件");
                     }
                     catch
                     {
@@ -1063,7 +1061,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                     if (att != null)
                     {
-                        fos.Add(att);
+                        attachments.Add(att);
                         builder.Append("附件: " + att.FileName + "<br/>");
                     }
                 }
@@ -1077,17 +1075,17 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
         }
         private IEnumerable<IMessage> GetDiscussions(DateTime startTime, DateTime endTime)
         {
-            string topicLink;
+            string listPage;
             try
             {
-                topicLink = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
+                listPage = GetWebPage(@"http://learn.tsinghua.edu.cn/public/bbs/gettalkid_student.jsp?course_id=" + CourseId);
             }
             catch
             {
                 yield break;
             }
 
-            MatchCollection mc = regexDiscussTopic.Matches(topicLink);
+            MatchCollection mc = regexDiscussTopic.Matches(listPage);
             foreach (Match match in mc)
             {
                 if (DateTime.Parse(match.Groups["PubTime"].Value) < startTime || DateTime.Parse(match.Groups["PubTime"].Value) > endTime)
@@ -1105,18 +1103,17 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string title = null;
                 string pubtime = null;
                 string content = null;
-                List<IAttachment> fos;
+                List<IAttachment> attachments;
                 try
                 {
-                    string source = GetWebPage(msg.CustomFields["Link"]);
-                    body = source;
+                    body = GetWebPage(msg.CustomFields["Link"]);
                 }
                 catch
                 {
                     continue;
                 }
 
-                if (!BuildDiscussionContentAndAttachment(body, out title, out pubtime, out content, out fos))
+                if (!BuildDiscussionContentAndAttachment(body, out title, out pubtime, out content, out attachments))
                 {
                     continue;
                 }
@@ -1132,11 +1129,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 }
 
                 msg.Content = content;
-                if (fos.Count != 0)
+                if (attachments.Count != 0)
                 {
-                    foreach (Attachment fo in fos)
+                    foreach (Attachment attachment in attachments)
                     {
-                        msg.Attachments.Add(fo);
+                        msg.Attachments.Add(attachment);
                     }
                 }
 
@@ -1152,8 +1149,8 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string title = null;
                 string pubtime = null;
                 string content = null;
-                List<IAttachment> fos;
-                if (!BuildDiscussionContentAndAttachment(source, out title, out pubtime, out content, out fos))
+                List<IAttachment> attachments;
+                if (!BuildDiscussionContentAndAttachment(source, out title, out pubtime, out content, out attachments))
                 {
                     return false;
                 }
@@ -1171,37 +1168,37 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                     }
                     msg.Content = content;
                     msg.Attachments.Clear();
-                    foreach (IAttachment fo in fos)
+                    foreach (IAttachment attachment in attachments)
                     {
-                        msg.Attachments.Add(fo);
+                        msg.Attachments.Add(attachment);
                     }
                     msg.Read = false;
                     return true;
                 }
 
-                if (msg.Attachments.Count != fos.Count)
+                if (msg.Attachments.Count != attachments.Count)
                 {
                     msg.Attachments.Clear();
-                    foreach (Attachment fo in fos)
+                    foreach (Attachment attachment in attachments)
                     {
-                        msg.Attachments.Add(fo);
+                        msg.Attachments.Add(attachment);
                     }
                     msg.Read = false;
                     return true;
                 }
 
-                List<IAttachment> oldFos = new List<IAttachment>(msg.Attachments);
+                List<IAttachment> oldAttachments = new List<IAttachment>(msg.Attachments);
 
                 {
                     int i;
-                    for (i = 0; i != fos.Count; i++)
+                    for (i = 0; i != attachments.Count; i++)
                     {
-                        if (!((Attachment)oldFos[i]).Equals((Attachment)fos[i]))
+                        if (!((Attachment)oldAttachments[i]).Equals(attachments[i]))
                         {
                             msg.Attachments.Clear();
-                            foreach (Attachment fo in fos)
+                            foreach (Attachment attachment in attachments)
                             {
-                                msg.Attachments.Add(fo);
+                                msg.Attachments.Add(attachment);
                             }
                             msg.Read = false;
                             return true;
@@ -1249,7 +1246,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
             {
                 string source = GetWebPage(link);
                 StringBuilder postData = new StringBuilder();
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
 
@@ -1304,11 +1301,11 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string bound = "---------------------------7d84e143e0330";
                 StringBuilder postData = new StringBuilder(bound);
                 postData.Append("\r\n");
-                StringBuilder postData1 = new StringBuilder();
+                StringBuilder formData = new StringBuilder();
 
-                string link1 = null;
+                string serverFileName = null;
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     if (match.Groups["Name"].Value == @"post_homewk_link")
@@ -1316,85 +1313,85 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
                     if (match.Groups["Name"].Value == @"newfilename")
                     {
-                        link1 = match.Groups["Value"].Value;
+                        serverFileName = match.Groups["Value"].Value;
                     }
 
                     postData.Append("Content-Disposition: form-data; name=");
                     postData.Append("\"" + match.Groups["Name"].Value + "\"");
-                    postData1.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
                     postData.Append("\r\n\r\n");
 
                     postData.Append(match.Groups["Value"].Value);
-                    postData1.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
 
                     postData.Append("\r\n" + bound + "\r\n");
-                    postData1.Append("&");
+                    formData.Append("&");
                 }
 
                 Random random = new Random();
 
                 postData.Append("Content-Disposition: form-data; name=\"filename\"\r\n\r\n");
-                link1 += Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
-                postData.Append(link1);
+                serverFileName += Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("filename=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("filename=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_homewk_link\"\r\n\r\n");
-                postData.Append(link1);
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_homewk_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_homewk_link=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_rec_homewk_detail\"\r\n\r\n");
                 postData.Append(text);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_rec_homewk_detail=");
-                postData1.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
-                postData1.Append("&Submit=%cc%e1%bd%bb&tj=%c8%b7%b6%a8");
+                formData.Append("post_rec_homewk_detail=");
+                formData.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
+                formData.Append("&Submit=%cc%e1%bd%bb&tj=%c8%b7%b6%a8");
 
                 postData.Append("Content-Disposition: form-data; name=\"upfile\"; filename=\"");
                 postData.Append(fi.FullName);
                 postData.Append("\"\r\nContent-Type: application/octet-stream\r\n\r\n");
 
-                byte[] dates1 = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
+                byte[] headBytes = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
 
-                byte[] dates2 = File.ReadAllBytes(fi.FullName);
+                byte[] fileBytes = File.ReadAllBytes(fi.FullName);
 
-                string str = "\r\n" + bound + "\r\n";
-                str += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提交\r\n";
-                str += bound + "--";
+                string tail = "\r\n" + bound + "\r\n";
+                tail += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提交\r\n";
+                tail += bound + "--";
 
-                byte[] dates3 = Encoding.GetEncoding("GB2312").GetBytes(str);
+                byte[] tailBytes = Encoding.GetEncoding("GB2312").GetBytes(tail);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/uploadFile/uploadFile.jsp");
 
                 request.Method = "POST";
                 request.ContentType = @"multipart/form-data; boundary=" + bound.Substring(2);
-                request.ContentLength = dates1.Length + dates2.Length + dates3.Length;
+                request.ContentLength = headBytes.Length + fileBytes.Length + tailBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 Stream stream = request.GetRequestStream();
-                stream.Write(dates1, 0, dates1.Length);
-                stream.Write(dates2, 0, dates2.Length);
-                stream.Write(dates3, 0, dates3.Length);
+                stream.Write(headBytes, 0, headBytes.Length);
+                stream.Write(fileBytes, 0, fileBytes.Length);
+                stream.Write(tailBytes, 0, tailBytes.Length);
                 stream.Close();
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
                 sr.Close();
 
-                byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
+                byte[] formBytes = Encoding.UTF8.GetBytes(formData.ToString());
 
                 request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/lesson/student/hom_wk_handin.jsp");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = dates.Length;
+                request.ContentLength = formBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 stream = request.GetRequestStream();
-                stream.Write(dates, 0, dates.Length);
+                stream.Write(formBytes, 0, formBytes.Length);
                 stream.Close();
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
@@ -1418,7 +1415,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string source = GetWebPage(link);
                 StringBuilder postData = new StringBuilder();
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     postData.Append(match.Groups["Name"].Value);
@@ -1474,91 +1471,91 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string bound = "---------------------------7d84e143e0330";
                 StringBuilder postData = new StringBuilder(bound);
                 postData.Append("\r\n");
-                StringBuilder postData1 = new StringBuilder();
+                StringBuilder formData = new StringBuilder();
 
-                string link1 = null;
+                string serverFileName = null;
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     if (match.Groups["Name"].Value == @"post_file_link")
                         continue;
                     postData.Append("Content-Disposition: form-data; name=");
                     postData.Append("\"" + match.Groups["Name"].Value + "\"");
-                    postData1.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
                     postData.Append("\r\n\r\n");
 
                     postData.Append(match.Groups["Value"].Value);
-                    postData1.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
 
                     postData.Append("\r\n" + bound + "\r\n");
-                    postData1.Append("&");
+                    formData.Append("&");
                 }
 
                 Random random = new Random();
 
                 postData.Append("Content-Disposition: form-data; name=\"filename\"\r\n\r\n");
-                link1 = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
-                postData.Append(link1);
+                serverFileName = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("filename=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("filename=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_file_link\"\r\n\r\n");
-                postData.Append(link1);
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_file_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_file_link=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_detail\"\r\n\r\n");
                 postData.Append(text);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_detail=");
-                postData1.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
-                postData1.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
+                formData.Append("post_detail=");
+                formData.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
+                formData.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
 
                 postData.Append("Content-Disposition: form-data; name=\"upfile\"; filename=\"");
                 postData.Append(fi.FullName);
                 postData.Append("\"\r\nContent-Type: application/octet-stream\r\n\r\n");
 
-                byte[] dates1 = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
+                byte[] headBytes = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
 
-                byte[] dates2 = File.ReadAllBytes(fi.FullName);
+                byte[] fileBytes = File.ReadAllBytes(fi.FullName);
 
-                string str = "\r\n" + bound + "\r\n";
-                str += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
-                str += bound + "--";
+                string tail = "\r\n" + bound + "\r\n";
+                tail += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
+                tail += bound + "--";
 
-                byte[] dates3 = Encoding.GetEncoding("GB2312").GetBytes(str);
+                byte[] tailBytes = Encoding.GetEncoding("GB2312").GetBytes(tail);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/uploadFile/uploadFile.jsp");
 
                 request.Method = "POST";
                 request.ContentType = @"multipart/form-data; boundary=" + bound.Substring(2);
-                request.ContentLength = dates1.Length + dates2.Length + dates3.Length;
+                request.ContentLength = headBytes.Length + fileBytes.Length + tailBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 Stream stream = request.GetRequestStream();
-                stream.Write(dates1, 0, dates1.Length);
-                stream.Write(dates2, 0, dates2.Length);
-                stream.Write(dates3, 0, dates3.Length);
+                stream.Write(headBytes, 0, headBytes.Length);
+                stream.Write(fileBytes, 0, fileBytes.Length);
+                stream.Write(tailBytes, 0, tailBytes.Length);
                 stream.Close();
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
                 sr.Close();
 
-                byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
+                byte[] formBytes = Encoding.UTF8.GetBytes(formData.ToString());
 
                 request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/public/bbs/bbs_talk_reply_submit.jsp");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = dates.Length;
+                request.ContentLength = formBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 stream = request.GetRequestStream();
-                stream.Write(dates, 0, dates.Length);
+                stream.Write(formBytes, 0, formBytes.Length);
                 stream.Close();
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());
@@ -1583,7 +1580,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string source = GetWebPage(link);
                 StringBuilder postData = new StringBuilder();
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     postData.Append(match.Groups["Name"].Value);
@@ -1643,102 +1640,102 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
                 string bound = "---------------------------7d84e143e0330";
                 StringBuilder postData = new StringBuilder(bound);
                 postData.Append("\r\n");
-                StringBuilder postData1 = new StringBuilder();
+                StringBuilder formData = new StringBuilder();
 
-                string link1 = null;
+                string serverFileName = null;
 
-                MatchCollection mc = regexTableItem.Matches(source);
+                MatchCollection mc = regexHiddenInput.Matches(source);
                 foreach (Match match in mc)
                 {
                     if (match.Groups["Name"].Value == @"post_file_link")
                         continue;
                     postData.Append("Content-Disposition: form-data; name=");
                     postData.Append("\"" + match.Groups["Name"].Value + "\"");
-                    postData1.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append(HttpUtility.UrlEncode(match.Groups["Name"].Value, Encoding.GetEncoding("GB2312")));
                     postData.Append("\r\n\r\n");
 
                     postData.Append(match.Groups["Value"].Value);
-                    postData1.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
+                    formData.Append("=" + HttpUtility.UrlEncode(match.Groups["Value"].Value, Encoding.GetEncoding("GB2312")));
 
                     postData.Append("\r\n" + bound + "\r\n");
-                    postData1.Append("&");
+                    formData.Append("&");
                 }
 
                 Random random = new Random();
 
                 postData.Append("Content-Disposition: form-data; name=\"filename\"\r\n\r\n");
-                link1 = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
-                postData.Append(link1);
+                serverFileName = Math.Round(10000 * random.NextDouble()).ToString() + '0' + Math.Round(10000 * random.NextDouble()).ToString() + "_" + fi.Name;
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("filename=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("filename=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_file_link\"\r\n\r\n");
-                postData.Append(link1);
+                postData.Append(serverFileName);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_file_link=" + HttpUtility.UrlEncode(link1, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_file_link=" + HttpUtility.UrlEncode(serverFileName, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_cate_id\"\r\n\r\n");
                 postData.Append("1");
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_cate_id=1&");
+                formData.Append("post_cate_id=1&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_title\"\r\n\r\n");
                 postData.Append(title);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_title=");
-                postData1.Append(HttpUtility.UrlEncode(title, Encoding.GetEncoding("GB2312")) + "&");
+                formData.Append("post_title=");
+                formData.Append(HttpUtility.UrlEncode(title, Encoding.GetEncoding("GB2312")) + "&");
 
                 postData.Append("Content-Disposition: form-data; name=\"post_detail\"\r\n\r\n");
                 postData.Append(text);
                 postData.Append("\r\n" + bound + "\r\n");
-                postData1.Append("post_detail=");
-                postData1.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
-                postData1.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
+                formData.Append("post_detail=");
+                formData.Append(HttpUtility.UrlEncode(text, Encoding.GetEncoding("GB2312")));
+                formData.Append("&Submit=%CC%E1+%BD%BB&tj=%C8%B7%B6%A8");
 
                 postData.Append("Content-Disposition: form-data; name=\"upfile\"; filename=\"");
                 postData.Append(fi.FullName);
                 postData.Append("\"\r\nContent-Type: application/octet-stream\r\n\r\n");
 
-                byte[] dates1 = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
+                byte[] headBytes = Encoding.GetEncoding("GB2312").GetBytes(postData.ToString());
 
-                byte[] dates2 = File.ReadAllBytes(fi.FullName);
+                byte[] fileBytes = File.ReadAllBytes(fi.FullName);
 
-                string str = "\r\n" + bound + "\r\n";
-                str += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
-                str += bound + "--";
+                string tail = "\r\n" + bound + "\r\n";
+                tail += "Content-Disposition: form-data; name=\"Submit\"\r\n\r\n提 交\r\n";
+                tail += bound + "--";
 
-                byte[] dates3 = Encoding.GetEncoding("GB2312").GetBytes(str);
+                byte[] tailBytes = Encoding.GetEncoding("GB2312").GetBytes(tail);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/uploadFile/uploadFile.jsp");
 
                 request.Method = "POST";
                 request.ContentType = @"multipart/form-data; boundary=" + bound.Substring(2);
-                request.ContentLength = dates1.Length + dates2.Length + dates3.Length;
+                request.ContentLength = headBytes.Length + fileBytes.Length + tailBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 Stream stream = request.GetRequestStream();
-                stream.Write(dates1, 0, dates1.Length);
-                stream.Write(dates2, 0, dates2.Length);
-                stream.Write(dates3, 0, dates3.Length);
+                stream.Write(headBytes, 0, headBytes.Length);
+                stream.Write(fileBytes, 0, fileBytes.Length);
+                stream.Write(tailBytes, 0, tailBytes.Length);
                 stream.Close();
 
                 StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
                 sr.ReadToEnd();
                 sr.Close();
 
-                byte[] dates = Encoding.UTF8.GetBytes(postData1.ToString());
+                byte[] formBytes = Encoding.UTF8.GetBytes(formData.ToString());
 
                 request = (HttpWebRequest)WebRequest.Create(@"http://learn.tsinghua.edu.cn/public/bbs/bbs_talk_submit.jsp");
 
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = dates.Length;
+                request.ContentLength = formBytes.Length;
 
                 request.CookieContainer = cookies;
 
                 stream = request.GetRequestStream();
-                stream.Write(dates, 0, dates.Length);
+                stream.Write(formBytes, 0, formBytes.Length);
                 stream.Close();
 
                 sr = new StreamReader(request.GetResponse().GetResponseStream());

@@ -14,18 +14,16 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 
 		public IChannel CreateChannelInstance(ChannelInfo info)
 		{
-			IChannel channel = null;
 			// Any exception thrown while building the channel from the settings is swallowed, and
 			// null is returned in its place.
 			try
 			{
-				channel = new ThuLearningChannel(info.Settings);
+				return new ThuLearningChannel(info.Settings);
 			}
 			catch
 			{
 				return null;
 			}
-			return channel;
 		}
 
 		public System.Windows.Forms.UserControl GetChannelConfigureEditor()
@@ -44,7 +42,7 @@ namespace TalnoMex.iHunter.Plugins.ThuOnlineLearning
 		/// </summary>
 		public Guid NewMesssageEditorGuid
 		{
-			get { return new Guid("3B07E46D-484C-42e7-922C-E5101D0FD622"); }
+			get { return ThuLearningEditorProvider.Guid; }
 		}
 
 		#endregion
