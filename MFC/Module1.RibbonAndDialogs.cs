@@ -6,14 +6,14 @@ using System.Windows.Forms;
 
 internal partial class Module1
 {
-	internal unsafe static void bal(CMessageListPane* e)
+	internal unsafe static void bal(CMessageListPane* pThis)
 	{
 		// Cycles the word at offset 900 between 2 and 0: a value of 2 becomes 0, and any other
 		// value becomes 2. The embedded list control at offset 816 is then passed to azn after the
 		// new value is stored.
-		nint intPtr = (nint)e + 900;
+		nint intPtr = (nint)pThis + 900;
 		int num;
-		if (*(int*)((nint)e + 900) != 2)
+		if (*(int*)((nint)pThis + 900) != 2)
 		{
 			num = 2;
 		}
@@ -22,183 +22,183 @@ internal partial class Module1
 			num = 0;
 		}
 		*(int*)intPtr = num;
-		azn((CMessageListCtrl*)((nint)e + 816));
+		azn((CMessageListCtrl*)((nint)pThis + 816));
 	}
 
-	internal unsafe static void bam(CMessageListPane* e)
+	internal unsafe static void bam(CMessageListPane* pThis)
 	{
 		// Flips the flag at offset 904 between 0 and 1, then passes the list control to azn with
 		// the new value in place. Any nonzero value counts as set and becomes 0.
-		int num = ((*(int*)((nint)e + 904) == 0) ? 1 : 0);
-		*(int*)((nint)e + 904) = num;
-		azn((CMessageListCtrl*)((nint)e + 816));
+		int num = ((*(int*)((nint)pThis + 904) == 0) ? 1 : 0);
+		*(int*)((nint)pThis + 904) = num;
+		azn((CMessageListCtrl*)((nint)pThis + 816));
 	}
 
-	internal unsafe static int bar(CDockablePane* e)
+	internal unsafe static int bar(CDockablePane* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static void bas(CDockablePane* e, CRect* rectTabAreaTop, CRect* rectTabAreaBottom)
+	internal unsafe static void bas(CDockablePane* pThis, CRect* rectTabAreaTop, CRect* rectTabAreaBottom)
 	{
 		SetRectEmpty((tagRECT*)rectTabAreaTop);
 		SetRectEmpty((tagRECT*)rectTabAreaBottom);
 	}
 
-	internal unsafe static int bav(CMFCToolBar* e)
+	internal unsafe static int bav(CMFCToolBar* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static int baw(CMFCToolBar* e, CMFCToolBarButton* pButton)
+	internal unsafe static int baw(CMFCToolBar* pThis, CMFCToolBarButton* pButton)
 	{
-		return *(int*)((nint)e + 2680);
+		return *(int*)((nint)pThis + 2680);
 	}
 
-	internal unsafe static int bax(CMFCToolBar* e, uint nID)
-	{
-		return 0;
-	}
-
-	internal unsafe static int bay(CMFCToolBar* e)
+	internal unsafe static int bax(CMFCToolBar* pThis, uint nID)
 	{
 		return 0;
 	}
 
-	internal unsafe static int baz(CMFCToolBar* e)
+	internal unsafe static int bay(CMFCToolBar* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bba(CMFCToolBar* e, CMFCToolBarButton* pButton)
+	internal unsafe static int baz(CMFCToolBar* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static void bbc(CMFCToolBar* e, CDC* pDC)
+	internal unsafe static int bba(CMFCToolBar* pThis, CMFCToolBarButton* pButton)
+	{
+		return 0;
+	}
+
+	internal unsafe static void bbc(CMFCToolBar* pThis, CDC* pDC)
 	{
 	}
 
-	internal unsafe static void bbd(CMFCToolBar* e)
+	internal unsafe static void bbd(CMFCToolBar* pThis)
 	{
 	}
 
-	internal unsafe static int bbe(CMFCToolBar* e, CMFCToolBarButton* pButton, uint nID)
+	internal unsafe static int bbe(CMFCToolBar* pThis, CMFCToolBarButton* pButton, uint nID)
 	{
 		return 1;
 	}
 
-	internal unsafe static int bbf(CMFCToolBar* e)
+	internal unsafe static int bbf(CMFCToolBar* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static int bbg(CMFCToolBar* e)
+	internal unsafe static int bbg(CMFCToolBar* pThis)
 	{
-		return *(int*)((nint)e + 2652);
+		return *(int*)((nint)pThis + 2652);
 	}
 
-	internal unsafe static int bbi(CMFCToolBar* e)
+	internal unsafe static int bbi(CMFCToolBar* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static void bbl(CPane* e, tagRECT* rectFirst, tagRECT* rectSecond)
+	internal unsafe static void bbl(CPane* pThis, tagRECT* rectFirst, tagRECT* rectSecond)
 	{
 	}
 
-	internal unsafe static int bbm(CMFCBaseToolBar* e, CPoint point)
+	internal unsafe static int bbm(CMFCBaseToolBar* pThis, CPoint point)
 	{
 		return 0;
 	}
 
-	internal unsafe static void bbn(CPane* e)
+	internal unsafe static void bbn(CPane* pThis)
 	{
 	}
 
-	internal unsafe static CPane* bbo(CPane* e, int* bWasDocked)
+	internal unsafe static CPane* bbo(CPane* pThis, int* bWasDocked)
 	{
 		*bWasDocked = 0;
-		return e;
+		return pThis;
 	}
 
-	internal unsafe static int bbp(CPane* e)
+	internal unsafe static int bbp(CPane* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static int bbr(CBasePane* e)
+	internal unsafe static int bbr(CBasePane* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static int bbs(CPane* e, uint dwAlignment, tagRECT* lpRect, uint dwDockFlags, CBasePane* pRelativeBar, int nRelativeIndex, int bOuterEdge)
+	internal unsafe static int bbs(CPane* pThis, uint dwAlignment, tagRECT* lpRect, uint dwDockFlags, CBasePane* pRelativeBar, int nRelativeIndex, int bOuterEdge)
 	{
 		return 0;
 	}
 
-	internal unsafe static void bbt(CBasePane* e, int bEnable)
+	internal unsafe static void bbt(CBasePane* pThis, int bEnable)
 	{
 	}
 
-	internal unsafe static int bbu(CBasePane* e)
-	{
-		return 0;
-	}
-
-	internal unsafe static int bbv(CMFCToolBar* e)
+	internal unsafe static int bbu(CBasePane* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bbw(CBasePane* e)
+	internal unsafe static int bbv(CMFCToolBar* pThis)
 	{
-		return *(int*)((nint)e + 116) & 2;
+		return 0;
 	}
 
-	internal unsafe static int bbx(CMFCToolBar* e)
+	internal unsafe static int bbw(CBasePane* pThis)
 	{
-		return (*(int*)((nint)e + 2640) == 0) ? 1 : 0;
+		return *(int*)((nint)pThis + 116) & 2;
 	}
 
-	internal unsafe static HICON__* bby(CBasePane* e, int bBigIcon)
+	internal unsafe static int bbx(CMFCToolBar* pThis)
 	{
-		return (HICON__*)SendMessageW(*(int*)((nint)e + 32), 127u, (uint)bBigIcon, 0);
+		return (*(int*)((nint)pThis + 2640) == 0) ? 1 : 0;
 	}
 
-	internal unsafe static AFX_DOCK_TYPE bbz(CMFCBaseToolBar* e)
+	internal unsafe static HICON__* bby(CBasePane* pThis, int bBigIcon)
+	{
+		return (HICON__*)SendMessageW(*(int*)((nint)pThis + 32), 127u, (uint)bBigIcon, 0);
+	}
+
+	internal unsafe static AFX_DOCK_TYPE bbz(CMFCBaseToolBar* pThis)
 	{
 		return (AFX_DOCK_TYPE)1;
 	}
 
-	internal unsafe static int bca(CPane* e)
+	internal unsafe static int bca(CPane* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bcb(CBasePane* e)
+	internal unsafe static int bcb(CBasePane* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bcc(CBasePane* e)
+	internal unsafe static int bcc(CBasePane* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bcd(CBasePane* e, CBasePane* pBar)
+	internal unsafe static int bcd(CBasePane* pThis, CBasePane* pBar)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bcf(CPane* e)
+	internal unsafe static int bcf(CPane* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bcg(CMFCToolBar* e)
+	internal unsafe static int bcg(CMFCToolBar* pThis)
 	{
-		return *(int*)((nint)e + 2660);
+		return *(int*)((nint)pThis + 2660);
 	}
 
 	internal unsafe static CObject* bch()
@@ -237,152 +237,152 @@ internal partial class Module1
 		return cjy();
 	}
 
-	internal unsafe static AFX_MSGMAP* bcn(CMessageView* e)
+	internal unsafe static AFX_MSGMAP* bcn(CMessageView* pThis)
 	{
 		return bco();
 	}
 
-	internal unsafe static void bcp(CMessageView* e, CDC* pDC)
+	internal unsafe static void bcp(CMessageView* pThis, CDC* pDC)
 	{
 	}
 
-	internal unsafe static void bcr(CMessageView* e)
+	internal unsafe static void bcr(CMessageView* pThis)
 	{
-		cjo((Microsoft.VisualC.MFC.CWinFormsView*)e);
+		cjo((Microsoft.VisualC.MFC.CWinFormsView*)pThis);
 	}
 
-	internal unsafe static void bcs(CMessageView* e)
+	internal unsafe static void bcs(CMessageView* pThis)
 	{
 	}
 
-	internal unsafe static void bcv(CMessageView* e)
+	internal unsafe static void bcv(CMessageView* pThis)
 	{
-		bcu(e, "Edit.Cut", null);
+		bcu(pThis, "Edit.Cut", null);
 	}
 
-	internal unsafe static void bcw(CMessageView* e)
+	internal unsafe static void bcw(CMessageView* pThis)
 	{
-		bcu(e, "Edit.Copy", null);
+		bcu(pThis, "Edit.Copy", null);
 	}
 
-	internal unsafe static void bcx(CMessageView* e)
+	internal unsafe static void bcx(CMessageView* pThis)
 	{
-		bcu(e, "Edit.Paste", null);
+		bcu(pThis, "Edit.Paste", null);
 	}
 
-	internal unsafe static void bcy(CMessageView* e)
+	internal unsafe static void bcy(CMessageView* pThis)
 	{
-		bcu(e, "Edit.Undo", null);
+		bcu(pThis, "Edit.Undo", null);
 	}
 
-	internal unsafe static void bcz(CMessageView* e)
+	internal unsafe static void bcz(CMessageView* pThis)
 	{
-		bcu(e, "Edit.Redo", null);
+		bcu(pThis, "Edit.Redo", null);
 	}
 
-	internal unsafe static void bdc(CMessageView* e)
+	internal unsafe static void bdc(CMessageView* pThis)
 	{
-		bcu(e, "Font.Enlarge", null);
+		bcu(pThis, "Font.Enlarge", null);
 	}
 
-	internal unsafe static void bdd(CMessageView* e)
+	internal unsafe static void bdd(CMessageView* pThis)
 	{
-		bcu(e, "Font.Minish", null);
+		bcu(pThis, "Font.Minish", null);
 	}
 
-	internal unsafe static void bde(CMessageView* e)
+	internal unsafe static void bde(CMessageView* pThis)
 	{
-		bcu(e, "Font.ClearFormat", null);
+		bcu(pThis, "Font.ClearFormat", null);
 	}
 
-	internal unsafe static void bdf(CMessageView* e)
+	internal unsafe static void bdf(CMessageView* pThis)
 	{
-		bcu(e, "Font.Bold", null);
+		bcu(pThis, "Font.Bold", null);
 	}
 
-	internal unsafe static void bdg(CMessageView* e)
+	internal unsafe static void bdg(CMessageView* pThis)
 	{
-		bcu(e, "Font.Italic", null);
+		bcu(pThis, "Font.Italic", null);
 	}
 
-	internal unsafe static void bdh(CMessageView* e)
+	internal unsafe static void bdh(CMessageView* pThis)
 	{
-		bcu(e, "Font.Underline", null);
+		bcu(pThis, "Font.Underline", null);
 	}
 
-	internal unsafe static void bdi(CMessageView* e)
+	internal unsafe static void bdi(CMessageView* pThis)
 	{
-		bcu(e, "Font.Strikethrough", null);
+		bcu(pThis, "Font.Strikethrough", null);
 	}
 
-	internal unsafe static void bdj(CMessageView* e)
+	internal unsafe static void bdj(CMessageView* pThis)
 	{
-		bcu(e, "Font.Subscript", null);
+		bcu(pThis, "Font.Subscript", null);
 	}
 
-	internal unsafe static void bdk(CMessageView* e)
+	internal unsafe static void bdk(CMessageView* pThis)
 	{
-		bcu(e, "Font.Superscript", null);
+		bcu(pThis, "Font.Superscript", null);
 	}
 
-	internal unsafe static void bdn(CMessageView* e)
+	internal unsafe static void bdn(CMessageView* pThis)
 	{
-		bcu(e, "Paragraph.Bullets", null);
+		bcu(pThis, "Paragraph.Bullets", null);
 	}
 
-	internal unsafe static void bdo(CMessageView* e)
+	internal unsafe static void bdo(CMessageView* pThis)
 	{
-		bcu(e, "Paragraph.Numbers", null);
+		bcu(pThis, "Paragraph.Numbers", null);
 	}
 
-	internal unsafe static void bdp(CMessageView* e)
+	internal unsafe static void bdp(CMessageView* pThis)
 	{
-		bcu(e, "Paragraph.Indent", null);
+		bcu(pThis, "Paragraph.Indent", null);
 	}
 
-	internal unsafe static void bdq(CMessageView* e)
+	internal unsafe static void bdq(CMessageView* pThis)
 	{
-		bcu(e, "Edit.PlainText", null);
+		bcu(pThis, "Edit.PlainText", null);
 	}
 
-	internal unsafe static void bdr(CMessageView* e)
+	internal unsafe static void bdr(CMessageView* pThis)
 	{
-		bcu(e, "Edit.Html", null);
+		bcu(pThis, "Edit.Html", null);
 	}
 
-	internal unsafe static void bds(CMessageView* e)
+	internal unsafe static void bds(CMessageView* pThis)
 	{
-		bcu(e, "Paragraph.Unindent", null);
+		bcu(pThis, "Paragraph.Unindent", null);
 	}
 
-	internal unsafe static void bdt(CMessageView* e)
+	internal unsafe static void bdt(CMessageView* pThis)
 	{
-		bcu(e, "Paragraph.LeftAlign", null);
+		bcu(pThis, "Paragraph.LeftAlign", null);
 	}
 
-	internal unsafe static void bdu(CMessageView* e)
+	internal unsafe static void bdu(CMessageView* pThis)
 	{
-		bcu(e, "Paragraph.CenterAlign", null);
+		bcu(pThis, "Paragraph.CenterAlign", null);
 	}
 
-	internal unsafe static void bdv(CMessageView* e)
+	internal unsafe static void bdv(CMessageView* pThis)
 	{
-		bcu(e, "Paragraph.RightAlign", null);
+		bcu(pThis, "Paragraph.RightAlign", null);
 	}
 
-	internal unsafe static void bee(CMessageView* e, int bActivate, CView* pActivateView, CView* pDeactiveView)
+	internal unsafe static void bee(CMessageView* pThis, int bActivate, CView* pActivateView, CView* pDeactiveView)
 	{
 		if (bActivate != 0)
 		{
 			// The Guid at offset 192 goes to bed with 1 on activation and 0 on deactivation. This
 			// happens before the base view activation handler cjp runs.
-			bed(e, *(Guid*)((nint)e + 192), 1);
+			bed(pThis, *(Guid*)((nint)pThis + 192), 1);
 		}
 		else
 		{
-			bed(e, *(Guid*)((nint)e + 192), 0);
+			bed(pThis, *(Guid*)((nint)pThis + 192), 0);
 		}
-		cjp((Microsoft.VisualC.MFC.CWinFormsView*)e, bActivate, pActivateView, pDeactiveView);
+		cjp((Microsoft.VisualC.MFC.CWinFormsView*)pThis, bActivate, pActivateView, pDeactiveView);
 	}
 
 	/// <summary>
@@ -390,70 +390,70 @@ internal partial class Module1
 	/// handle that has already been freed and zeroed by the matching release routine cannot be read
 	/// here.
 	/// </summary>
-	internal unsafe static IDictionary<uint, CustomUIElementInfo> bei(eb* e)
+	internal unsafe static IDictionary<uint, CustomUIElementInfo> bei(eb* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)e);
+		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		return (IDictionary<uint, CustomUIElementInfo>)gCHandle.Target;
 	}
 
-	internal unsafe static IDictionary<string, CustomUIElementInfo> bej(ec* e)
+	internal unsafe static IDictionary<string, CustomUIElementInfo> bej(ec* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)e);
+		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		return (IDictionary<string, CustomUIElementInfo>)gCHandle.Target;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void bek(ed* e)
+	internal unsafe static void bek(ed* pThis)
 	{
 		// Frees the GCHandle and zeroes the stored value. Calling this routine twice therefore
 		// does not free the same handle a second time.
-		IntPtr intPtr = new IntPtr(*(int*)e);
+		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Free();
-		*(int*)e = 0;
+		*(int*)pThis = 0;
 	}
 
-	internal unsafe static CMessageView.delegate_proxy_type bem(msclr.delegate_map.@internal.bk* e, CMessageView* pNativeTarget)
+	internal unsafe static CMessageView.delegate_proxy_type bem(msclr.delegate_map.@internal.bk* pThis, CMessageView* pNativeTarget)
 	{
 		// Creates the proxy for pNativeTarget lazily, only when the handle target is still null.
 		// Later calls return the same proxy even when a different native target is passed.
-		IntPtr intPtr = new IntPtr(*(int*)((nint)e + 4));
+		IntPtr intPtr = new IntPtr(*(int*)((nint)pThis + 4));
 		GCHandle gCHandle = (GCHandle)intPtr;
 		if (gCHandle.Target == null)
 		{
 			CMessageView.delegate_proxy_type value = new CMessageView.delegate_proxy_type(pNativeTarget);
-			IntPtr intPtr2 = new IntPtr(*(int*)((nint)e + 4));
+			IntPtr intPtr2 = new IntPtr(*(int*)((nint)pThis + 4));
 			GCHandle gCHandle2 = (GCHandle)intPtr2;
 			gCHandle2.Target = value;
 		}
-		IntPtr intPtr3 = new IntPtr(*(int*)((nint)e + 4));
+		IntPtr intPtr3 = new IntPtr(*(int*)((nint)pThis + 4));
 		GCHandle gCHandle3 = (GCHandle)intPtr3;
 		return (CMessageView.delegate_proxy_type)gCHandle3.Target;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void beo(bn* e)
+	internal unsafe static void beo(bn* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)e);
+		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Free();
-		*(int*)e = 0;
+		*(int*)pThis = 0;
 	}
 
-	internal unsafe static void bep(CMFCRibbonColorButton* e, uint color)
+	internal unsafe static void bep(CMFCRibbonColorButton* pThis, uint color)
 	{
-		*(int*)((nint)e + 752) = (int)color;
+		*(int*)((nint)pThis + 752) = (int)color;
 	}
 
-	internal unsafe static Control beq(Microsoft.VisualC.MFC.CWinFormsControlSite* e)
+	internal unsafe static Control beq(Microsoft.VisualC.MFC.CWinFormsControlSite* pThis)
 	{
 		Control result = default(Control);
-		IntPtr intPtr = new IntPtr(*(int*)((nint)e + 240));
+		IntPtr intPtr = new IntPtr(*(int*)((nint)pThis + 240));
 		GCHandle gCHandle = (GCHandle)intPtr;
 		result = ((Microsoft.VisualC.MFC.CWinFormsEventsHelper)gCHandle.Target).m_pControl;
-		IntPtr intPtr2 = new IntPtr(*(int*)((nint)e + 240));
+		IntPtr intPtr2 = new IntPtr(*(int*)((nint)pThis + 240));
 		GCHandle gCHandle2 = (GCHandle)intPtr2;
 		// Throws an invalid-argument exception when either the events helper or its control is
 		// null. Callers therefore never receive a null Control.
@@ -464,27 +464,27 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void ber(CWnd* e)
+	internal unsafe static void ber(CWnd* pThis)
 	{
-		bom(e);
+		bom(pThis);
 	}
 
-	internal unsafe static void beu(Microsoft.VisualC.MFC.CWinFormsView* e, CDC* pDC)
+	internal unsafe static void beu(Microsoft.VisualC.MFC.CWinFormsView* pThis, CDC* pDC)
 	{
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void bev(ei* e)
+	internal unsafe static void bev(ei* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)e);
+		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Free();
-		*(int*)e = 0;
+		*(int*)pThis = 0;
 	}
 
-	internal unsafe static void bex(Microsoft.VisualC.MFC.ee* e)
+	internal unsafe static void bex(Microsoft.VisualC.MFC.ee* pThis)
 	{
-		bop((CWnd*)e);
+		bop((CWnd*)pThis);
 	}
 
 	internal unsafe static CRuntimeClass* bez()
@@ -493,82 +493,82 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void bfu(eb* e)
+	internal unsafe static void bfu(eb* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)e);
+		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		gCHandle.Free();
-		*(int*)e = 0;
+		*(int*)pThis = 0;
 	}
 
-	internal unsafe static int bfv(CMFCRibbonBar* e, CMFCRibbonButtonsGroup* pGroup)
+	internal unsafe static int bfv(CMFCRibbonBar* pThis, CMFCRibbonButtonsGroup* pGroup)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bfw(CMFCRibbonBar* e)
+	internal unsafe static int bfw(CMFCRibbonBar* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static void bfx(CPane* e, CBasePane* pDockBar, tagRECT* lpRect, AFX_DOCK_METHOD dockMethod)
+	internal unsafe static void bfx(CPane* pThis, CBasePane* pDockBar, tagRECT* lpRect, AFX_DOCK_METHOD dockMethod)
 	{
 	}
 
-	internal unsafe static int bfy(CMFCRibbonBar* e)
-	{
-		return 0;
-	}
-
-	internal unsafe static int bfz(CMFCRibbonBar* e)
+	internal unsafe static int bfy(CMFCRibbonBar* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bga(CMFCRibbonBar* e)
+	internal unsafe static int bfz(CMFCRibbonBar* pThis)
 	{
-		return *(int*)((nint)e + 660);
+		return 0;
 	}
 
-	internal unsafe static void bgb(CMFCRibbonGallery* e, int bSet)
+	internal unsafe static int bga(CMFCRibbonBar* pThis)
 	{
-		*(int*)((nint)e + 712) = bSet;
+		return *(int*)((nint)pThis + 660);
 	}
 
-	internal unsafe static void bgc(CMFCRibbonButton* e, int nIndex, int bLargeImage)
+	internal unsafe static void bgb(CMFCRibbonGallery* pThis, int bSet)
+	{
+		*(int*)((nint)pThis + 712) = bSet;
+	}
+
+	internal unsafe static void bgc(CMFCRibbonButton* pThis, int nIndex, int bLargeImage)
 	{
 		// Large and small image indexes are kept apart: the large index goes to offset 224 and the
 		// small one to offset 220.
 		if (bLargeImage != 0)
 		{
-			*(int*)((nint)e + 224) = nIndex;
+			*(int*)((nint)pThis + 224) = nIndex;
 		}
 		else
 		{
-			*(int*)((nint)e + 220) = nIndex;
+			*(int*)((nint)pThis + 220) = nIndex;
 		}
 	}
 
-	internal unsafe static void bgd(CMFCRibbonColorButton* e, int nColumns)
+	internal unsafe static void bgd(CMFCRibbonColorButton* pThis, int nColumns)
 	{
-		*(int*)((nint)e + 704) = nColumns;
-		*(int*)((nint)e + 684) = nColumns;
+		*(int*)((nint)pThis + 704) = nColumns;
+		*(int*)((nint)pThis + 684) = nColumns;
 	}
 
-	internal unsafe static int bge(CFont* e, tagLOGFONTW* pLogFont)
+	internal unsafe static int bge(CFont* pThis, tagLOGFONTW* pLogFont)
 	{
 		// Fills at most 92 bytes of the LOGFONTW through GetObjectW, using the font handle held at
 		// offset 4.
-		return GetObjectW(*(int*)((nint)e + 4), 92, pLogFont);
+		return GetObjectW(*(int*)((nint)pThis + 4), 92, pLogFont);
 	}
 
 	internal unsafe static void delete(void* pointer, void* placement)
 	{
 	}
 
-	internal unsafe static uint bgj(CMFCRibbonBaseElement* e)
+	internal unsafe static uint bgj(CMFCRibbonBaseElement* pThis)
 	{
-		return (uint)(*(int*)((nint)e + 72));
+		return (uint)(*(int*)((nint)pThis + 72));
 	}
 
 	/// <summary>
@@ -709,39 +709,39 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static int bgw(CMFCRibbonBaseElement* e)
+	internal unsafe static int bgw(CMFCRibbonBaseElement* pThis)
 	{
-		return *(int*)((nint)e + 112);
+		return *(int*)((nint)pThis + 112);
 	}
 
-	internal unsafe static int bgx(CMFCRibbonBaseElement* e)
+	internal unsafe static int bgx(CMFCRibbonBaseElement* pThis)
 	{
-		return *(int*)((nint)e + 116);
+		return *(int*)((nint)pThis + 116);
 	}
 
-	internal unsafe static int bgy(CMFCRibbonBaseElement* e)
+	internal unsafe static int bgy(CMFCRibbonBaseElement* pThis)
 	{
-		return *(int*)((nint)e + 120);
+		return *(int*)((nint)pThis + 120);
 	}
 
-	internal unsafe static int bgz(CMFCRibbonBaseElement* e)
+	internal unsafe static int bgz(CMFCRibbonBaseElement* pThis)
 	{
-		return *(int*)((nint)e + 124);
+		return *(int*)((nint)pThis + 124);
 	}
 
-	internal unsafe static int bha(CMFCRibbonBaseElement* e)
+	internal unsafe static int bha(CMFCRibbonBaseElement* pThis)
 	{
-		return *(int*)((nint)e + 132);
+		return *(int*)((nint)pThis + 132);
 	}
 
-	internal unsafe static int bhb(CMFCRibbonButton* e)
+	internal unsafe static int bhb(CMFCRibbonButton* pThis)
 	{
 		int result = default(int);
 		// Returns 0 only when the flag at offset 148 is clear and either the large index is
 		// negative or the small index is set. In every other case it returns 1.
-		if (*(int*)((nint)e + 148) == 0)
+		if (*(int*)((nint)pThis + 148) == 0)
 		{
-			if (*(int*)((nint)e + 224) < 0 || *(int*)((nint)e + 220) >= 0)
+			if (*(int*)((nint)pThis + 224) < 0 || *(int*)((nint)pThis + 220) >= 0)
 			{
 				result = 0;
 				return result;
@@ -751,31 +751,31 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static int bhg(CMFCRibbonButton* e)
+	internal unsafe static int bhg(CMFCRibbonButton* pThis)
 	{
-		return (!cnd((ATL.ce*)((nint)e + 4))) ? 1 : 0;
+		return (!cnd((ATL.ce*)((nint)pThis + 4))) ? 1 : 0;
 	}
 
-	internal unsafe static int bhk(CMFCRibbonBaseElement* e)
+	internal unsafe static int bhk(CMFCRibbonBaseElement* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bhl(CMFCRibbonBaseElement* e)
+	internal unsafe static int bhl(CMFCRibbonBaseElement* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static void bhn(CMFCRibbonBaseElement* e, int value)
+	internal unsafe static void bhn(CMFCRibbonBaseElement* pThis, int value)
 	{
 	}
 
-	internal unsafe static int bho(CMFCRibbonButton* e)
+	internal unsafe static int bho(CMFCRibbonButton* pThis)
 	{
 		int result = default(int);
 		// Returns 1 when the field at offset 240 is nonzero or the count at offset 336 is
 		// positive.
-		if (*(int*)((nint)e + 240) == 0 && *(int*)((nint)e + 336) <= 0)
+		if (*(int*)((nint)pThis + 240) == 0 && *(int*)((nint)pThis + 336) <= 0)
 		{
 			result = 0;
 		}
@@ -786,146 +786,146 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static int bhp(CMFCRibbonApplicationButton* e)
+	internal unsafe static int bhp(CMFCRibbonApplicationButton* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bhq(CMFCRibbonBaseElement* e)
+	internal unsafe static int bhq(CMFCRibbonBaseElement* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static uint bhr(CMFCRibbonBaseElement* e)
+	internal unsafe static uint bhr(CMFCRibbonBaseElement* pThis)
 	{
-		return (uint)(*(int*)((nint)e + 72));
+		return (uint)(*(int*)((nint)pThis + 72));
 	}
 
-	internal unsafe static int bhs(CMFCRibbonBaseElement* e, int* pValue)
-	{
-		return 0;
-	}
-
-	internal unsafe static int bht(CMFCRibbonBaseElement* e)
+	internal unsafe static int bhs(CMFCRibbonBaseElement* pThis, int* pValue)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bhv(CMFCRibbonApplicationButton* e, CWnd* pParent, CAccessibilityData* data)
+	internal unsafe static int bht(CMFCRibbonBaseElement* pThis)
+	{
+		return 0;
+	}
+
+	internal unsafe static int bhv(CMFCRibbonApplicationButton* pThis, CWnd* pParent, CAccessibilityData* data)
 	{
 		// The base button accessibility data is filled first. The role field at offset 24 and the
 		// extra state bit at offset 28 then overwrite what the base call set.
-		cnn((CMFCRibbonButton*)e, pParent, data);
+		cnn((CMFCRibbonButton*)pThis, pParent, data);
 		*(int*)((nint)data + 24) = 58;
 		*(int*)((nint)data + 28) = *(int*)((nint)data + 28) | 1073741824;
 		return 1;
 	}
 
-	internal unsafe static int bhw(CMFCRibbonApplicationButton* e, CMFCRibbonCommandsListBox* pListBox, int nIndex)
+	internal unsafe static int bhw(CMFCRibbonApplicationButton* pThis, CMFCRibbonCommandsListBox* pListBox, int nIndex)
 	{
 		return -1;
 	}
 
-	internal unsafe static int bhy(CMFCRibbonBaseElement* e)
+	internal unsafe static int bhy(CMFCRibbonBaseElement* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static void bhz(CMFCRibbonBaseElement* e)
+	internal unsafe static void bhz(CMFCRibbonBaseElement* pThis)
 	{
 	}
 
-	internal unsafe static int bia(CMFCRibbonBaseElement* e)
+	internal unsafe static int bia(CMFCRibbonBaseElement* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static uint bib(CMFCRibbonBaseElement* e)
+	internal unsafe static uint bib(CMFCRibbonBaseElement* pThis)
 	{
-		return (uint)(*(int*)((nint)e + 72));
+		return (uint)(*(int*)((nint)pThis + 72));
 	}
 
-	internal unsafe static void bic(CMFCRibbonBaseElement* e)
-	{
-	}
-
-	internal unsafe static int bid(CMFCRibbonBaseElement* e, uint nID)
-	{
-		return 0;
-	}
-
-	internal unsafe static void bie(CMFCRibbonBaseElement* e, int value)
+	internal unsafe static void bic(CMFCRibbonBaseElement* pThis)
 	{
 	}
 
-	internal unsafe static int bif(CMFCRibbonApplicationButton* e)
+	internal unsafe static int bid(CMFCRibbonBaseElement* pThis, uint nID)
 	{
 		return 0;
 	}
 
-	internal unsafe static void big(CMFCRibbonBaseElement* e, CMFCRibbonPanelMenuBar* pMenuBar, CMFCRibbonBaseElement* pElement)
+	internal unsafe static void bie(CMFCRibbonBaseElement* pThis, int value)
 	{
 	}
 
-	internal unsafe static int bih(CMFCRibbonBaseElement* e)
-	{
-		return 0;
-	}
-
-	internal unsafe static void bii(CMFCRibbonBaseElement* e, int value)
-	{
-	}
-
-	internal unsafe static void bij(CMFCRibbonBaseElement* e, int value)
-	{
-	}
-
-	internal unsafe static void bik(CMFCRibbonBaseElement* e, int value)
-	{
-	}
-
-	internal unsafe static void bil(CMFCRibbonBaseElement* e, int value)
-	{
-	}
-
-	internal unsafe static int bim(CMFCRibbonBaseElement* e, uint nID)
+	internal unsafe static int bif(CMFCRibbonApplicationButton* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bin(CMFCRibbonButton* e)
+	internal unsafe static void big(CMFCRibbonBaseElement* pThis, CMFCRibbonPanelMenuBar* pMenuBar, CMFCRibbonBaseElement* pElement)
+	{
+	}
+
+	internal unsafe static int bih(CMFCRibbonBaseElement* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bio(CMFCRibbonApplicationButton* e)
+	internal unsafe static void bii(CMFCRibbonBaseElement* pThis, int value)
+	{
+	}
+
+	internal unsafe static void bij(CMFCRibbonBaseElement* pThis, int value)
+	{
+	}
+
+	internal unsafe static void bik(CMFCRibbonBaseElement* pThis, int value)
+	{
+	}
+
+	internal unsafe static void bil(CMFCRibbonBaseElement* pThis, int value)
+	{
+	}
+
+	internal unsafe static int bim(CMFCRibbonBaseElement* pThis, uint nID)
+	{
+		return 0;
+	}
+
+	internal unsafe static int bin(CMFCRibbonButton* pThis)
+	{
+		return 0;
+	}
+
+	internal unsafe static int bio(CMFCRibbonApplicationButton* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static int biq(CMFCRibbonBaseElement* e)
+	internal unsafe static int biq(CMFCRibbonBaseElement* pThis)
 	{
-		return *(int*)((nint)e + 108);
+		return *(int*)((nint)pThis + 108);
 	}
 
-	internal unsafe static int bis(CMFCRibbonButton* e)
+	internal unsafe static int bis(CMFCRibbonButton* pThis)
 	{
-		return *(int*)((nint)e + 284);
+		return *(int*)((nint)pThis + 284);
 	}
 
-	internal unsafe static int bit(CMFCRibbonApplicationButton* e)
+	internal unsafe static int bit(CMFCRibbonApplicationButton* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int biu(CMFCRibbonButton* e)
+	internal unsafe static int biu(CMFCRibbonButton* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static int biv(CMFCRibbonButton* e)
+	internal unsafe static int biv(CMFCRibbonButton* pThis)
 	{
-		return *(int*)((nint)e + 180);
+		return *(int*)((nint)pThis + 180);
 	}
 
 	internal unsafe static CRuntimeClass* bix()
@@ -933,27 +933,27 @@ internal partial class Module1
 		return cpz();
 	}
 
-	internal unsafe static int bjd(CMFCRibbonStatusBar* e, CMFCRibbonButtonsGroup* pGroup)
+	internal unsafe static int bjd(CMFCRibbonStatusBar* pThis, CMFCRibbonButtonsGroup* pGroup)
 	{
 		return 1;
 	}
 
-	internal unsafe static int bje(CMFCRibbonStatusBar* e)
+	internal unsafe static int bje(CMFCRibbonStatusBar* pThis)
 	{
 		return 0;
 	}
 
-	internal unsafe static int bjf(CNavigationBar* e)
+	internal unsafe static int bjf(CNavigationBar* pThis)
 	{
 		return 1;
 	}
 
-	internal unsafe static void bjg(CNavigationBar* e, ATL.bx* strName)
+	internal unsafe static void bjg(CNavigationBar* pThis, ATL.bx* strName)
 	{
 		cbr(strName, 258u);
 	}
 
-	internal unsafe static AFX_MSGMAP* bji(CNavigationBar* e)
+	internal unsafe static AFX_MSGMAP* bji(CNavigationBar* pThis)
 	{
 		return bjj();
 	}
@@ -963,12 +963,12 @@ internal partial class Module1
 		return cqx();
 	}
 
-	internal unsafe static void bjp(CNewMessageDialog* e, CDataExchange* pDX)
+	internal unsafe static void bjp(CNewMessageDialog* pThis, CDataExchange* pDX)
 	{
-		DDX_Control(pDX, 1047, (CWnd*)((nint)e + 132));
+		DDX_Control(pDX, 1047, (CWnd*)((nint)pThis + 132));
 	}
 
-	internal unsafe static void bjs(CNewMessageDialog* e, tagNMHDR* pNMHDR, int* pResult)
+	internal unsafe static void bjs(CNewMessageDialog* pThis, tagNMHDR* pNMHDR, int* pResult)
 	{
 		// Frees the item data pointer carried at offset 40 of the notification and reports 0 as
 		// the result.
@@ -976,37 +976,37 @@ internal partial class Module1
 		*pResult = 0;
 	}
 
-	internal unsafe static void bjt(CNewMessageDialog* e)
+	internal unsafe static void bjt(CNewMessageDialog* pThis)
 	{
 		// Message 4108 with a start of uint.MaxValue and flag 2 searches from the beginning for
 		// the first selected item. Adding 1 turns the "none found" result of -1 into 0.
-		uint num = (uint)(SendMessageW(*(int*)((nint)e + 164), 4108u, uint.MaxValue, 2) + 1);
+		uint num = (uint)(SendMessageW(*(int*)((nint)pThis + 164), 4108u, uint.MaxValue, 2) + 1);
 		if ((uint)(int)num == 0)
 		{
-			*(Guid*)((nint)e + 116) = default(Guid);
+			*(Guid*)((nint)pThis + 116) = default(Guid);
 		}
 		else
 		{
-			SendMessageW(*(int*)((nint)e + 164), 4108u, num - 1, 2);
-			Guid* private_data = cdo((CListCtrl*)((nint)e + 132), (int)(num - 1));
-			*(Guid*)((nint)e + 116) = *private_data;
+			SendMessageW(*(int*)((nint)pThis + 164), 4108u, num - 1, 2);
+			Guid* private_data = cdo((CListCtrl*)((nint)pThis + 132), (int)(num - 1));
+			*(Guid*)((nint)pThis + 116) = *private_data;
 		}
-		cqr((CDialog*)e);
+		cqr((CDialog*)pThis);
 	}
 
-	internal unsafe static int bju(CDialog* e, uint nIDTemplate, CWnd* pParentWnd)
+	internal unsafe static int bju(CDialog* pThis, uint nIDTemplate, CWnd* pParentWnd)
 	{
-		return bju(e, (ushort)nIDTemplate, pParentWnd);
+		return bju(pThis, (ushort)nIDTemplate, pParentWnd);
 	}
 
-	internal unsafe static int bjv(CListCtrl* e, int nItem, uint dwData)
+	internal unsafe static int bjv(CListCtrl* pThis, int nItem, uint dwData)
 	{
-		return cqt(e, nItem, 0, 4u, null, 0, 0u, 0u, (int)dwData);
+		return cqt(pThis, nItem, 0, 4u, null, 0, 0u, 0u, (int)dwData);
 	}
 
-	internal unsafe static int bjw(CListCtrl* e, int nItem, char* lpszItem)
+	internal unsafe static int bjw(CListCtrl* pThis, int nItem, char* lpszItem)
 	{
-		return bjw(e, 1u, nItem, lpszItem, 0u, 0u, 0, 0);
+		return bjw(pThis, 1u, nItem, lpszItem, 0u, 0u, 0, 0);
 	}
 
 	internal unsafe static CRuntimeClass* bjx()
@@ -1014,18 +1014,18 @@ internal partial class Module1
 		return crq();
 	}
 
-	internal unsafe static void bkc(COptionsChannelsPage* e, CDataExchange* pDX)
+	internal unsafe static void bkc(COptionsChannelsPage* pThis, CDataExchange* pDX)
 	{
-		DDX_Control(pDX, 1010, (CWnd*)((nint)e + 160));
-		DDX_Control(pDX, 1013, (CWnd*)((nint)e + 244));
+		DDX_Control(pDX, 1010, (CWnd*)((nint)pThis + 160));
+		DDX_Control(pDX, 1013, (CWnd*)((nint)pThis + 244));
 	}
 
-	internal unsafe static void bkf(COptionsChannelsPage* e, tagNMHDR* pNMHDR, int* pResult)
+	internal unsafe static void bkf(COptionsChannelsPage* pThis, tagNMHDR* pNMHDR, int* pResult)
 	{
 		delete(*(int*)((nint)pNMHDR + 40));
 	}
 
-	internal unsafe static AFX_MSGMAP* bkn(COptionsChannelsPage* e)
+	internal unsafe static AFX_MSGMAP* bkn(COptionsChannelsPage* pThis)
 	{
 		return bko();
 	}
@@ -1035,11 +1035,11 @@ internal partial class Module1
 		return csr();
 	}
 
-	internal unsafe static int bkx(COptionsDialog* e, tagCREATESTRUCTW* lpCreateStruct)
+	internal unsafe static int bkx(COptionsDialog* pThis, tagCREATESTRUCTW* lpCreateStruct)
 	{
 		// Returns 0 when bom succeeds, because ~(-1) is 0. When bom returns -1 it returns -1.
 		int num = -1;
-		if (bom((CWnd*)e) != -1)
+		if (bom((CWnd*)pThis) != -1)
 		{
 			num = ~num;
 		}
@@ -1051,25 +1051,25 @@ internal partial class Module1
 		return crq();
 	}
 
-	internal unsafe static void bld(COptionsPluginsPage* e, CDataExchange* pDX)
+	internal unsafe static void bld(COptionsPluginsPage* pThis, CDataExchange* pDX)
 	{
-		DDX_Control(pDX, 1010, (CWnd*)((nint)e + 160));
-		DDX_Control(pDX, 1013, (CWnd*)((nint)e + 244));
-		DDX_Control(pDX, 1050, (CWnd*)((nint)e + 328));
-		DDX_Control(pDX, 1049, (CWnd*)((nint)e + 412));
+		DDX_Control(pDX, 1010, (CWnd*)((nint)pThis + 160));
+		DDX_Control(pDX, 1013, (CWnd*)((nint)pThis + 244));
+		DDX_Control(pDX, 1050, (CWnd*)((nint)pThis + 328));
+		DDX_Control(pDX, 1049, (CWnd*)((nint)pThis + 412));
 	}
 
-	internal unsafe static AFX_MSGMAP* ble(COptionsPluginsPage* e)
+	internal unsafe static AFX_MSGMAP* ble(COptionsPluginsPage* pThis)
 	{
 		return blf();
 	}
 
-	internal unsafe static void blg(COptionsPluginsPage* e, tagNMHDR* pNMHDR, int* pResult)
+	internal unsafe static void blg(COptionsPluginsPage* pThis, tagNMHDR* pNMHDR, int* pResult)
 	{
 		delete(*(int*)((nint)pNMHDR + 40));
 	}
 
-	internal unsafe static void blr(COptionsPluginsPage* e)
+	internal unsafe static void blr(COptionsPluginsPage* pThis)
 	{
 	}
 
@@ -1078,46 +1078,46 @@ internal partial class Module1
 		return crq();
 	}
 
-	internal unsafe static void blx(COptionsPopularPage* e, CDataExchange* pDX)
+	internal unsafe static void blx(COptionsPopularPage* pThis, CDataExchange* pDX)
 	{
-		DDX_Control(pDX, 1010, (CWnd*)((nint)e + 160));
-		DDX_Control(pDX, 1011, (CWnd*)((nint)e + 244));
-		DDX_Control(pDX, 1012, (CWnd*)((nint)e + 328));
-		DDX_Control(pDX, 1025, (CWnd*)((nint)e + 412));
-		DDX_Control(pDX, 1026, (CWnd*)((nint)e + 496));
-		DDX_Check(pDX, 1001, (int*)((nint)e + 584));
-		DDX_CBIndex(pDX, 1014, (int*)((nint)e + 588));
-		DDX_CBIndex(pDX, 1015, (int*)((nint)e + 592));
-		DDX_Text(pDX, 1006, (ATL.bx*)((nint)e + 596));
-		DDX_Check(pDX, 1002, (int*)((nint)e + 600));
-		DDX_CBIndex(pDX, 1009, (int*)((nint)e + 580));
-		DDX_Check(pDX, 1007, (int*)((nint)e + 604));
-		int* val = (int*)((nint)e + 608);
+		DDX_Control(pDX, 1010, (CWnd*)((nint)pThis + 160));
+		DDX_Control(pDX, 1011, (CWnd*)((nint)pThis + 244));
+		DDX_Control(pDX, 1012, (CWnd*)((nint)pThis + 328));
+		DDX_Control(pDX, 1025, (CWnd*)((nint)pThis + 412));
+		DDX_Control(pDX, 1026, (CWnd*)((nint)pThis + 496));
+		DDX_Check(pDX, 1001, (int*)((nint)pThis + 584));
+		DDX_CBIndex(pDX, 1014, (int*)((nint)pThis + 588));
+		DDX_CBIndex(pDX, 1015, (int*)((nint)pThis + 592));
+		DDX_Text(pDX, 1006, (ATL.bx*)((nint)pThis + 596));
+		DDX_Check(pDX, 1002, (int*)((nint)pThis + 600));
+		DDX_CBIndex(pDX, 1009, (int*)((nint)pThis + 580));
+		DDX_Check(pDX, 1007, (int*)((nint)pThis + 604));
+		int* val = (int*)((nint)pThis + 608);
 		DDX_Text(pDX, 1003, val);
 		// Rejects values outside the range 5 to 1000 for the field bound to control 1003.
 		DDV_MinMaxInt(pDX, *val, 5, 1000);
-		DDX_Check(pDX, 1004, (int*)((nint)e + 612));
-		int* val2 = (int*)((nint)e + 616);
+		DDX_Check(pDX, 1004, (int*)((nint)pThis + 612));
+		int* val2 = (int*)((nint)pThis + 616);
 		DDX_Text(pDX, 1045, val2);
 		// Rejects values outside the range 1 to 999 for the field bound to control 1045.
 		DDV_MinMaxInt(pDX, *val2, 1, 999);
-		DDX_Control(pDX, 1005, (CWnd*)((nint)e + 620));
-		DDX_Control(pDX, 1044, (CWnd*)((nint)e + 704));
+		DDX_Control(pDX, 1005, (CWnd*)((nint)pThis + 620));
+		DDX_Control(pDX, 1044, (CWnd*)((nint)pThis + 704));
 	}
 
-	internal unsafe static AFX_MSGMAP* bly(COptionsPopularPage* e)
+	internal unsafe static AFX_MSGMAP* bly(COptionsPopularPage* pThis)
 	{
 		return blz();
 	}
 
-	internal unsafe static int bma(COptionsPopularPage* e)
+	internal unsafe static int bma(COptionsPopularPage* pThis)
 	{
-		crn((CMFCPropertyPage*)e);
+		crn((CMFCPropertyPage*)pThis);
 		// Message 1125 sets the range of the control at offset 652, and message 1129 then attaches
 		// control 1003 to it. If control 1003 is missing, a null window handle is passed.
-		SendMessageW(*(int*)((nint)e + 652), 1125u, 0u, 328679);
+		SendMessageW(*(int*)((nint)pThis + 652), 1125u, 0u, 328679);
 		HWND__* value;
-		CWnd* obj = csu((CWnd*)e, 1003);
+		CWnd* obj = csu((CWnd*)pThis, 1003);
 		if (obj == null)
 		{
 			value = null;
@@ -1126,11 +1126,11 @@ internal partial class Module1
 		{
 			value = (HWND__*)(*(int*)((nint)obj + 32));
 		}
-		bup(SendMessageW(*(int*)((nint)e + 652), 1129u, (uint)value, 0));
+		bup(SendMessageW(*(int*)((nint)pThis + 652), 1129u, (uint)value, 0));
 		// The same setup is done for the second control at offset 736, using control 1045.
-		SendMessageW(*(int*)((nint)e + 736), 1125u, 0u, 66535);
+		SendMessageW(*(int*)((nint)pThis + 736), 1125u, 0u, 66535);
 		HWND__* value2;
-		CWnd* obj2 = csu((CWnd*)e, 1045);
+		CWnd* obj2 = csu((CWnd*)pThis, 1045);
 		if (obj2 == null)
 		{
 			value2 = null;
@@ -1139,37 +1139,37 @@ internal partial class Module1
 		{
 			value2 = (HWND__*)(*(int*)((nint)obj2 + 32));
 		}
-		bup(SendMessageW(*(int*)((nint)e + 736), 1129u, (uint)value2, 0));
+		bup(SendMessageW(*(int*)((nint)pThis + 736), 1129u, (uint)value2, 0));
 		// The enabled state of the dependent controls follows the check box values: offset 584
 		// governs controls 1025, 1026, 1003 and 1005, and offset 600 governs controls 1027 and
 		// 1009.
-		cst(csu((CWnd*)e, 1025), *(int*)((nint)e + 584));
-		cst(csu((CWnd*)e, 1026), *(int*)((nint)e + 584));
-		cst(csu((CWnd*)e, 1003), *(int*)((nint)e + 584));
-		cst(csu((CWnd*)e, 1005), *(int*)((nint)e + 584));
-		cst(csu((CWnd*)e, 1027), *(int*)((nint)e + 600));
-		cst(csu((CWnd*)e, 1009), *(int*)((nint)e + 600));
+		cst(csu((CWnd*)pThis, 1025), *(int*)((nint)pThis + 584));
+		cst(csu((CWnd*)pThis, 1026), *(int*)((nint)pThis + 584));
+		cst(csu((CWnd*)pThis, 1003), *(int*)((nint)pThis + 584));
+		cst(csu((CWnd*)pThis, 1005), *(int*)((nint)pThis + 584));
+		cst(csu((CWnd*)pThis, 1027), *(int*)((nint)pThis + 600));
+		cst(csu((CWnd*)pThis, 1009), *(int*)((nint)pThis + 600));
 		return 1;
 	}
 
-	internal unsafe static void bmd(COptionsPopularPage* e)
+	internal unsafe static void bmd(COptionsPopularPage* pThis)
 	{
 		// Passing 1 to css updates the check box values before they are read below. Without it,
 		// the stale values would drive which controls are enabled.
-		css((CWnd*)e, 1);
-		cst(csu((CWnd*)e, 1025), *(int*)((nint)e + 584));
-		cst(csu((CWnd*)e, 1026), *(int*)((nint)e + 584));
-		cst(csu((CWnd*)e, 1003), *(int*)((nint)e + 584));
-		cst(csu((CWnd*)e, 1005), *(int*)((nint)e + 584));
+		css((CWnd*)pThis, 1);
+		cst(csu((CWnd*)pThis, 1025), *(int*)((nint)pThis + 584));
+		cst(csu((CWnd*)pThis, 1026), *(int*)((nint)pThis + 584));
+		cst(csu((CWnd*)pThis, 1003), *(int*)((nint)pThis + 584));
+		cst(csu((CWnd*)pThis, 1005), *(int*)((nint)pThis + 584));
 	}
 
-	internal unsafe static void bme(COptionsPopularPage* e)
+	internal unsafe static void bme(COptionsPopularPage* pThis)
 	{
 		// Same refresh-then-enable order as bmd, applied to the controls governed by the flag at
 		// offset 600.
-		css((CWnd*)e, 1);
-		cst(csu((CWnd*)e, 1027), *(int*)((nint)e + 600));
-		cst(csu((CWnd*)e, 1009), *(int*)((nint)e + 600));
+		css((CWnd*)pThis, 1);
+		cst(csu((CWnd*)pThis, 1027), *(int*)((nint)pThis + 600));
+		cst(csu((CWnd*)pThis, 1009), *(int*)((nint)pThis + 600));
 	}
 
 	internal unsafe static CRuntimeClass* bmg()
@@ -1177,9 +1177,9 @@ internal partial class Module1
 		return cqx();
 	}
 
-	internal unsafe static void bmk(CRenameFolderDialog* e, CDataExchange* pDX)
+	internal unsafe static void bmk(CRenameFolderDialog* pThis, CDataExchange* pDX)
 	{
-		DDX_Text(pDX, 1048, (ATL.bx*)((nint)e + 116));
+		DDX_Text(pDX, 1048, (ATL.bx*)((nint)pThis + 116));
 	}
 
 	internal unsafe static void bmn()
@@ -1187,31 +1187,31 @@ internal partial class Module1
 		_atexit_m((delegate*<void>)(&bmo));
 	}
 
-	internal unsafe static void bnf(CAboutDlg* e, CDataExchange* pDX)
+	internal unsafe static void bnf(CAboutDlg* pThis, CDataExchange* pDX)
 	{
-		DDX_Text(pDX, 1042, (ATL.bx*)((nint)e + 116));
+		DDX_Text(pDX, 1042, (ATL.bx*)((nint)pThis + 116));
 	}
 
-	internal unsafe static void bnj(CWindowsGuiApp* e)
-	{
-	}
-
-	internal unsafe static void bnk(CWindowsGuiApp* e)
+	internal unsafe static void bnj(CWindowsGuiApp* pThis)
 	{
 	}
 
-	internal unsafe static void bnm(CWindowsGuiApp* e)
+	internal unsafe static void bnk(CWindowsGuiApp* pThis)
 	{
-		bnl(e, 0);
 	}
 
-	internal unsafe static AFX_MSGMAP* bnn(CWindowsGuiApp* e)
+	internal unsafe static void bnm(CWindowsGuiApp* pThis)
+	{
+		bnl(pThis, 0);
+	}
+
+	internal unsafe static AFX_MSGMAP* bnn(CWindowsGuiApp* pThis)
 	{
 		return bno();
 	}
 
-	internal unsafe static void bnp(CWindowsGuiApp* e)
+	internal unsafe static void bnp(CWindowsGuiApp* pThis)
 	{
-		bnl(e, 3);
+		bnl(pThis, 3);
 	}
 }
