@@ -34,7 +34,7 @@ internal partial class Module1
         return 0;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool ano()
+    internal static bool NeedsInitialization()
     {
         // Initialization is needed when one startup path reports it has not yet run (gj or gl
         // still false). For the second path, the native startup state must also still be
@@ -45,9 +45,9 @@ internal partial class Module1
     {
         gb = null;
     }
-    internal static void anr()
+    internal static void ResetUnloadHandled()
     {
-        fr = 0;
+        unloadHandled = 0;
     }
     internal static void ans()
     {
@@ -78,9 +78,9 @@ internal partial class Module1
     internal static unsafe void aoc(global::b.LanguageSupport* p)
     {
         aoo((global::d*)p, "The C++ module failed to load during registration for the unload events.\n");
-        bok(new EventHandler(aoh));
+        bok(new EventHandler(OnUnload));
     }
-    internal static void aoe()
+    internal static void RunAppExitCallback()
     {
         _app_exit_callback();
     }
@@ -88,13 +88,13 @@ internal partial class Module1
     {
         _exit_callback();
         gj = false;
-        // The C runtime teardown runs only when gp records that this module started it. The
+        // The C runtime teardown runs only when startedCRuntime records that this module started it. The
         // startup state is then reset to uninitialized so a later load can initialize again.
-        if (gp)
+        if (startedCRuntime)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            gp = false;
+            startedCRuntime = false;
         }
         gl = false;
         // This always returns 0, so the caller treats the exit as succeeded.
@@ -102,18 +102,18 @@ internal partial class Module1
     }
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [PrePrepareMethod]
-    internal static unsafe void aoh(object source, EventArgs arguments)
+    internal static unsafe void OnUnload(object source, EventArgs arguments)
     {
-        // The exchange on fr means only the first unload notification gets past this check. Later
+        // The exchange on unloadHandled means only the first unload notification gets past this check. Later
         // events, or ones racing on other threads, see 1 and return, so the exit callbacks never
-        // run twice. Clearing gb or fr elsewhere re-arms this handler.
-        if (gb != null && Interlocked.Exchange(ref fr, 1) == 0)
+        // run twice. Clearing gb or unloadHandled elsewhere re-arms this handler.
+        if (gb != null && Interlocked.Exchange(ref unloadHandled, 1) == 0)
         {
             // The reference count is decremented before the exit callback runs, but its result is
             // only acted on afterwards. This way the final teardown through aog happens once,
             // after this domain's exit callbacks have finished, and only when no other
             // registration still holds the module.
-            bool lastReference = Interlocked.Decrement(ref gm) == 0;
+            bool lastReference = Interlocked.Decrement(ref referenceCount) == 0;
             _app_exit_callback();
             if (lastReference)
             {
@@ -127,10 +127,10 @@ internal partial class Module1
     {
         try
         {
-            // This mirrors aoh for the failure path. Any exception from the cleanup is combined
+            // This mirrors OnUnload for the failure path. Any exception from the cleanup is combined
             // with the original startup error rather than replacing it.
-            bool lastReference = Interlocked.Decrement(ref gm) == 0;
-            aoe();
+            bool lastReference = Interlocked.Decrement(ref referenceCount) == 0;
+            RunAppExitCallback();
             if (lastReference)
             {
                 aog();
@@ -152,21 +152,21 @@ internal partial class Module1
             aoo((global::d*)pThis, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The increment sits in an empty try with the work in the finally. A thread abort
-            // therefore cannot land between bumping gm and setting counted. The catch block relies
-            // on counted matching what was actually done to gm.
+            // therefore cannot land between bumping referenceCount and setting counted. The catch block relies
+            // on counted matching what was actually done to referenceCount.
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref gm);
+                Interlocked.Increment(ref referenceCount);
                 counted = true;
             }
             aod(pThis);
         }
         catch (Exception exception)
         {
-            // Only undo the count if it was taken. Calling aoi without the increment would push gm
+            // Only undo the count if it was taken. Calling aoi without the increment would push referenceCount
             // below the number of live registrations and could trigger aog too early.
             if (counted)
             {
