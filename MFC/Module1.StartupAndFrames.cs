@@ -71,13 +71,13 @@ internal partial class Module1
     }
     internal static unsafe void any(global::b.LanguageSupport* p)
     {
-        aoo((global::d*)p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetExceptionMessage((global::d*)p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         anp();
     }
     [DebuggerStepThrough]
     internal static unsafe void aoc(global::b.LanguageSupport* p)
     {
-        aoo((global::d*)p, "The C++ module failed to load during registration for the unload events.\n");
+        SetExceptionMessage((global::d*)p, "The C++ module failed to load during registration for the unload events.\n");
         bok(new EventHandler(OnUnload));
     }
     internal static void RunAppExitCallback()
@@ -149,7 +149,7 @@ internal partial class Module1
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            aoo((global::d*)pThis, "The C++ module failed to load.\n");
+            SetExceptionMessage((global::d*)pThis, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The increment sits in an empty try with the work in the finally. A thread abort
             // therefore cannot land between bumping referenceCount and setting counted. The catch block relies
@@ -172,10 +172,10 @@ internal partial class Module1
             {
                 aoi(pThis, exception);
             }
-            // The message read back here is the last one stored by aoo. It therefore names the
+            // The message read back here is the last one stored by SetExceptionMessage. It therefore names the
             // step that failed, such as the default-domain or unload-event registration, not just
             // the generic text set above.
-            boh(aop((global::d*)pThis), exception);
+            boh(GetExceptionMessage((global::d*)pThis), exception);
         }
     }
     internal static unsafe global::b.LanguageSupport* aok(global::b.LanguageSupport* pThis)
@@ -201,69 +201,69 @@ internal partial class Module1
         *(IntPtr*)pThis = IntPtr.Zero;
     }
     [DebuggerStepThrough]
-    internal static unsafe global::d* aoo(global::d* pThis, String exceptionMessage)
+    internal static unsafe global::d* SetExceptionMessage(global::d* pThis, String exceptionMessage)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         // The slot holds a single message string, and each call overwrites the previous one.
         handle.Target = exceptionMessage;
         return pThis;
     }
-    internal static unsafe String aop(global::d* pThis)
+    internal static unsafe String GetExceptionMessage(global::d* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (String)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe ValueType aor()
+    internal static unsafe ValueType GetLockHandle()
     {
-        if (gw != null)
+        if (lockHandle != null)
         {
             // The stored handle value is wrapped back into a boxed GCHandle. Null means no lock
             // object has been stored yet.
-            return GCHandle.FromIntPtr(new IntPtr(gw));
+            return GCHandle.FromIntPtr(new IntPtr(lockHandle));
         }
         return null;
     }
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool aov()
+    internal static bool LockExists()
     {
-        return aot() != null;
+        return GetLockObject() != null;
     }
     [DebuggerStepThrough]
     internal static unsafe void aow()
     {
         // The first caller creates the lock object and resets the nesting count. Every call,
         // including the first, then adds one, so each aoz call must be matched by one apa call.
-        if (!aov())
+        if (!LockExists())
         {
             object lockObject = new object();
-            gw = null;
-            aos(lockObject);
-            gx = 0;
+            lockHandle = null;
+            SetLockObject(lockObject);
+            lockUseCount = 0;
         }
-        gx = gx + 1;
+        lockUseCount = lockUseCount + 1;
     }
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool aox()
+    internal static bool EnterLock()
     {
         bool entered = false;
-        if (aov())
+        if (LockExists())
         {
-            Monitor.Enter(aot());
+            Monitor.Enter(GetLockObject());
             entered = true;
         }
         return entered;
     }
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool aoy()
+    internal static bool ExitLock()
     {
         bool exited = false;
-        if (aov())
+        if (LockExists())
         {
-            Monitor.Exit(aot());
+            Monitor.Exit(GetLockObject());
             exited = true;
         }
         return exited;
@@ -273,15 +273,15 @@ internal partial class Module1
     internal static bool aoz()
     {
         aow();
-        return aov();
+        return LockExists();
     }
     [DebuggerStepThrough]
     internal static void apa()
     {
         // The lock is released through aou only when the count returns to zero. An unmatched apa
-        // would drive gx negative and never release it.
-        gx = gx - 1;
-        if (gx == 0)
+        // would drive lockUseCount negative and never release it.
+        lockUseCount = lockUseCount - 1;
+        if (lockUseCount == 0)
         {
             aou();
         }
