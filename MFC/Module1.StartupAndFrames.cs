@@ -298,9 +298,9 @@ internal partial class Module1
             // alongside. The begin and end pointers start equal, meaning the list is empty. The
             // stored pointer is encoded, so it must be decoded before use.
             IntPtr buffer = Marshal.AllocHGlobal(128);
-            gu = (delegate*<void>*)_encode_pointer(buffer.ToPointer());
-            gv = gu;
-            gt = 32;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(buffer.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32;
             result = 1;
         }
         return result;
@@ -318,14 +318,14 @@ internal partial class Module1
         return 1;
     }
     [DebuggerStepThrough]
-    internal static ModuleHandle apb()
+    internal static ModuleHandle GetThisModuleHandle()
     {
         return typeof(global::b.ThisModule).Module.ModuleHandle;
     }
     [DebuggerStepThrough]
-    internal static unsafe delegate*<void*> apc(delegate*<void*> methodToken)
+    internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
     {
-        ModuleHandle module = apb();
+        ModuleHandle module = GetThisModuleHandle();
         // The value passed in is a metadata token, not a real pointer. It is resolved against this
         // module to obtain the callable address.
         RuntimeMethodHandle method = module.ResolveMethodHandle((int)methodToken);
