@@ -390,14 +390,14 @@ internal partial class Module1
 	/// handle that has already been freed and zeroed by the matching release routine cannot be read
 	/// here.
 	/// </summary>
-	internal unsafe static IDictionary<uint, CustomUIElementInfo> bei(eb* pThis)
+	internal unsafe static IDictionary<uint, CustomUIElementInfo> GetElementsById(eb* pThis)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
 		return (IDictionary<uint, CustomUIElementInfo>)gCHandle.Target;
 	}
 
-	internal unsafe static IDictionary<string, CustomUIElementInfo> bej(ec* pThis)
+	internal unsafe static IDictionary<string, CustomUIElementInfo> GetElementsByName(ec* pThis)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -405,7 +405,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void bek(ed* pThis)
+	internal unsafe static void FreeGCHandle(ed* pThis)
 	{
 		// Frees the GCHandle and zeroes the stored value. Calling this routine twice therefore
 		// does not free the same handle a second time.
@@ -415,7 +415,7 @@ internal partial class Module1
 		*(int*)pThis = 0;
 	}
 
-	internal unsafe static CMessageView.delegate_proxy_type bem(msclr.delegate_map.@internal.bk* pThis, CMessageView* pNativeTarget)
+	internal unsafe static CMessageView.delegate_proxy_type GetDelegateProxy(msclr.delegate_map.@internal.bk* pThis, CMessageView* pNativeTarget)
 	{
 		// Creates the proxy for pNativeTarget lazily, only when the handle target is still null.
 		// Later calls return the same proxy even when a different native target is passed.
@@ -434,7 +434,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void beo(bn* pThis)
+	internal unsafe static void FreeGCHandle(bn* pThis)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -474,7 +474,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void bev(ei* pThis)
+	internal unsafe static void FreeGCHandle(ei* pThis)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -493,7 +493,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void bfu(eb* pThis)
+	internal unsafe static void FreeGCHandle(eb* pThis)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)pThis);
 		GCHandle gCHandle = (GCHandle)intPtr;

@@ -180,21 +180,21 @@ internal partial class Module1
     }
     internal static unsafe global::b.LanguageSupport* aok(global::b.LanguageSupport* pThis)
     {
-        aom((global::d*)pThis);
+        AllocGCHandle((global::d*)pThis);
         return pThis;
     }
     internal static unsafe void aol(global::b.LanguageSupport* pThis)
     {
-        aon((global::d*)pThis);
+        FreeGCHandle((global::d*)pThis);
     }
     [DebuggerStepThrough]
-    internal static unsafe global::d* aom(global::d* pThis)
+    internal static unsafe global::d* AllocGCHandle(global::d* pThis)
     {
         *(IntPtr*)pThis = (IntPtr)GCHandle.Alloc(null);
         return pThis;
     }
     [DebuggerStepThrough]
-    internal static unsafe void aon(global::d* pThis)
+    internal static unsafe void FreeGCHandle(global::d* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
@@ -438,12 +438,12 @@ internal partial class Module1
     {
         return aqw();
     }
-    internal static unsafe global::TalnoMex.iHunter.LocalClient aqz(global::cg* pThis)
+    internal static unsafe global::TalnoMex.iHunter.LocalClient GetLocalClient(global::cg* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (global::TalnoMex.iHunter.LocalClient)handle.Target;
     }
-    internal static unsafe global::CFolderTreeCtrl.delegate_proxy_type arb(global::msclr.delegate_map.@internal.bi* pHandle, global::CFolderTreeCtrl* pNativeTarget)
+    internal static unsafe global::CFolderTreeCtrl.delegate_proxy_type GetDelegateProxy(global::msclr.delegate_map.@internal.bi* pHandle, global::CFolderTreeCtrl* pNativeTarget)
     {
         // The managed proxy is created lazily on first request and cached in the handle's target.
         // Every later call returns the same instance for this native object.
@@ -455,7 +455,7 @@ internal partial class Module1
         return (global::CFolderTreeCtrl.delegate_proxy_type)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe void ard(global::bl* pThis)
+    internal static unsafe void FreeGCHandle(global::bl* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
@@ -584,19 +584,19 @@ internal partial class Module1
             } while (next != 0);
         }
     }
-    internal static unsafe global::TalnoMex.iHunter.UI.TaskRunner auv(global::cz* pThis)
+    internal static unsafe global::TalnoMex.iHunter.UI.TaskRunner GetTaskRunner(global::cz* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (global::TalnoMex.iHunter.UI.TaskRunner)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe void auw(global::db* pThis)
+    internal static unsafe void FreeGCHandle(global::db* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
         *(IntPtr*)pThis = IntPtr.Zero;
     }
-    internal static unsafe global::CMainFrame.delegate_proxy_type auy(global::msclr.delegate_map.@internal.bj* pHandle, global::CMainFrame* pNativeTarget)
+    internal static unsafe global::CMainFrame.delegate_proxy_type GetDelegateProxy(global::msclr.delegate_map.@internal.bj* pHandle, global::CMainFrame* pNativeTarget)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)((byte*)pHandle + 4));
         if (handle.Target == null)
@@ -606,7 +606,7 @@ internal partial class Module1
         return (global::CMainFrame.delegate_proxy_type)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe void ava(global::bm* pThis)
+    internal static unsafe void FreeGCHandle(global::bm* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
@@ -916,7 +916,7 @@ internal partial class Module1
     {
     }
     [DebuggerStepThrough]
-    internal static unsafe void ayu(global::dd* pThis)
+    internal static unsafe void FreeGCHandle(global::dd* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
@@ -947,7 +947,7 @@ internal partial class Module1
         *pResult = 0;
     }
     [DebuggerStepThrough]
-    internal static unsafe void azq(global::dm* pThis)
+    internal static unsafe void FreeGCHandle(global::dm* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
