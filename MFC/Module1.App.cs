@@ -115,17 +115,12 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe CWindowsGuiApp.delegate_proxy_type GetDelegateProxy(delegate_map.@internal.au* pT, CWindowsGuiApp* pNativeTarget)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)((byte*)pT + 4));
-		GCHandle gchandle = GCHandle.FromIntPtr(intPtr);
+		GCHandle gchandle = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)pT + 4)));
 		if (gchandle.Target == null)
 		{
-			CWindowsGuiApp.delegate_proxy_type target = new CWindowsGuiApp.delegate_proxy_type(pNativeTarget);
-			intPtr = new IntPtr(*(int*)((byte*)pT + 4));
-			GCHandle gchandle2 = GCHandle.FromIntPtr(intPtr);
-			gchandle2.Target = target;
+			gchandle.Target = new CWindowsGuiApp.delegate_proxy_type(pNativeTarget);
 		}
-		intPtr = new IntPtr(*(int*)((byte*)pT + 4));
-		return (CWindowsGuiApp.delegate_proxy_type)GCHandle.FromIntPtr(intPtr).Target;
+		return (CWindowsGuiApp.delegate_proxy_type)gchandle.Target;
 	}
 
 	[DebuggerStepThrough]

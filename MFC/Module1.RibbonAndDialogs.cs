@@ -392,16 +392,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static IDictionary<uint, CustomUIElementInfo> GetElementsById(eb* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)pThis);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		return (IDictionary<uint, CustomUIElementInfo>)gCHandle.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)pThis);
+		return (IDictionary<uint, CustomUIElementInfo>)handle.Target;
 	}
 
 	internal unsafe static IDictionary<string, CustomUIElementInfo> GetElementsByName(ec* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)pThis);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		return (IDictionary<string, CustomUIElementInfo>)gCHandle.Target;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)pThis);
+		return (IDictionary<string, CustomUIElementInfo>)handle.Target;
 	}
 
 	[DebuggerStepThrough]
@@ -409,9 +407,8 @@ internal partial class Module1
 	{
 		// Frees the GCHandle and zeroes the stored value. Calling this routine twice therefore
 		// does not free the same handle a second time.
-		IntPtr intPtr = new IntPtr(*(int*)pThis);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)pThis);
+		handle.Free();
 		*(int*)pThis = 0;
 	}
 
@@ -419,26 +416,19 @@ internal partial class Module1
 	{
 		// Creates the proxy for pNativeTarget lazily, only when the handle target is still null.
 		// Later calls return the same proxy even when a different native target is passed.
-		IntPtr intPtr = new IntPtr(*(int*)((nint)pThis + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		if (gCHandle.Target == null)
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)((nint)pThis + 4));
+		if (handle.Target == null)
 		{
-			CMessageView.delegate_proxy_type value = new CMessageView.delegate_proxy_type(pNativeTarget);
-			IntPtr intPtr2 = new IntPtr(*(int*)((nint)pThis + 4));
-			GCHandle gCHandle2 = (GCHandle)intPtr2;
-			gCHandle2.Target = value;
+			handle.Target = new CMessageView.delegate_proxy_type(pNativeTarget);
 		}
-		IntPtr intPtr3 = new IntPtr(*(int*)((nint)pThis + 4));
-		GCHandle gCHandle3 = (GCHandle)intPtr3;
-		return (CMessageView.delegate_proxy_type)gCHandle3.Target;
+		return (CMessageView.delegate_proxy_type)handle.Target;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void FreeGCHandle(bn* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)pThis);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)pThis);
+		handle.Free();
 		*(int*)pThis = 0;
 	}
 
@@ -447,17 +437,13 @@ internal partial class Module1
 		*(int*)((nint)pThis + 752) = (int)color;
 	}
 
-	internal unsafe static Control beq(Microsoft.VisualC.MFC.CWinFormsControlSite* pThis)
+	internal unsafe static Control GetControl(Microsoft.VisualC.MFC.CWinFormsControlSite* pThis)
 	{
-		Control result = default(Control);
-		IntPtr intPtr = new IntPtr(*(int*)((nint)pThis + 240));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		result = ((Microsoft.VisualC.MFC.CWinFormsEventsHelper)gCHandle.Target).m_pControl;
-		IntPtr intPtr2 = new IntPtr(*(int*)((nint)pThis + 240));
-		GCHandle gCHandle2 = (GCHandle)intPtr2;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)((nint)pThis + 240));
+		Control result = ((Microsoft.VisualC.MFC.CWinFormsEventsHelper)handle.Target).m_pControl;
 		// Throws an invalid-argument exception when either the events helper or its control is
 		// null. Callers therefore never receive a null Control.
-		if (gCHandle2.Target == null || result == null)
+		if (handle.Target == null || result == null)
 		{
 			AfxThrowInvalidArgException();
 		}
@@ -476,9 +462,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void FreeGCHandle(ei* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)pThis);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)pThis);
+		handle.Free();
 		*(int*)pThis = 0;
 	}
 
@@ -495,9 +480,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void FreeGCHandle(eb* pThis)
 	{
-		IntPtr intPtr = new IntPtr(*(int*)pThis);
-		GCHandle gCHandle = (GCHandle)intPtr;
-		gCHandle.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)pThis);
+		handle.Free();
 		*(int*)pThis = 0;
 	}
 
