@@ -237,7 +237,7 @@ internal partial class Module1
 		return cjy();
 	}
 
-	internal unsafe static AFX_MSGMAP* bcn(CMessageView* pThis)
+	internal unsafe static AFX_MSGMAP* GetMessageMap(CMessageView* pThis)
 	{
 		return bco();
 	}
@@ -937,7 +937,7 @@ internal partial class Module1
 		cbr(strName, 258u);
 	}
 
-	internal unsafe static AFX_MSGMAP* bji(CNavigationBar* pThis)
+	internal unsafe static AFX_MSGMAP* GetMessageMap(CNavigationBar* pThis)
 	{
 		return bjj();
 	}
@@ -947,7 +947,7 @@ internal partial class Module1
 		return cqx();
 	}
 
-	internal unsafe static void bjp(CNewMessageDialog* pThis, CDataExchange* pDX)
+	internal unsafe static void DoDataExchange(CNewMessageDialog* pThis, CDataExchange* pDX)
 	{
 		DDX_Control(pDX, 1047, (CWnd*)((nint)pThis + 132));
 	}
@@ -998,7 +998,7 @@ internal partial class Module1
 		return crq();
 	}
 
-	internal unsafe static void bkc(COptionsChannelsPage* pThis, CDataExchange* pDX)
+	internal unsafe static void DoDataExchange(COptionsChannelsPage* pThis, CDataExchange* pDX)
 	{
 		DDX_Control(pDX, 1010, (CWnd*)((nint)pThis + 160));
 		DDX_Control(pDX, 1013, (CWnd*)((nint)pThis + 244));
@@ -1009,7 +1009,7 @@ internal partial class Module1
 		delete(*(int*)((nint)pNMHDR + 40));
 	}
 
-	internal unsafe static AFX_MSGMAP* bkn(COptionsChannelsPage* pThis)
+	internal unsafe static AFX_MSGMAP* GetMessageMap(COptionsChannelsPage* pThis)
 	{
 		return bko();
 	}
@@ -1035,7 +1035,7 @@ internal partial class Module1
 		return crq();
 	}
 
-	internal unsafe static void bld(COptionsPluginsPage* pThis, CDataExchange* pDX)
+	internal unsafe static void DoDataExchange(COptionsPluginsPage* pThis, CDataExchange* pDX)
 	{
 		DDX_Control(pDX, 1010, (CWnd*)((nint)pThis + 160));
 		DDX_Control(pDX, 1013, (CWnd*)((nint)pThis + 244));
@@ -1043,7 +1043,7 @@ internal partial class Module1
 		DDX_Control(pDX, 1049, (CWnd*)((nint)pThis + 412));
 	}
 
-	internal unsafe static AFX_MSGMAP* ble(COptionsPluginsPage* pThis)
+	internal unsafe static AFX_MSGMAP* GetMessageMap(COptionsPluginsPage* pThis)
 	{
 		return blf();
 	}
@@ -1062,7 +1062,7 @@ internal partial class Module1
 		return crq();
 	}
 
-	internal unsafe static void blx(COptionsPopularPage* pThis, CDataExchange* pDX)
+	internal unsafe static void DoDataExchange(COptionsPopularPage* pThis, CDataExchange* pDX)
 	{
 		DDX_Control(pDX, 1010, (CWnd*)((nint)pThis + 160));
 		DDX_Control(pDX, 1011, (CWnd*)((nint)pThis + 244));
@@ -1089,7 +1089,7 @@ internal partial class Module1
 		DDX_Control(pDX, 1044, (CWnd*)((nint)pThis + 704));
 	}
 
-	internal unsafe static AFX_MSGMAP* bly(COptionsPopularPage* pThis)
+	internal unsafe static AFX_MSGMAP* GetMessageMap(COptionsPopularPage* pThis)
 	{
 		return blz();
 	}
@@ -1161,7 +1161,7 @@ internal partial class Module1
 		return cqx();
 	}
 
-	internal unsafe static void bmk(CRenameFolderDialog* pThis, CDataExchange* pDX)
+	internal unsafe static void DoDataExchange(CRenameFolderDialog* pThis, CDataExchange* pDX)
 	{
 		DDX_Text(pDX, 1048, (ATL.bx*)((nint)pThis + 116));
 	}
@@ -1171,7 +1171,7 @@ internal partial class Module1
 		_atexit_m((delegate*<void>)(&bmo));
 	}
 
-	internal unsafe static void bnf(CAboutDlg* pThis, CDataExchange* pDX)
+	internal unsafe static void DoDataExchange(CAboutDlg* pThis, CDataExchange* pDX)
 	{
 		DDX_Text(pDX, 1042, (ATL.bx*)((nint)pThis + 116));
 	}
@@ -1189,7 +1189,7 @@ internal partial class Module1
 		bnl(pThis, 0);
 	}
 
-	internal unsafe static AFX_MSGMAP* bnn(CWindowsGuiApp* pThis)
+	internal unsafe static AFX_MSGMAP* GetMessageMap(CWindowsGuiApp* pThis)
 	{
 		return bno();
 	}

@@ -349,7 +349,7 @@ internal partial class Module1
     internal static unsafe void api(global::CObject* pThis, global::CDumpContext* dc)
     {
     }
-    internal static unsafe void apj(global::CWnd* pThis, global::CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(global::CWnd* pThis, global::CDataExchange* pDX)
     {
     }
     internal static unsafe void apk(global::CWnd* pThis)
@@ -364,7 +364,7 @@ internal partial class Module1
     {
         return bti();
     }
-    internal static unsafe global::AFX_MSGMAP* app(global::CChildFrame* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CChildFrame* pThis)
     {
         return apq();
     }
@@ -434,7 +434,7 @@ internal partial class Module1
             SendMessageW(*(global::HWND__**)((byte*)pThis + 32), 11u, 1u, 0);
         }
     }
-    internal static unsafe global::AFX_MSGMAP* aqv(global::CFolderTreeCtrl* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CFolderTreeCtrl* pThis)
     {
         return aqw();
     }
@@ -544,7 +544,7 @@ internal partial class Module1
         aqo((global::CFolderTreeCtrl*)((byte*)pThis + 25420), 1);
         aui(pThis);
     }
-    internal static unsafe global::AFX_MSGMAP* atn(global::CMainFrame* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMainFrame* pThis)
     {
         return ato();
     }
@@ -897,7 +897,7 @@ internal partial class Module1
     {
         return cdj();
     }
-    internal static unsafe global::AFX_MSGMAP* ayc(global::CMessageDoc* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMessageDoc* pThis)
     {
         return ayd();
     }
@@ -934,7 +934,7 @@ internal partial class Module1
     {
         return cdx();
     }
-    internal static unsafe global::AFX_MSGMAP* azc(global::CMessageListCtrl* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMessageListCtrl* pThis)
     {
         return azd();
     }
@@ -984,7 +984,7 @@ internal partial class Module1
     {
         cie((global::CMFCToolBar*)pThis);
     }
-    internal static unsafe global::AFX_MSGMAP* baa(global::CMessageListPane* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMessageListPane* pThis)
     {
         return bab();
     }
