@@ -255,122 +255,122 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static void bcv(CMessageView* pThis)
+	internal unsafe static void OnEditCut(CMessageView* pThis)
 	{
 		bcu(pThis, "Edit.Cut", null);
 	}
 
-	internal unsafe static void bcw(CMessageView* pThis)
+	internal unsafe static void OnEditCopy(CMessageView* pThis)
 	{
 		bcu(pThis, "Edit.Copy", null);
 	}
 
-	internal unsafe static void bcx(CMessageView* pThis)
+	internal unsafe static void OnEditPaste(CMessageView* pThis)
 	{
 		bcu(pThis, "Edit.Paste", null);
 	}
 
-	internal unsafe static void bcy(CMessageView* pThis)
+	internal unsafe static void OnEditUndo(CMessageView* pThis)
 	{
 		bcu(pThis, "Edit.Undo", null);
 	}
 
-	internal unsafe static void bcz(CMessageView* pThis)
+	internal unsafe static void OnEditRedo(CMessageView* pThis)
 	{
 		bcu(pThis, "Edit.Redo", null);
 	}
 
-	internal unsafe static void bdc(CMessageView* pThis)
+	internal unsafe static void OnFontEnlarge(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Enlarge", null);
 	}
 
-	internal unsafe static void bdd(CMessageView* pThis)
+	internal unsafe static void OnFontMinish(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Minish", null);
 	}
 
-	internal unsafe static void bde(CMessageView* pThis)
+	internal unsafe static void OnFontClearFormat(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.ClearFormat", null);
 	}
 
-	internal unsafe static void bdf(CMessageView* pThis)
+	internal unsafe static void OnFontBold(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Bold", null);
 	}
 
-	internal unsafe static void bdg(CMessageView* pThis)
+	internal unsafe static void OnFontItalic(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Italic", null);
 	}
 
-	internal unsafe static void bdh(CMessageView* pThis)
+	internal unsafe static void OnFontUnderline(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Underline", null);
 	}
 
-	internal unsafe static void bdi(CMessageView* pThis)
+	internal unsafe static void OnFontStrikethrough(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Strikethrough", null);
 	}
 
-	internal unsafe static void bdj(CMessageView* pThis)
+	internal unsafe static void OnFontSubscript(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Subscript", null);
 	}
 
-	internal unsafe static void bdk(CMessageView* pThis)
+	internal unsafe static void OnFontSuperscript(CMessageView* pThis)
 	{
 		bcu(pThis, "Font.Superscript", null);
 	}
 
-	internal unsafe static void bdn(CMessageView* pThis)
+	internal unsafe static void OnParagraphBullets(CMessageView* pThis)
 	{
 		bcu(pThis, "Paragraph.Bullets", null);
 	}
 
-	internal unsafe static void bdo(CMessageView* pThis)
+	internal unsafe static void OnParagraphNumbers(CMessageView* pThis)
 	{
 		bcu(pThis, "Paragraph.Numbers", null);
 	}
 
-	internal unsafe static void bdp(CMessageView* pThis)
+	internal unsafe static void OnParagraphIndent(CMessageView* pThis)
 	{
 		bcu(pThis, "Paragraph.Indent", null);
 	}
 
-	internal unsafe static void bdq(CMessageView* pThis)
+	internal unsafe static void OnEditPlainText(CMessageView* pThis)
 	{
 		bcu(pThis, "Edit.PlainText", null);
 	}
 
-	internal unsafe static void bdr(CMessageView* pThis)
+	internal unsafe static void OnEditHtml(CMessageView* pThis)
 	{
 		bcu(pThis, "Edit.Html", null);
 	}
 
-	internal unsafe static void bds(CMessageView* pThis)
+	internal unsafe static void OnParagraphUnindent(CMessageView* pThis)
 	{
 		bcu(pThis, "Paragraph.Unindent", null);
 	}
 
-	internal unsafe static void bdt(CMessageView* pThis)
+	internal unsafe static void OnParagraphLeftAlign(CMessageView* pThis)
 	{
 		bcu(pThis, "Paragraph.LeftAlign", null);
 	}
 
-	internal unsafe static void bdu(CMessageView* pThis)
+	internal unsafe static void OnParagraphCenterAlign(CMessageView* pThis)
 	{
 		bcu(pThis, "Paragraph.CenterAlign", null);
 	}
 
-	internal unsafe static void bdv(CMessageView* pThis)
+	internal unsafe static void OnParagraphRightAlign(CMessageView* pThis)
 	{
 		bcu(pThis, "Paragraph.RightAlign", null);
 	}
 
-	internal unsafe static void bee(CMessageView* pThis, int bActivate, CView* pActivateView, CView* pDeactiveView)
+	internal unsafe static void OnActivateView(CMessageView* pThis, int bActivate, CView* pActivateView, CView* pDeactiveView)
 	{
 		if (bActivate != 0)
 		{
