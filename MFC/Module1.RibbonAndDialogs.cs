@@ -201,7 +201,7 @@ internal partial class Module1
 		return *(int*)((nint)pThis + 2660);
 	}
 
-	internal unsafe static CObject* bch()
+	internal unsafe static CObject* CreateMessageView()
 	{
 		// Allocates 208 bytes and runs bck on them. If bck throws, flag is still false, so the
 		// finally block frees the raw block through ape. A null allocation yields a null result
@@ -432,7 +432,7 @@ internal partial class Module1
 		*(int*)pThis = 0;
 	}
 
-	internal unsafe static void bep(CMFCRibbonColorButton* pThis, uint color)
+	internal unsafe static void SetColor(CMFCRibbonColorButton* pThis, uint color)
 	{
 		*(int*)((nint)pThis + 752) = (int)color;
 	}
@@ -519,7 +519,7 @@ internal partial class Module1
 		*(int*)((nint)pThis + 712) = bSet;
 	}
 
-	internal unsafe static void bgc(CMFCRibbonButton* pThis, int nIndex, int bLargeImage)
+	internal unsafe static void SetImageIndex(CMFCRibbonButton* pThis, int nIndex, int bLargeImage)
 	{
 		// Large and small image indexes are kept apart: the large index goes to offset 224 and the
 		// small one to offset 220.
@@ -533,13 +533,13 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void bgd(CMFCRibbonColorButton* pThis, int nColumns)
+	internal unsafe static void SetColumns(CMFCRibbonColorButton* pThis, int nColumns)
 	{
 		*(int*)((nint)pThis + 704) = nColumns;
 		*(int*)((nint)pThis + 684) = nColumns;
 	}
 
-	internal unsafe static int bge(CFont* pThis, tagLOGFONTW* pLogFont)
+	internal unsafe static int GetLogFont(CFont* pThis, tagLOGFONTW* pLogFont)
 	{
 		// Fills at most 92 bytes of the LOGFONTW through GetObjectW, using the font handle held at
 		// offset 4.

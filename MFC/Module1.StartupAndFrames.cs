@@ -775,7 +775,7 @@ internal partial class Module1
     internal static unsafe void awv(global::CBasePane* pThis)
     {
     }
-    internal static unsafe global::CSize* aww(global::CSize* pThis, int initCX, int initCY)
+    internal static unsafe global::CSize* InitSize(global::CSize* pThis, int initCX, int initCY)
     {
         *(int*)pThis = initCX;
         *(int*)((byte*)pThis + 4) = initCY;
@@ -871,7 +871,7 @@ internal partial class Module1
     {
         *(uint*)((byte*)pThis + 108) = dwAlignment;
     }
-    internal static unsafe global::CObject* axw()
+    internal static unsafe global::CObject* CreateMessageDoc()
     {
         global::CMessageDoc* memory = (global::CMessageDoc*)@new(104u);
         // If the constructor throws, constructed stays false and the raw memory is released
@@ -922,11 +922,11 @@ internal partial class Module1
         handle.Free();
         *(IntPtr*)pThis = IntPtr.Zero;
     }
-    internal static unsafe void ayv(global::CDocument* pThis, int bModified)
+    internal static unsafe void SetModifiedFlag(global::CDocument* pThis, int bModified)
     {
         *(int*)((byte*)pThis + 72) = bModified;
     }
-    internal static unsafe int ayw(global::CDocument* pThis)
+    internal static unsafe int IsModified(global::CDocument* pThis)
     {
         return *(int*)((byte*)pThis + 72);
     }
