@@ -11,17 +11,16 @@ internal partial class Module1
 		// Cycles the word at offset 900 between 2 and 0: a value of 2 becomes 0, and any other
 		// value becomes 2. The embedded list control at offset 816 is then passed to azn after the
 		// new value is stored.
-		nint intPtr = (nint)pThis + 900;
-		int num;
+		int mode;
 		if (*(int*)((nint)pThis + 900) != 2)
 		{
-			num = 2;
+			mode = 2;
 		}
 		else
 		{
-			num = 0;
+			mode = 0;
 		}
-		*(int*)intPtr = num;
+		*(int*)((nint)pThis + 900) = mode;
 		azn((CMessageListCtrl*)((nint)pThis + 816));
 	}
 
@@ -29,8 +28,7 @@ internal partial class Module1
 	{
 		// Flips the flag at offset 904 between 0 and 1, then passes the list control to azn with
 		// the new value in place. Any nonzero value counts as set and becomes 0.
-		int num = ((*(int*)((nint)pThis + 904) == 0) ? 1 : 0);
-		*(int*)((nint)pThis + 904) = num;
+		*(int*)((nint)pThis + 904) = (*(int*)((nint)pThis + 904) == 0) ? 1 : 0;
 		azn((CMessageListCtrl*)((nint)pThis + 816));
 	}
 
@@ -203,33 +201,33 @@ internal partial class Module1
 
 	internal unsafe static CObject* CreateMessageView()
 	{
-		// Allocates 208 bytes and runs bck on them. If bck throws, flag is still false, so the
+		// Allocates 208 bytes and runs bck on them. If bck throws, constructed is still false, so the
 		// finally block frees the raw block through ape. A null allocation yields a null result
 		// instead of calling bck.
-		CMessageView* ptr = (CMessageView*)@new(208u);
-		bool flag = default(bool);
-		CMessageView* result = default(CMessageView*);
+		CMessageView* memory = (CMessageView*)@new(208u);
+		bool constructed = false;
+		CMessageView* view;
 		try
 		{
-			if (ptr != null)
+			if (memory != null)
 			{
-				result = bck(ptr);
-				flag = true;
+				view = bck(memory);
+				constructed = true;
 			}
 			else
 			{
-				result = null;
-				flag = true;
+				view = null;
+				constructed = true;
 			}
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ape), ptr);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&ape), memory);
 			}
 		}
-		return (CObject*)result;
+		return (CObject*)view;
 	}
 
 	internal unsafe static CRuntimeClass* bci()
@@ -568,62 +566,62 @@ internal partial class Module1
 		}
 		if ((*(int*)((nint)ar + 24) & 1) == 0)
 		{
-			uint num = (uint)nCount;
-			uint* ptr = pElements;
+			uint remaining = (uint)nCount;
+			uint* cursor = pElements;
 			if ((uint)nCount > 0u)
 			{
 				do
 				{
-					uint num2;
+					uint chunk;
 					// Each pass moves at most 536870911 elements. Times 4 bytes that is
 					// 2147483644, so the byte count handed to cmm stays within a signed 32-bit
 					// range. For example, 600000000 elements go out as one chunk of 536870911
 					// elements, then a second chunk of 63129089 elements.
-					if (num < 536870911)
+					if (remaining < 536870911)
 					{
-						num2 = num;
+						chunk = remaining;
 					}
 					else
 					{
-						num2 = 536870911u;
+						chunk = 536870911u;
 					}
-					cmm(ar, ptr, num2 * 4);
-					num -= num2;
-					ptr = (uint*)((int)(num2 * 4) + (nint)ptr);
+					cmm(ar, cursor, chunk * 4);
+					remaining -= chunk;
+					cursor = (uint*)((int)(chunk * 4) + (nint)cursor);
 				}
-				while (num > 0);
+				while (remaining > 0);
 			}
 		}
 		else
 		{
-			uint num3 = (uint)nCount;
-			uint* ptr2 = pElements;
+			uint remaining = (uint)nCount;
+			uint* cursor = pElements;
 			if ((uint)nCount > 0u)
 			{
 				do
 				{
-					uint num4;
-					if (num3 < 536870911)
+					uint chunk;
+					if (remaining < 536870911)
 					{
-						num4 = num3;
+						chunk = remaining;
 					}
 					else
 					{
-						num4 = 536870911u;
+						chunk = 536870911u;
 					}
-					uint num5 = num4 * 4;
+					uint byteCount = chunk * 4;
 					// A short read means the archive ended before all elements arrived. It raises
 					// an archive exception with code 3 and stops the copy, so elements after that
 					// point are left unwritten.
-					if (cmn(ar, ptr2, num5) != num5)
+					if (cmn(ar, cursor, byteCount) != byteCount)
 					{
 						AfxThrowArchiveException(3, 0);
 						return;
 					}
-					num3 -= num4;
-					ptr2 = (uint*)((int)(num4 * 4) + (nint)ptr2);
+					remaining -= chunk;
+					cursor = (uint*)((int)(chunk * 4) + (nint)cursor);
 				}
-				while (num3 > 0);
+				while (remaining > 0);
 			}
 		}
 	}
@@ -640,55 +638,55 @@ internal partial class Module1
 		}
 		if ((*(int*)((nint)ar + 24) & 1) == 0)
 		{
-			uint num = (uint)nCount;
-			uint* ptr = pElements;
+			uint remaining = (uint)nCount;
+			uint* cursor = pElements;
 			if ((uint)nCount > 0u)
 			{
 				do
 				{
-					uint num2;
-					if (num < 536870911)
+					uint chunk;
+					if (remaining < 536870911)
 					{
-						num2 = num;
+						chunk = remaining;
 					}
 					else
 					{
-						num2 = 536870911u;
+						chunk = 536870911u;
 					}
-					cmm(ar, ptr, num2 * 4);
-					num -= num2;
-					ptr = (uint*)((int)(num2 * 4) + (nint)ptr);
+					cmm(ar, cursor, chunk * 4);
+					remaining -= chunk;
+					cursor = (uint*)((int)(chunk * 4) + (nint)cursor);
 				}
-				while (num > 0);
+				while (remaining > 0);
 			}
 		}
 		else
 		{
-			uint num3 = (uint)nCount;
-			uint* ptr2 = pElements;
+			uint remaining = (uint)nCount;
+			uint* cursor = pElements;
 			if ((uint)nCount > 0u)
 			{
 				do
 				{
-					uint num4;
-					if (num3 < 536870911)
+					uint chunk;
+					if (remaining < 536870911)
 					{
-						num4 = num3;
+						chunk = remaining;
 					}
 					else
 					{
-						num4 = 536870911u;
+						chunk = 536870911u;
 					}
-					uint num5 = num4 * 4;
-					if (cmn(ar, ptr2, num5) != num5)
+					uint byteCount = chunk * 4;
+					if (cmn(ar, cursor, byteCount) != byteCount)
 					{
 						AfxThrowArchiveException(3, 0);
 						return;
 					}
-					num3 -= num4;
-					ptr2 = (uint*)((int)(num4 * 4) + (nint)ptr2);
+					remaining -= chunk;
+					cursor = (uint*)((int)(chunk * 4) + (nint)cursor);
 				}
-				while (num3 > 0);
+				while (remaining > 0);
 			}
 		}
 	}
@@ -720,19 +718,16 @@ internal partial class Module1
 
 	internal unsafe static int bhb(CMFCRibbonButton* pThis)
 	{
-		int result = default(int);
 		// Returns 0 only when the flag at offset 148 is clear and either the large index is
 		// negative or the small index is set. In every other case it returns 1.
 		if (*(int*)((nint)pThis + 148) == 0)
 		{
 			if (*(int*)((nint)pThis + 224) < 0 || *(int*)((nint)pThis + 220) >= 0)
 			{
-				result = 0;
-				return result;
+				return 0;
 			}
 		}
-		result = 1;
-		return result;
+		return 1;
 	}
 
 	internal unsafe static int bhg(CMFCRibbonButton* pThis)
@@ -756,18 +751,16 @@ internal partial class Module1
 
 	internal unsafe static int bho(CMFCRibbonButton* pThis)
 	{
-		int result = default(int);
 		// Returns 1 when the field at offset 240 is nonzero or the count at offset 336 is
 		// positive.
 		if (*(int*)((nint)pThis + 240) == 0 && *(int*)((nint)pThis + 336) <= 0)
 		{
-			result = 0;
+			return 0;
 		}
 		else
 		{
-			result = 1;
+			return 1;
 		}
-		return result;
 	}
 
 	internal unsafe static int bhp(CMFCRibbonApplicationButton* pThis)
@@ -964,15 +957,15 @@ internal partial class Module1
 	{
 		// Message 4108 with a start of uint.MaxValue and flag 2 searches from the beginning for
 		// the first selected item. Adding 1 turns the "none found" result of -1 into 0.
-		uint num = (uint)(SendMessageW(*(int*)((nint)pThis + 164), 4108u, uint.MaxValue, 2) + 1);
-		if ((uint)(int)num == 0)
+		uint position = (uint)(SendMessageW(*(int*)((nint)pThis + 164), 4108u, uint.MaxValue, 2) + 1);
+		if (position == 0)
 		{
 			*(Guid*)((nint)pThis + 116) = default(Guid);
 		}
 		else
 		{
-			SendMessageW(*(int*)((nint)pThis + 164), 4108u, num - 1, 2);
-			Guid* private_data = cdo((CListCtrl*)((nint)pThis + 132), (int)(num - 1));
+			SendMessageW(*(int*)((nint)pThis + 164), 4108u, position - 1, 2);
+			Guid* private_data = cdo((CListCtrl*)((nint)pThis + 132), (int)(position - 1));
 			*(Guid*)((nint)pThis + 116) = *private_data;
 		}
 		cqr((CDialog*)pThis);
@@ -1022,12 +1015,12 @@ internal partial class Module1
 	internal unsafe static int bkx(COptionsDialog* pThis, tagCREATESTRUCTW* lpCreateStruct)
 	{
 		// Returns 0 when bom succeeds, because ~(-1) is 0. When bom returns -1 it returns -1.
-		int num = -1;
+		int result = -1;
 		if (bom((CWnd*)pThis) != -1)
 		{
-			num = ~num;
+			result = ~result;
 		}
-		return num;
+		return result;
 	}
 
 	internal unsafe static CRuntimeClass* bky()
@@ -1100,30 +1093,30 @@ internal partial class Module1
 		// Message 1125 sets the range of the control at offset 652, and message 1129 then attaches
 		// control 1003 to it. If control 1003 is missing, a null window handle is passed.
 		SendMessageW(*(int*)((nint)pThis + 652), 1125u, 0u, 328679);
-		HWND__* value;
-		CWnd* obj = csu((CWnd*)pThis, 1003);
-		if (obj == null)
+		HWND__* hwnd;
+		CWnd* wnd = csu((CWnd*)pThis, 1003);
+		if (wnd == null)
 		{
-			value = null;
+			hwnd = null;
 		}
 		else
 		{
-			value = (HWND__*)(*(int*)((nint)obj + 32));
+			hwnd = (HWND__*)(*(int*)((nint)wnd + 32));
 		}
-		bup(SendMessageW(*(int*)((nint)pThis + 652), 1129u, (uint)value, 0));
+		bup(SendMessageW(*(int*)((nint)pThis + 652), 1129u, (uint)hwnd, 0));
 		// The same setup is done for the second control at offset 736, using control 1045.
 		SendMessageW(*(int*)((nint)pThis + 736), 1125u, 0u, 66535);
-		HWND__* value2;
-		CWnd* obj2 = csu((CWnd*)pThis, 1045);
-		if (obj2 == null)
+		HWND__* hwnd2;
+		CWnd* wnd2 = csu((CWnd*)pThis, 1045);
+		if (wnd2 == null)
 		{
-			value2 = null;
+			hwnd2 = null;
 		}
 		else
 		{
-			value2 = (HWND__*)(*(int*)((nint)obj2 + 32));
+			hwnd2 = (HWND__*)(*(int*)((nint)wnd2 + 32));
 		}
-		bup(SendMessageW(*(int*)((nint)pThis + 736), 1129u, (uint)value2, 0));
+		bup(SendMessageW(*(int*)((nint)pThis + 736), 1129u, (uint)hwnd2, 0));
 		// The enabled state of the dependent controls follows the check box values: offset 584
 		// governs controls 1025, 1026, 1003 and 1005, and offset 600 governs controls 1027 and
 		// 1009.
