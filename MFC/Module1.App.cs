@@ -30,50 +30,41 @@ internal partial class Module1
 		// Children take the root's prefix and namespace so SelectSingleNode can find them by bare
 		// name. A miss returns null, and SetTypedValue would then throw.
 		string prefix = navigator.Prefix;
-		string text = navigator.LookupNamespace(prefix);
-		navigator.AppendChildElement(prefix, "AutoUpdate", text, string.Empty);
-		navigator.AppendChildElement(prefix, "UpdateInterval", text, string.Empty);
-		navigator.AppendChildElement(prefix, "CheckExists", text, string.Empty);
-		navigator.AppendChildElement(prefix, "ColorScheme", text, string.Empty);
-		navigator.AppendChildElement(prefix, "TimeSpan", text, string.Empty);
-		navigator.AppendChildElement(prefix, "ScreenTip", text, string.Empty);
-		navigator.AppendChildElement(prefix, "PersonalName", text, string.Empty);
-		navigator.AppendChildElement(prefix, "UseSysLang", text, string.Empty);
-		navigator.AppendChildElement(prefix, "DownloadAttachments", text, string.Empty);
+		string namespaceUri = navigator.LookupNamespace(prefix);
+		navigator.AppendChildElement(prefix, "AutoUpdate", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "UpdateInterval", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "CheckExists", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "ColorScheme", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "TimeSpan", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "ScreenTip", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "PersonalName", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "UseSysLang", namespaceUri, string.Empty);
+		navigator.AppendChildElement(prefix, "DownloadAttachments", namespaceUri, string.Empty);
 		XPathNavigator xpathNavigator = navigator.SelectSingleNode("AutoUpdate");
-		bool setTypedValue = *((byte*)pThis + 520) != 0;
-		xpathNavigator.SetTypedValue(setTypedValue);
+		xpathNavigator.SetTypedValue(*((byte*)pThis + 520) != 0);
 		xpathNavigator = navigator.SelectSingleNode("UpdateInterval");
-		int setTypedValue2 = *(int*)((byte*)pThis + 524);
-		xpathNavigator.SetTypedValue(setTypedValue2);
+		xpathNavigator.SetTypedValue(*(int*)((byte*)pThis + 524));
 		xpathNavigator = navigator.SelectSingleNode("CheckExists");
-		bool setTypedValue3 = *((byte*)pThis + 528) != 0;
-		xpathNavigator.SetTypedValue(setTypedValue3);
+		xpathNavigator.SetTypedValue(*((byte*)pThis + 528) != 0);
 		xpathNavigator = navigator.SelectSingleNode("ColorScheme");
-		int setTypedValue4 = *(int*)((byte*)pThis + 532);
-		xpathNavigator.SetTypedValue(setTypedValue4);
+		xpathNavigator.SetTypedValue(*(int*)((byte*)pThis + 532));
 		// Element order in the output follows the appends above, not the order values are set
 		// here.
 		xpathNavigator = navigator.SelectSingleNode("ScreenTip");
-		int setTypedValue5 = *(int*)((byte*)pThis + 540);
-		xpathNavigator.SetTypedValue(setTypedValue5);
+		xpathNavigator.SetTypedValue(*(int*)((byte*)pThis + 540));
 		xpathNavigator = navigator.SelectSingleNode("TimeSpan");
-		int setTypedValue6 = *(int*)((byte*)pThis + 536);
-		xpathNavigator.SetTypedValue(setTypedValue6);
+		xpathNavigator.SetTypedValue(*(int*)((byte*)pThis + 536));
 		// Copies the native characters up to the terminating null.
-		string typedValue = new string(Module1.btk((ce*)((byte*)pThis + 544)));
+		string personalName = new string(Module1.btk((ce*)((byte*)pThis + 544)));
 		xpathNavigator = navigator.SelectSingleNode("PersonalName");
-		xpathNavigator.SetTypedValue(typedValue);
+		xpathNavigator.SetTypedValue(personalName);
 		xpathNavigator = navigator.SelectSingleNode("UseSysLang");
-		bool setTypedValue7 = *((byte*)pThis + 548) != 0;
-		xpathNavigator.SetTypedValue(setTypedValue7);
+		xpathNavigator.SetTypedValue(*((byte*)pThis + 548) != 0);
 		xpathNavigator = navigator.SelectSingleNode("DownloadAttachments");
-		bool setTypedValue8 = *((byte*)pThis + 549) != 0;
-		xpathNavigator.SetTypedValue(setTypedValue8);
+		xpathNavigator.SetTypedValue(*((byte*)pThis + 549) != 0);
 		// The slot at offset 232 holds a GCHandle as a 32-bit int, and DisposeLocalClient reads
 		// the same slot.
-		GCHandle gchandle = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)pThis + 232)));
-		((LocalClient)gchandle.Target).GlobalSettings = xmlDocument.OuterXml;
+		((LocalClient)GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)pThis + 232))).Target).GlobalSettings = xmlDocument.OuterXml;
 	}
 
 	internal static unsafe int DisposeLocalClient(CWindowsGuiApp* pThis)
