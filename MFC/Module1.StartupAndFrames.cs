@@ -737,17 +737,17 @@ internal partial class Module1
         *(int*)((byte*)result + 4) = 0;
         return result;
     }
-    internal static unsafe int awl(global::CPane* pThis)
+    internal static unsafe int GetExclusive(global::CPane* pThis)
     {
         return *(int*)((byte*)pThis + 328);
     }
-    internal static unsafe void awm(global::CPane* pThis, int bExclusive)
+    internal static unsafe void SetExclusive(global::CPane* pThis, int bExclusive)
     {
         *(int*)((byte*)pThis + 328) = bExclusive;
     }
     internal static unsafe int awn(global::CPane* pThis)
     {
-        // This is the logical inverse of awl: 1 when the exclusive flag is zero.
+        // This is the logical inverse of GetExclusive: 1 when the exclusive flag is zero.
         return *(int*)((byte*)pThis + 328) == 0 ? 1 : 0;
     }
     internal static unsafe int awo(global::CPane* pThis)
