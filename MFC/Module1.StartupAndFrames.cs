@@ -888,7 +888,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)&ape, (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)&ape, memory);
             }
         }
         return (global::CObject*)document;
