@@ -34,7 +34,7 @@ internal partial class Module1
         return 0;
     }
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool ano()
+    internal static bool NeedsInitialization()
     {
         // Initialization is needed when one startup path reports it has not yet run (gj or gl
         // still false). For the second path, the native startup state must also still be
@@ -45,9 +45,9 @@ internal partial class Module1
     {
         gb = null;
     }
-    internal static void anr()
+    internal static void ResetUnloadHandled()
     {
-        fr = 0;
+        unloadHandled = 0;
     }
     internal static void ans()
     {
@@ -71,16 +71,16 @@ internal partial class Module1
     }
     internal static unsafe void any(global::b.LanguageSupport* p)
     {
-        aoo((global::d*)p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetExceptionMessage((global::d*)p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         anp();
     }
     [DebuggerStepThrough]
     internal static unsafe void aoc(global::b.LanguageSupport* p)
     {
-        aoo((global::d*)p, "The C++ module failed to load during registration for the unload events.\n");
-        bok(new EventHandler(aoh));
+        SetExceptionMessage((global::d*)p, "The C++ module failed to load during registration for the unload events.\n");
+        bok(new EventHandler(OnUnload));
     }
-    internal static void aoe()
+    internal static void RunAppExitCallback()
     {
         _app_exit_callback();
     }
@@ -88,13 +88,13 @@ internal partial class Module1
     {
         _exit_callback();
         gj = false;
-        // The C runtime teardown runs only when gp records that this module started it. The
+        // The C runtime teardown runs only when startedCRuntime records that this module started it. The
         // startup state is then reset to uninitialized so a later load can initialize again.
-        if (gp)
+        if (startedCRuntime)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            gp = false;
+            startedCRuntime = false;
         }
         gl = false;
         // This always returns 0, so the caller treats the exit as succeeded.
@@ -102,18 +102,18 @@ internal partial class Module1
     }
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [PrePrepareMethod]
-    internal static unsafe void aoh(object source, EventArgs arguments)
+    internal static unsafe void OnUnload(object source, EventArgs arguments)
     {
-        // The exchange on fr means only the first unload notification gets past this check. Later
+        // The exchange on unloadHandled means only the first unload notification gets past this check. Later
         // events, or ones racing on other threads, see 1 and return, so the exit callbacks never
-        // run twice. Clearing gb or fr elsewhere re-arms this handler.
-        if (gb != null && Interlocked.Exchange(ref fr, 1) == 0)
+        // run twice. Clearing gb or unloadHandled elsewhere re-arms this handler.
+        if (gb != null && Interlocked.Exchange(ref unloadHandled, 1) == 0)
         {
             // The reference count is decremented before the exit callback runs, but its result is
             // only acted on afterwards. This way the final teardown through aog happens once,
             // after this domain's exit callbacks have finished, and only when no other
             // registration still holds the module.
-            bool lastReference = Interlocked.Decrement(ref gm) == 0;
+            bool lastReference = Interlocked.Decrement(ref referenceCount) == 0;
             _app_exit_callback();
             if (lastReference)
             {
@@ -127,10 +127,10 @@ internal partial class Module1
     {
         try
         {
-            // This mirrors aoh for the failure path. Any exception from the cleanup is combined
+            // This mirrors OnUnload for the failure path. Any exception from the cleanup is combined
             // with the original startup error rather than replacing it.
-            bool lastReference = Interlocked.Decrement(ref gm) == 0;
-            aoe();
+            bool lastReference = Interlocked.Decrement(ref referenceCount) == 0;
+            RunAppExitCallback();
             if (lastReference)
             {
                 aog();
@@ -149,121 +149,121 @@ internal partial class Module1
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            aoo((global::d*)pThis, "The C++ module failed to load.\n");
+            SetExceptionMessage((global::d*)pThis, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The increment sits in an empty try with the work in the finally. A thread abort
-            // therefore cannot land between bumping gm and setting counted. The catch block relies
-            // on counted matching what was actually done to gm.
+            // therefore cannot land between bumping referenceCount and setting counted. The catch block relies
+            // on counted matching what was actually done to referenceCount.
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref gm);
+                Interlocked.Increment(ref referenceCount);
                 counted = true;
             }
             aod(pThis);
         }
         catch (Exception exception)
         {
-            // Only undo the count if it was taken. Calling aoi without the increment would push gm
+            // Only undo the count if it was taken. Calling aoi without the increment would push referenceCount
             // below the number of live registrations and could trigger aog too early.
             if (counted)
             {
                 aoi(pThis, exception);
             }
-            // The message read back here is the last one stored by aoo. It therefore names the
+            // The message read back here is the last one stored by SetExceptionMessage. It therefore names the
             // step that failed, such as the default-domain or unload-event registration, not just
             // the generic text set above.
-            boh(aop((global::d*)pThis), exception);
+            boh(GetExceptionMessage((global::d*)pThis), exception);
         }
     }
     internal static unsafe global::b.LanguageSupport* aok(global::b.LanguageSupport* pThis)
     {
-        aom((global::d*)pThis);
+        AllocGCHandle((global::d*)pThis);
         return pThis;
     }
     internal static unsafe void aol(global::b.LanguageSupport* pThis)
     {
-        aon((global::d*)pThis);
+        FreeGCHandle((global::d*)pThis);
     }
     [DebuggerStepThrough]
-    internal static unsafe global::d* aom(global::d* pThis)
+    internal static unsafe global::d* AllocGCHandle(global::d* pThis)
     {
         *(IntPtr*)pThis = (IntPtr)GCHandle.Alloc(null);
         return pThis;
     }
     [DebuggerStepThrough]
-    internal static unsafe void aon(global::d* pThis)
+    internal static unsafe void FreeGCHandle(global::d* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
         *(IntPtr*)pThis = IntPtr.Zero;
     }
     [DebuggerStepThrough]
-    internal static unsafe global::d* aoo(global::d* pThis, String exceptionMessage)
+    internal static unsafe global::d* SetExceptionMessage(global::d* pThis, String exceptionMessage)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         // The slot holds a single message string, and each call overwrites the previous one.
         handle.Target = exceptionMessage;
         return pThis;
     }
-    internal static unsafe String aop(global::d* pThis)
+    internal static unsafe String GetExceptionMessage(global::d* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (String)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe ValueType aor()
+    internal static unsafe ValueType GetLockHandle()
     {
-        if (gw != null)
+        if (lockHandle != null)
         {
             // The stored handle value is wrapped back into a boxed GCHandle. Null means no lock
             // object has been stored yet.
-            return GCHandle.FromIntPtr(new IntPtr(gw));
+            return GCHandle.FromIntPtr(new IntPtr(lockHandle));
         }
         return null;
     }
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool aov()
+    internal static bool LockExists()
     {
-        return aot() != null;
+        return GetLockObject() != null;
     }
     [DebuggerStepThrough]
     internal static unsafe void aow()
     {
         // The first caller creates the lock object and resets the nesting count. Every call,
         // including the first, then adds one, so each aoz call must be matched by one apa call.
-        if (!aov())
+        if (!LockExists())
         {
             object lockObject = new object();
-            gw = null;
-            aos(lockObject);
-            gx = 0;
+            lockHandle = null;
+            SetLockObject(lockObject);
+            lockUseCount = 0;
         }
-        gx = gx + 1;
+        lockUseCount = lockUseCount + 1;
     }
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool aox()
+    internal static bool EnterLock()
     {
         bool entered = false;
-        if (aov())
+        if (LockExists())
         {
-            Monitor.Enter(aot());
+            Monitor.Enter(GetLockObject());
             entered = true;
         }
         return entered;
     }
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool aoy()
+    internal static bool ExitLock()
     {
         bool exited = false;
-        if (aov())
+        if (LockExists())
         {
-            Monitor.Exit(aot());
+            Monitor.Exit(GetLockObject());
             exited = true;
         }
         return exited;
@@ -273,15 +273,15 @@ internal partial class Module1
     internal static bool aoz()
     {
         aow();
-        return aov();
+        return LockExists();
     }
     [DebuggerStepThrough]
     internal static void apa()
     {
         // The lock is released through aou only when the count returns to zero. An unmatched apa
-        // would drive gx negative and never release it.
-        gx = gx - 1;
-        if (gx == 0)
+        // would drive lockUseCount negative and never release it.
+        lockUseCount = lockUseCount - 1;
+        if (lockUseCount == 0)
         {
             aou();
         }
@@ -298,9 +298,9 @@ internal partial class Module1
             // alongside. The begin and end pointers start equal, meaning the list is empty. The
             // stored pointer is encoded, so it must be decoded before use.
             IntPtr buffer = Marshal.AllocHGlobal(128);
-            gu = (delegate*<void>*)_encode_pointer(buffer.ToPointer());
-            gv = gu;
-            gt = 32;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(buffer.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32;
             result = 1;
         }
         return result;
@@ -318,14 +318,14 @@ internal partial class Module1
         return 1;
     }
     [DebuggerStepThrough]
-    internal static ModuleHandle apb()
+    internal static ModuleHandle GetThisModuleHandle()
     {
         return typeof(global::b.ThisModule).Module.ModuleHandle;
     }
     [DebuggerStepThrough]
-    internal static unsafe delegate*<void*> apc(delegate*<void*> methodToken)
+    internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
     {
-        ModuleHandle module = apb();
+        ModuleHandle module = GetThisModuleHandle();
         // The value passed in is a metadata token, not a real pointer. It is resolved against this
         // module to obtain the callable address.
         RuntimeMethodHandle method = module.ResolveMethodHandle((int)methodToken);
@@ -349,7 +349,7 @@ internal partial class Module1
     internal static unsafe void api(global::CObject* pThis, global::CDumpContext* dc)
     {
     }
-    internal static unsafe void apj(global::CWnd* pThis, global::CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(global::CWnd* pThis, global::CDataExchange* pDX)
     {
     }
     internal static unsafe void apk(global::CWnd* pThis)
@@ -364,7 +364,7 @@ internal partial class Module1
     {
         return bti();
     }
-    internal static unsafe global::AFX_MSGMAP* app(global::CChildFrame* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CChildFrame* pThis)
     {
         return apq();
     }
@@ -434,16 +434,16 @@ internal partial class Module1
             SendMessageW(*(global::HWND__**)((byte*)pThis + 32), 11u, 1u, 0);
         }
     }
-    internal static unsafe global::AFX_MSGMAP* aqv(global::CFolderTreeCtrl* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CFolderTreeCtrl* pThis)
     {
         return aqw();
     }
-    internal static unsafe global::TalnoMex.iHunter.LocalClient aqz(global::cg* pThis)
+    internal static unsafe global::TalnoMex.iHunter.LocalClient GetLocalClient(global::cg* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (global::TalnoMex.iHunter.LocalClient)handle.Target;
     }
-    internal static unsafe global::CFolderTreeCtrl.delegate_proxy_type arb(global::msclr.delegate_map.@internal.bi* pHandle, global::CFolderTreeCtrl* pNativeTarget)
+    internal static unsafe global::CFolderTreeCtrl.delegate_proxy_type GetDelegateProxy(global::msclr.delegate_map.@internal.bi* pHandle, global::CFolderTreeCtrl* pNativeTarget)
     {
         // The managed proxy is created lazily on first request and cached in the handle's target.
         // Every later call returns the same instance for this native object.
@@ -455,7 +455,7 @@ internal partial class Module1
         return (global::CFolderTreeCtrl.delegate_proxy_type)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe void ard(global::bl* pThis)
+    internal static unsafe void FreeGCHandle(global::bl* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
@@ -544,7 +544,7 @@ internal partial class Module1
         aqo((global::CFolderTreeCtrl*)((byte*)pThis + 25420), 1);
         aui(pThis);
     }
-    internal static unsafe global::AFX_MSGMAP* atn(global::CMainFrame* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMainFrame* pThis)
     {
         return ato();
     }
@@ -584,19 +584,19 @@ internal partial class Module1
             } while (next != 0);
         }
     }
-    internal static unsafe global::TalnoMex.iHunter.UI.TaskRunner auv(global::cz* pThis)
+    internal static unsafe global::TalnoMex.iHunter.UI.TaskRunner GetTaskRunner(global::cz* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         return (global::TalnoMex.iHunter.UI.TaskRunner)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe void auw(global::db* pThis)
+    internal static unsafe void FreeGCHandle(global::db* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
         *(IntPtr*)pThis = IntPtr.Zero;
     }
-    internal static unsafe global::CMainFrame.delegate_proxy_type auy(global::msclr.delegate_map.@internal.bj* pHandle, global::CMainFrame* pNativeTarget)
+    internal static unsafe global::CMainFrame.delegate_proxy_type GetDelegateProxy(global::msclr.delegate_map.@internal.bj* pHandle, global::CMainFrame* pNativeTarget)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)((byte*)pHandle + 4));
         if (handle.Target == null)
@@ -606,7 +606,7 @@ internal partial class Module1
         return (global::CMainFrame.delegate_proxy_type)handle.Target;
     }
     [DebuggerStepThrough]
-    internal static unsafe void ava(global::bm* pThis)
+    internal static unsafe void FreeGCHandle(global::bm* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
@@ -737,17 +737,17 @@ internal partial class Module1
         *(int*)((byte*)result + 4) = 0;
         return result;
     }
-    internal static unsafe int awl(global::CPane* pThis)
+    internal static unsafe int GetExclusive(global::CPane* pThis)
     {
         return *(int*)((byte*)pThis + 328);
     }
-    internal static unsafe void awm(global::CPane* pThis, int bExclusive)
+    internal static unsafe void SetExclusive(global::CPane* pThis, int bExclusive)
     {
         *(int*)((byte*)pThis + 328) = bExclusive;
     }
     internal static unsafe int awn(global::CPane* pThis)
     {
-        // This is the logical inverse of awl: 1 when the exclusive flag is zero.
+        // This is the logical inverse of GetExclusive: 1 when the exclusive flag is zero.
         return *(int*)((byte*)pThis + 328) == 0 ? 1 : 0;
     }
     internal static unsafe int awo(global::CPane* pThis)
@@ -775,7 +775,7 @@ internal partial class Module1
     internal static unsafe void awv(global::CBasePane* pThis)
     {
     }
-    internal static unsafe global::CSize* aww(global::CSize* pThis, int initCX, int initCY)
+    internal static unsafe global::CSize* InitSize(global::CSize* pThis, int initCX, int initCY)
     {
         *(int*)pThis = initCX;
         *(int*)((byte*)pThis + 4) = initCY;
@@ -871,7 +871,7 @@ internal partial class Module1
     {
         *(uint*)((byte*)pThis + 108) = dwAlignment;
     }
-    internal static unsafe global::CObject* axw()
+    internal static unsafe global::CObject* CreateMessageDoc()
     {
         global::CMessageDoc* memory = (global::CMessageDoc*)@new(104u);
         // If the constructor throws, constructed stays false and the raw memory is released
@@ -888,7 +888,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)&ape, (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)&ape, memory);
             }
         }
         return (global::CObject*)document;
@@ -897,7 +897,7 @@ internal partial class Module1
     {
         return cdj();
     }
-    internal static unsafe global::AFX_MSGMAP* ayc(global::CMessageDoc* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMessageDoc* pThis)
     {
         return ayd();
     }
@@ -916,17 +916,17 @@ internal partial class Module1
     {
     }
     [DebuggerStepThrough]
-    internal static unsafe void ayu(global::dd* pThis)
+    internal static unsafe void FreeGCHandle(global::dd* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
         *(IntPtr*)pThis = IntPtr.Zero;
     }
-    internal static unsafe void ayv(global::CDocument* pThis, int bModified)
+    internal static unsafe void SetModifiedFlag(global::CDocument* pThis, int bModified)
     {
         *(int*)((byte*)pThis + 72) = bModified;
     }
-    internal static unsafe int ayw(global::CDocument* pThis)
+    internal static unsafe int IsModified(global::CDocument* pThis)
     {
         return *(int*)((byte*)pThis + 72);
     }
@@ -934,7 +934,7 @@ internal partial class Module1
     {
         return cdx();
     }
-    internal static unsafe global::AFX_MSGMAP* azc(global::CMessageListCtrl* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMessageListCtrl* pThis)
     {
         return azd();
     }
@@ -947,7 +947,7 @@ internal partial class Module1
         *pResult = 0;
     }
     [DebuggerStepThrough]
-    internal static unsafe void azq(global::dm* pThis)
+    internal static unsafe void FreeGCHandle(global::dm* pThis)
     {
         GCHandle handle = (GCHandle)(*(IntPtr*)pThis);
         handle.Free();
@@ -984,7 +984,7 @@ internal partial class Module1
     {
         cie((global::CMFCToolBar*)pThis);
     }
-    internal static unsafe global::AFX_MSGMAP* baa(global::CMessageListPane* pThis)
+    internal static unsafe global::AFX_MSGMAP* GetMessageMap(global::CMessageListPane* pThis)
     {
         return bab();
     }
