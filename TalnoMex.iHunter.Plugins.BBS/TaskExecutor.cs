@@ -181,7 +181,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
         private void OnError(object sender,Exception exception)
         {
             onError = true;
-            receiveExpireTimer.Change(-1, -1);
+            receiveExpireTimer.Change(Timeout.Infinite, Timeout.Infinite);
             this.Disconnect();
             CurState = State.NotConnected;
             ClearTaskQueue(exception);
@@ -300,7 +300,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
         /// </summary>
         private void OnReceiveData(object sender, DataReceivedEventArgs args)
         {
-            receiveExpireTimer.Change(-1, -1);
+            receiveExpireTimer.Change(Timeout.Infinite, Timeout.Infinite);
             // While onError is set, incoming data is dropped without touching the terminal.
             // OnError resets the flag when it finishes; after Disconnect it stays set until the
             // next login starts in ExecuteTask.
@@ -1563,7 +1563,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
         {
             // Arms a one-shot 60-second receive timeout. OnReceiveData disarms it on every packet,
             // and OnReceiveTimeout turns it into OnError.
-            receiveExpireTimer.Change(60000, -1);
+            receiveExpireTimer.Change(60000, Timeout.Infinite);
             lastSent = content;
             //需要更新未更新标志的提前更新，防止反应不过来 
             Term.ClearUpdateFlag();
