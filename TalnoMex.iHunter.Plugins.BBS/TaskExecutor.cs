@@ -197,30 +197,30 @@ namespace TalnoMex.iHunter.Plugins.BBS
             Monitor.Enter(tasks);
             while (tasks.Count > 0)
             {
-                Task tmp = tasks.Dequeue();
+                Task task = tasks.Dequeue();
                 if (TaskCompletedHandler != null)
                 {
-                    object obj = null;
-                    switch (tmp.TaskType)
+                    object result = null;
+                    switch (task.TaskType)
                     {
                         case Task.Type.CreateThread:
                         case Task.Type.ReplyPost:
-                            obj = false;
+                            result = false;
                             break;
                         case Task.Type.DownloadPosts:
-                            obj = postsDownloaded;
+                            result = postsDownloaded;
                             break;
                         case Task.Type.DownloadMails:
-                            obj = mailsDownloaded;
+                            result = mailsDownloaded;
                             break;
                         case Task.Type.SendMail:
                         case Task.Type.ReplyMail:
-                            obj = false;
+                            result = false;
                             break;
                         default:
                             continue;
                     }
-                    TaskCompletedHandler(this, new TaskCompletedEventArgs(tmp, false, exp, obj,true));
+                    TaskCompletedHandler(this, new TaskCompletedEventArgs(task, false, exp, result,true));
                 }
             }
             Monitor.Exit(tasks);
@@ -498,40 +498,40 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 }
             }
             Monitor.Enter(tasks);
-            Task tmpTask = tasks.Dequeue();
+            Task finishedTask = tasks.Dequeue();
             Monitor.Exit(tasks);
             if (TaskCompletedHandler != null)
             {
-                object obj = null;
+                object result = null;
                 bool notify = true;
                 // Option and logout tasks are finished silently; every other type is reported with
                 // a bool, the downloaded list, or null when it fails.
-                switch (tmpTask.TaskType)
+                switch (finishedTask.TaskType)
                 {
                     case Task.Type.CreateThread:
                     case Task.Type.ReplyPost:
                     case Task.Type.SendMail:
                     case Task.Type.ReplyMail:
-                        obj = success;
+                        result = success;
                         break;
                     case Task.Type.DownloadPosts:
                         if (success)
-                            obj = postsDownloaded;
+                            result = postsDownloaded;
                         else
-                            obj = null;
+                            result = null;
                         break;
                     case Task.Type.DownloadMails:
                         if (success)
-                            obj = mailsDownloaded;
+                            result = mailsDownloaded;
                         else
-                            obj = null;
+                            result = null;
                         break;
                     default:
                         notify = false;
                         break;
                 }
                 if (notify)
-                    TaskCompletedHandler(this, new TaskCompletedEventArgs(tmpTask, success, err, obj, retry));
+                    TaskCompletedHandler(this, new TaskCompletedEventArgs(finishedTask, success, err, result, retry));
             }
             // If already at the main menu, the next queued task starts at once. Handlers that send
             // a menu-return command first set ToMainMenu, so the next task waits for
