@@ -541,11 +541,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
         }
         private void OnStateLogin()
         {
-            string str = Term.GetLine(Term.RowNum - 1);
-            Match res = regex_StatusBar.Match(str);
-            // Term.CurrentCursor.X is the row and Y is the column throughout this class, so
-            // cursorY here holds the row.
-            int cursorY = Term.CurrentCursor.X;
+            string statusBar = Term.GetLine(Term.RowNum - 1);
+            Match res = regex_StatusBar.Match(statusBar);
+            // Term.CurrentCursor.X is the row and Y is the column throughout this class.
+            int cursorRow = Term.CurrentCursor.X;
             string firstLine;
             if (res.Success)
             {
@@ -568,13 +567,13 @@ namespace TalnoMex.iHunter.Plugins.BBS
                 }
             }
             // The prompt is read from the cursor row. Login errors are printed two rows above it.
-            string promptLine = Term.GetLines(cursorY, cursorY)[0];
+            string promptLine = Term.GetLines(cursorRow, cursorRow)[0];
             if (promptLine.StartsWith("请输入代号: "))
             {
-                string lastLine = Term.GetLine(cursorY - 2);
-                if (lastLine.Contains("错误的使用者代号"))
+                string errorLine = Term.GetLine(cursorRow - 2);
+                if (errorLine.Contains("错误的使用者代号"))
                     OnError(this, new InvalidOperationException("Username does not exist"));
-                else if (lastLine.Contains("密码输入错误"))
+                else if (errorLine.Contains("密码输入错误"))
                     OnError(this, new InvalidOperationException("Incorrect password"));
                 else
                     Send(Host.Username + '\r');
@@ -607,16 +606,16 @@ namespace TalnoMex.iHunter.Plugins.BBS
         }
         private void OnStateEnteringBoard()
         {
-            string str = Term.GetLine(2);
-            if (str.Contains("不正确的讨论区") || str.Contains("错误的讨论区"))
+            string line = Term.GetLine(2);
+            if (line.Contains("不正确的讨论区") || line.Contains("错误的讨论区"))
             {
                 CurState = State.ToMainMenu;
                 FinishCurrentTask(false, new InvalidOperationException("Incorrect board"));
                 Send("\rq");
                 return;
             }
-            str = Term.GetLine(0);
-            if (!str.ToLower().EndsWith("[" + boardToEnter.ToLower()+"]"))
+            line = Term.GetLine(0);
+            if (!line.ToLower().EndsWith("[" + boardToEnter.ToLower()+"]"))
             {
                 CurState = State.ToMainMenu;
                 FinishCurrentTask(false, new InvalidOperationException("Incorrect board"));
@@ -692,13 +691,13 @@ namespace TalnoMex.iHunter.Plugins.BBS
         private void OnStateEnteringSearchMode()
         {
             // Row 3 carries the search result message.
-            string secondLine = Term.GetLine(3);
-            if (secondLine.StartsWith("表达式错误"))
+            string resultLine = Term.GetLine(3);
+            if (resultLine.StartsWith("表达式错误"))
             {
                 OnError(this, new InvalidOperationException("Bug found in BBS Client"));
                 return;
             }
-            if (secondLine.StartsWith("一个都没有找到"))
+            if (resultLine.StartsWith("一个都没有找到"))
             {
                 CurState = State.ToMainMenu;
                 // As at the top of the list, a download that finds nothing ends with no posts.
@@ -1118,13 +1117,13 @@ namespace TalnoMex.iHunter.Plugins.BBS
                     {
                         // Normal mails are matched by send time, sender and title. Older mails end
                         // the search.
-                        int ret = curMail.SendTime.CompareTo(replyMailTask.MailToReply.SendTime);
-                        if (ret < 0)
+                        int comparison = curMail.SendTime.CompareTo(replyMailTask.MailToReply.SendTime);
+                        if (comparison < 0)
                         {
                             OnReachMailboxTop();
                             return;
                         }
-                        else if (ret == 0 && curMail.Sender == replyMailTask.MailToReply.Sender &&
+                        else if (comparison == 0 && curMail.Sender == replyMailTask.MailToReply.Sender &&
                             curMail.Title == replyMailTask.MailToReply.Title)
                         {
                             CurState = State.PreReplyMail;
@@ -1147,8 +1146,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
                     {
                         // Non-normal mails are matched by their first three screen rows against
                         // the stored text's first three lines.
-                        string[] id = replyMailTask.MailToReply.PlainText.Split('\n');
-                        if(id[0]==Term.GetLine(0) && id[1]==Term.GetLine(1) &&id[2]==Term.GetLine(2))
+                        string[] storedLines = replyMailTask.MailToReply.PlainText.Split('\n');
+                        if(storedLines[0]==Term.GetLine(0) && storedLines[1]==Term.GetLine(1) &&storedLines[2]==Term.GetLine(2))
                          {
                             CurState = State.PreReplyMail;
                             if(hasContinuation)
@@ -1174,10 +1173,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
         }
         private void OnStateBackToMailbox()
         {
-            String term = Term.GetLine(lastLine);
+            String statusBar = Term.GetLine(lastLine);
             String lineCursor = Term.GetLine(Term.CurrentCursor.X);
             // Waits until the list is back with its status bar and the cursor is at column 1.
-            if (!regex_StatusBar.Match(term).Success)
+            if (!regex_StatusBar.Match(statusBar).Success)
                 return;
             if(Term.CurrentCursor.Y != 1)
                 return;
@@ -1212,8 +1211,8 @@ namespace TalnoMex.iHunter.Plugins.BBS
             }
 
             // The list index of entry 1 means no older mail is left.
-            int cursor = int.Parse(resMailInfo.Groups[1].Value);
-            if (cursor == 1)
+            int listIndex = int.Parse(resMailInfo.Groups[1].Value);
+            if (listIndex == 1)
                 OnReachMailboxTop();
             else
             {
@@ -1364,20 +1363,20 @@ namespace TalnoMex.iHunter.Plugins.BBS
         ///</summary>
         private void JudgeMailType()
         {
-            Match a = regex_Mail_Sender.Match(Term.GetLine(0));
-            Match b = regex_Post_Title.Match(Term.GetLine(1));
-            Match c = regex_Post_Time.Match(Term.GetLine(2));
+            Match senderMatch = regex_Mail_Sender.Match(Term.GetLine(0));
+            Match titleMatch = regex_Post_Title.Match(Term.GetLine(1));
+            Match timeMatch = regex_Post_Time.Match(Term.GetLine(2));
             // A full sender/title/time header makes a normal mail. A post header makes a forwarded
             // post, and anything else is a message.
-            if (a.Success && b.Success && c.Success)
+            if (senderMatch.Success && titleMatch.Success && timeMatch.Success)
             {
                 curMail = new Mail(MailType.NormalMail);
                 curMail.Host = Host;
-                curMail.Sender = a.Groups[1].Value;
-                curMail.Title = b.Groups[1].Value.TrimEnd();
+                curMail.Sender = senderMatch.Groups[1].Value;
+                curMail.Title = titleMatch.Groups[1].Value.TrimEnd();
                 if (curMail.Title == "")
                     curMail.Title = " ";
-                curMail.SendTime = DateTime.ParseExact(c.Groups[2].Value,
+                curMail.SendTime = DateTime.ParseExact(timeMatch.Groups[2].Value,
                                                         dateTimeFormat,
                                                         formatProviderForDateTime,
                                                         System.Globalization.DateTimeStyles.AllowInnerWhite);
@@ -1405,10 +1404,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
             {
                 foreach (int i in needUpdate)
                 {
-                    int tmpi = i;
+                    int row = i;
                     if (i < 0)
-                        tmpi += Term.RowNum;
-                    if (!Term.Updated[tmpi])
+                        row += Term.RowNum;
+                    if (!Term.Updated[row])
                         return;
                 }
                 needUpdate = null;
