@@ -351,11 +351,11 @@ font-family: monospace;
             {
                 for (int j = 0; j < ColNum; j++)
                 {
-                    int index2 = Point2Index(index, j);
+                    int cellIndex = Point2Index(index, j);
 
                     //> and < will lead to empty box; & can not be displayed in web page.
 
-                    if (Contents[index2] == '\0') //empty , replace with &nbsp;
+                    if (Contents[cellIndex] == '\0') //empty , replace with &nbsp;
                     {
                         // An empty cell is drawn in the default colours, whatever colours it
                         // holds.
@@ -373,17 +373,17 @@ font-family: monospace;
                     }
                     else
                     {                        
-                        if (prevForeColor != ForeColors[index2])
+                        if (prevForeColor != ForeColors[cellIndex])
                         {
-                            prevForeColor = ForeColors[index2];
+                            prevForeColor = ForeColors[cellIndex];
                             html += String.Format("</font><font color=\"{0}\">", GetHtmlColorCode(prevForeColor));
                         }
-                        if (prevBackColor != BackColors[index2])
+                        if (prevBackColor != BackColors[cellIndex])
                         {
-                            prevBackColor = BackColors[index2];
+                            prevBackColor = BackColors[cellIndex];
                             html += String.Format("</span><span class=\"songti\", style = \"background-color: {0}\">", GetHtmlColorCode(prevBackColor));
                         }
-                        char ch = Contents[index2];
+                        char ch = Contents[cellIndex];
                         // The second cell of a double-byte character is skipped, as in GetLines.
                         if(Character.NeedTwoByte(ch))
                         {
@@ -650,40 +650,40 @@ font-family: monospace;
                     // Counts default to 1 when param is empty or not a number. Moves stop at the
                     // grid edge, so ESC[5A on row 2 ends on row 0, and a zero or negative count
                     // moves nothing.
-                    int n = 1;
-                    int _n = 1;
-                    if (int.TryParse(param, out _n))
-                        n = _n;
+                    int rowsUp = 1;
+                    int parsedRowsUp = 1;
+                    if (int.TryParse(param, out parsedRowsUp))
+                        rowsUp = parsedRowsUp;
                     Updated[CurrentCursor.X] = true;//reset curX would make clear color lost,if we want repetition of output
-                    for (int i = 0; i < n; i++)
+                    for (int i = 0; i < rowsUp; i++)
                         CurrentCursor.MoveUp();
                     break;
                 case 'B':   // move down n
-                    int m = 1;
-                    int _m = 1;
-                    if (int.TryParse(param, out _m))
-                        m = _m;
+                    int rowsDown = 1;
+                    int parsedRowsDown = 1;
+                    if (int.TryParse(param, out parsedRowsDown))
+                        rowsDown = parsedRowsDown;
                     Updated[CurrentCursor.X] = true;//reset curX would make clear color lost,if we want repetition of output
 
-                    for (int i = 0; i < m; i++)
+                    for (int i = 0; i < rowsDown; i++)
                         CurrentCursor.MoveDown();
                     break;
                 // Unlike A, B and D, moving right does not mark the row updated.
                 case 'C':   // move right n
-                    int k = 1;
-                    int _k = 1;
-                    if (int.TryParse(param, out _k))
-                        k = _k;
-                    for (int i = 0; i < k; i++)
+                    int colsRight = 1;
+                    int parsedColsRight = 1;
+                    if (int.TryParse(param, out parsedColsRight))
+                        colsRight = parsedColsRight;
+                    for (int i = 0; i < colsRight; i++)
                         CurrentCursor.MoveRight();
                     break;
                 case 'D':   // move left n
-                    int l = 1;
-                    int _l = 1;
-                    if (int.TryParse(param, out _l))
-                        l = _l;
+                    int colsLeft = 1;
+                    int parsedColsLeft = 1;
+                    if (int.TryParse(param, out parsedColsLeft))
+                        colsLeft = parsedColsLeft;
                     Updated[CurrentCursor.X] = true;//reset curX would make clear color lost,if we want repetition of output
-                    for (int i = 0; i < l; i++)
+                    for (int i = 0; i < colsLeft; i++)
                         CurrentCursor.MoveLeft();
                     break;
                 case 'm':       // set color/color_background
@@ -696,13 +696,13 @@ font-family: monospace;
                     // Codes apply in order. With light mode off beforehand, "1;31" gives Red but
                     // "31;1" gives DarkRed, because light mode only affects later foreground
                     // codes. Empty and non-numeric entries are skipped.
-                    var cArray = param.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                        foreach (var cs in cArray)
+                    var codes = param.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                        foreach (var codeText in codes)
                         {
-                            int c = 0;
-                            if (int.TryParse(cs, out c))
+                            int code = 0;
+                            if (int.TryParse(codeText, out code))
                             {
-                                SetColor(c);
+                                SetColor(code);
                             }
                         }
                     
@@ -896,10 +896,10 @@ font-family: monospace;
                 for (int j = 0; j < ColNum; j++)
                 {
                     int index = Point2Index(i, j);
-                    int index2 = Point2Index(i + 1, j);
-                    Contents[index] = Contents[index2];
-                    ForeColors[index] = ForeColors[index2];
-                    BackColors[index] = BackColors[index2];
+                    int belowIndex = Point2Index(i + 1, j);
+                    Contents[index] = Contents[belowIndex];
+                    ForeColors[index] = ForeColors[belowIndex];
+                    BackColors[index] = BackColors[belowIndex];
                 }
                 Updated[i] = Updated[i + 1];
             }
