@@ -31,7 +31,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			private Communicator owner = null;
 			public Tallelio.SSHC.SSHConnection _conn;
 			public bool _ready = false;
-			public Tallelio.SSHC.SSHChannel _pf;
+			public Tallelio.SSHC.SSHChannel _channel;
 		
 			public Reader(Communicator wrapper) {
 				owner = wrapper;
@@ -49,11 +49,11 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			public void OnData(byte[] data, int offset, int length) {
 				// Copies only the [offset, offset+length) slice, since the SSH library's buffer
 				// may hold other bytes and may be reused after this returns.
-				byte[] data2 = new byte[length];
+				byte[] payload = new byte[length];
 				for (int i = 0; i < length; i++)
-					data2[i] = data[offset + i];
+					payload[i] = data[offset + i];
 			
-				owner.OnReceivedData(data2);
+				owner.OnReceivedData(payload);
 			}
 			public void OnDebugMessage(bool always_display, byte[] data) {}
 			public void OnIgnoreMessage(byte[] data) {}
@@ -69,7 +69,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 				_conn.Disconnect("");
 			}
 			public void OnChannelEOF() {
-				_pf.Close();
+				_channel.Close();
 			}
 			public void OnExtendedData(int type, byte[] data) {}
 			public void OnConnectionClosed() {
@@ -100,7 +100,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 				return result;
 			}
 			public void EstablishPortforwarding(Tallelio.SSHC.ISSHChannelEventReceiver rec, Tallelio.SSHC.SSHChannel channel) {
-				_pf = channel;
+				_channel = channel;
 			}
 			#endregion
 		}
@@ -182,7 +182,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 				// session and data goes to the shell channel; if Connect was never called, reader
 				// is null and the exception goes to OnError.
 				if (this.CurSocket == null) {
-					reader._pf.Transmit(data);
+					reader._channel.Transmit(data);
 					return;
 				}
 				#endregion
@@ -234,9 +234,9 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		private void ConnectTelnet() {
 			try {
 				// Determine the Ip Address from the hostname
-				IPHostEntry hestHostEntry = Dns.GetHostEntry(hostName);
+				IPHostEntry hostEntry = Dns.GetHostEntry(hostName);
 				// IpPHostEntry->IpAddress
-				IPAddress[] aryIPAddress = hestHostEntry.AddressList;
+				IPAddress[] aryIPAddress = hostEntry.AddressList;
 				int i;
 				// Stops at the first IPv4 address; if the host has none, the index runs past the
 				// array and the resulting exception is reported through OnError.
@@ -283,7 +283,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 				// as OnChannelClosed use it.
 				Tallelio.SSHC.SSHChannel channel = con.OpenShell((Tallelio.SSHC.ISSHChannelEventReceiver)reader);
 			
-				reader._pf = channel;
+				reader._channel = channel;
 				object ci = con.ConnectionInfo;
 			} catch (Exception ex) {
 				OnError(ex);
