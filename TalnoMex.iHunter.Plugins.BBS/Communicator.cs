@@ -276,15 +276,14 @@ namespace TalnoMex.iHunter.Plugins.BBS
 				// before returning.
 				soc.Connect(new IPEndPoint(hostIpAddress, this.port));
 			
-				Tallelio.SSHC.SSHConnection con = Tallelio.SSHC.SSHConnection.Connect(param, (Tallelio.SSHC.ISSHConnectionEventReceiver)reader, soc);
+				Tallelio.SSHC.SSHConnection con = Tallelio.SSHC.SSHConnection.Connect(param, reader, soc);
 			
 				reader._conn = con;
 				// reader._conn must be set before opening the shell, because channel events such
 				// as OnChannelClosed use it.
-				Tallelio.SSHC.SSHChannel channel = con.OpenShell((Tallelio.SSHC.ISSHChannelEventReceiver)reader);
+				Tallelio.SSHC.SSHChannel channel = con.OpenShell(reader);
 			
 				reader._channel = channel;
-				object ci = con.ConnectionInfo;
 			} catch (Exception ex) {
 				OnError(ex);
 			}

@@ -30,8 +30,6 @@ namespace Tallelio.SSHC
 		private Socket socket;
 		private ISSHConnectionEventReceiver receiver;
 
-		public SSHConnectionInfo ConnectionInfo { get; private set; }
-
 		/// <summary>
 		/// Takes over the connected socket. Nothing is sent: the board asks for the account itself.
 		/// </summary>
@@ -40,7 +38,6 @@ namespace Tallelio.SSHC
 			SSHConnection connection = new SSHConnection();
 			connection.socket = socket;
 			connection.receiver = receiver;
-			connection.ConnectionInfo = new SSHConnectionInfo();
 			return connection;
 		}
 
