@@ -112,14 +112,14 @@ namespace TalnoMex.iHunter.Plugins.BBS
             // PlainText is optional and stays null when absent.
             if (msg.CustomFields.ContainsKey("PlainText"))
             {
-                this.PlainText = (string)msg.CustomFields["PlainText"];
+                this.PlainText = msg.CustomFields["PlainText"];
             }
             this.SendTime = msg.PublishTime;
             this.Title = msg.Title;
             this.Receiver = msg.Receiver;
             // Unlike PlainText, MailType is read without a presence check, so the stored message
             // must carry it; any value other than the two named strings becomes Message.
-            string typeString = (string)msg.CustomFields["MailType"];
+            string typeString = msg.CustomFields["MailType"];
             if (typeString.Equals("NormalMail"))
             {
                 Type = MailType.NormalMail;
