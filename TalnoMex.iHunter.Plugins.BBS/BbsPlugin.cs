@@ -23,8 +23,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		{
 			try
 			{
-				BbsChannel channel = new BbsChannel(settings, dataSet);
-				return channel;
+				return new BbsChannel(settings, dataSet);
 			}
 			catch
 			{
@@ -43,12 +42,10 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		/// </summary>
 		public UserControl[] GetNewChannelWizardPages()
 		{
-			UserControl[] result = new UserControl[]
+			return new UserControl[]
 				{
 					new BbsChannelConfigureControl()
 				};
-			
-			return result;
 		}
 
 		#endregion
@@ -156,8 +153,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 		{
 			try
 			{
-				BbsChannel channel = new BbsChannel(info.Settings, dataSet);
-				return channel;
+				return new BbsChannel(info.Settings, dataSet);
 			}
 			catch
 			{
