@@ -10,13 +10,13 @@ namespace TalnoMex.iHunter.Plugins.BBS
 	public class BbsItemEditor : UserControl,IFieldTextBoxOwner,IMessageEditor
 	{
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.Panel panel1;
+		private System.Windows.Forms.Panel panel_Fields;
 		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel_Fields;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label label_Type;
 		private System.Windows.Forms.Label label_Receiver;
 		private System.Windows.Forms.Label label_ReplyTo;
 		private System.Windows.Forms.Label label_Board;
-		private System.Windows.Forms.Label label5;
+		private System.Windows.Forms.Label label_Title;
 		private System.Windows.Forms.ComboBox comboBox_Type;
 		private TalnoMex.iHunter.UI.FieldTextBox textBox_Contents;
 
@@ -40,29 +40,29 @@ namespace TalnoMex.iHunter.Plugins.BBS
 
 		private void InitializeComponent()
 		{
-			this.panel1 = new System.Windows.Forms.Panel();
+			this.panel_Fields = new System.Windows.Forms.Panel();
 			this.tableLayoutPanel_Fields = new System.Windows.Forms.TableLayoutPanel();
-			this.label1 = new System.Windows.Forms.Label();
+			this.label_Type = new System.Windows.Forms.Label();
 			this.label_Receiver = new System.Windows.Forms.Label();
 			this.label_ReplyTo = new System.Windows.Forms.Label();
 			this.label_Board = new System.Windows.Forms.Label();
-			this.label5 = new System.Windows.Forms.Label();
+			this.label_Title = new System.Windows.Forms.Label();
 			this.comboBox_Type = new System.Windows.Forms.ComboBox();
 			this.textBox_Contents = new TalnoMex.iHunter.UI.FieldTextBox();
-			this.panel1.SuspendLayout();
+			this.panel_Fields.SuspendLayout();
 			this.tableLayoutPanel_Fields.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// panel1
+			// panel_Fields
 			// 
-			this.panel1.AutoSize = true;
-			this.panel1.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
-			this.panel1.Controls.Add(this.tableLayoutPanel_Fields);
-			this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
-			this.panel1.Location = new System.Drawing.Point(0, 0);
-			this.panel1.Name = "panel1";
-			this.panel1.Size = new System.Drawing.Size(614, 84);
-			this.panel1.TabIndex = 0;
+			this.panel_Fields.AutoSize = true;
+			this.panel_Fields.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+			this.panel_Fields.Controls.Add(this.tableLayoutPanel_Fields);
+			this.panel_Fields.Dock = System.Windows.Forms.DockStyle.Top;
+			this.panel_Fields.Location = new System.Drawing.Point(0, 0);
+			this.panel_Fields.Name = "panel_Fields";
+			this.panel_Fields.Size = new System.Drawing.Size(614, 84);
+			this.panel_Fields.TabIndex = 0;
 			// 
 			// tableLayoutPanel_Fields
 			// 
@@ -73,11 +73,11 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			this.tableLayoutPanel_Fields.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 75F));
 			this.tableLayoutPanel_Fields.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 100F));
 			this.tableLayoutPanel_Fields.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 8F));
-			this.tableLayoutPanel_Fields.Controls.Add(this.label1, 1, 0);
+			this.tableLayoutPanel_Fields.Controls.Add(this.label_Type, 1, 0);
 			this.tableLayoutPanel_Fields.Controls.Add(this.label_Receiver, 1, 1);
 			this.tableLayoutPanel_Fields.Controls.Add(this.label_ReplyTo, 1, 2);
 			this.tableLayoutPanel_Fields.Controls.Add(this.label_Board, 1, 3);
-			this.tableLayoutPanel_Fields.Controls.Add(this.label5, 1, 4);
+			this.tableLayoutPanel_Fields.Controls.Add(this.label_Title, 1, 4);
 			this.tableLayoutPanel_Fields.Controls.Add(this.comboBox_Type, 2, 0);
 			this.tableLayoutPanel_Fields.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.tableLayoutPanel_Fields.Location = new System.Drawing.Point(0, 0);
@@ -92,16 +92,16 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			this.tableLayoutPanel_Fields.Size = new System.Drawing.Size(614, 84);
 			this.tableLayoutPanel_Fields.TabIndex = 0;
 			// 
-			// label1
+			// label_Type
 			// 
-			this.label1.AutoSize = true;
-			this.label1.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.label1.Location = new System.Drawing.Point(11, 5);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(69, 26);
-			this.label1.TabIndex = 0;
-			this.label1.Text = "Type :";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.label_Type.AutoSize = true;
+			this.label_Type.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.label_Type.Location = new System.Drawing.Point(11, 5);
+			this.label_Type.Name = "label_Type";
+			this.label_Type.Size = new System.Drawing.Size(69, 26);
+			this.label_Type.TabIndex = 0;
+			this.label_Type.Text = "Type :";
+			this.label_Type.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// label_Receiver
 			// 
@@ -136,16 +136,16 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			this.label_Board.Text = "Board :";
 			this.label_Board.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
-			// label5
+			// label_Title
 			// 
-			this.label5.AutoSize = true;
-			this.label5.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.label5.Location = new System.Drawing.Point(11, 67);
-			this.label5.Name = "label5";
-			this.label5.Size = new System.Drawing.Size(69, 12);
-			this.label5.TabIndex = 4;
-			this.label5.Text = "Title :";
-			this.label5.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.label_Title.AutoSize = true;
+			this.label_Title.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.label_Title.Location = new System.Drawing.Point(11, 67);
+			this.label_Title.Name = "label_Title";
+			this.label_Title.Size = new System.Drawing.Size(69, 12);
+			this.label_Title.TabIndex = 4;
+			this.label_Title.Text = "Title :";
+			this.label_Title.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// comboBox_Type
 			// 
@@ -180,13 +180,13 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.BackColor = System.Drawing.Color.Transparent;
 			this.Controls.Add(this.textBox_Contents);
-			this.Controls.Add(this.panel1);
+			this.Controls.Add(this.panel_Fields);
 			this.Name = "BbsItemEditor";
 			this.Size = new System.Drawing.Size(614, 372);
 			this.Load += new System.EventHandler(this.BbsItemEditor_Load);
 			this.ParentChanged += new System.EventHandler(this.BbsItemEditor_ParentChanged);
-			this.panel1.ResumeLayout(false);
-			this.panel1.PerformLayout();
+			this.panel_Fields.ResumeLayout(false);
+			this.panel_Fields.PerformLayout();
 			this.tableLayoutPanel_Fields.ResumeLayout(false);
 			this.tableLayoutPanel_Fields.PerformLayout();
 			this.ResumeLayout(false);
