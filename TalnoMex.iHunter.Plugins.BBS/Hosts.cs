@@ -25,12 +25,12 @@ namespace TalnoMex.iHunter.Plugins.BBS
             private set;
         }
 
-        public ExceptionalQuestion(string q, string op)
+        public ExceptionalQuestion(string pattern, string operation)
         {
             // The pattern is compiled here, so an invalid pattern throws ArgumentException at
             // construction time.
-            this.Question = new Regex(q);
-            this.Operation = op;
+            this.Question = new Regex(pattern);
+            this.Operation = operation;
         }
     }
 
