@@ -708,7 +708,7 @@ namespace TalnoMex.iHunter.Plugins.BBS
 			{
 				e.Handled = true;
 				// ESC inserts a literal 0x1B control character instead of its default handling.
-				textBox_Contents.SelectedText = new string(new char[] { '\u001B' });
+				textBox_Contents.SelectedText = new string(new char[] { Character.ESC });
 				textBox_Contents.SelectionStart+=textBox_Contents.SelectionLength;
 				return;
 			}

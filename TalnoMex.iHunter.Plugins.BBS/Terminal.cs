@@ -468,12 +468,12 @@ font-family: monospace;
                 char ch = text[i];
                 switch (ch)
                 {
-                    case '\x1b':
+                    case Character.ESC:
                         // A lone ESC at the end of the text waits in lastRemain for the next
                         // chunk.
                         if (i + 1 >= text.Length)
                         {
-                            lastRemain += '\x1b';
+                            lastRemain += Character.ESC;
                             break;
                         }
                         // Only ESC '[' sequences are parsed. For any other ESC a '*' is written,
