@@ -4,6 +4,7 @@ using System.Xml;
 using System.Text;
 using System.Net;
 using System.IO;
+using System.Threading;
 
 namespace TalnoMex.iHunter.Plugins.RssReader {
 	public class RssChannel : IChannel {
@@ -47,7 +48,7 @@ namespace TalnoMex.iHunter.Plugins.RssReader {
 				}
 			}
 			catch(Exception e) {
-				if(pluginErrorEvent != null)
+				if(pluginErrorEvent != null && (Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) == 0)
 					pluginErrorEvent(this, new PluginErrorEventArgs(this, e.Message));
 				yield break;
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.IO;
+using System.Threading;
 using TalnoMex.iHunter.Core;
 using TalnoMex.iHunter.Common;
 using System.Xml;
@@ -82,7 +83,7 @@ namespace TalnoMex.iHunter.RssReader
             }
             catch (Exception e)
             {
-                if (ErrorOccur != null)
+                if (ErrorOccur != null && (Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) == 0)
                 {
                     ErrorOccur(this, new PluginErrorEventArgs(this, e.Message));
                 }

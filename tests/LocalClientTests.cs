@@ -278,6 +278,8 @@ namespace TalnoMex.iHunter.Tests
 			object unhandled = null;
 			UnhandledExceptionEventHandler watch = (sender, e) => unhandled = e.ExceptionObject;
 			AppDomain.CurrentDomain.UnhandledException += watch;
+			int errors = 0;
+			client.ErrorOccur += (sender, e) => errors++;
 			runner.EnqueueItem(new TaskItem(TaskType.SynchronizeChannel) { ChannelGuid = channel });
 			Thread.Sleep(1000);
 
@@ -289,6 +291,7 @@ namespace TalnoMex.iHunter.Tests
 			silent.Stop();
 			Assert.Null(unhandled);
 			Assert.Contains(null, completed);
+			Assert.Equal(0, errors);
 		}
 	}
 }
